@@ -1,0 +1,15 @@
+using System;
+using System.Linq;
+using System.Reflection;
+
+public static class GameActionHelper
+{
+	public static Type[] GetGameActionTypes()
+	{
+		Type[] types = Assembly.GetExecutingAssembly().GetTypes();
+		Type[] refs = (from type in types
+									 where type.IsSubclassOf(typeof(GameAction))
+									 select type).ToArray();
+		return refs;
+	}
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using SolteNex.Terp;
+using UnityEngine;
+
+public class GameActionSequence : MonoBehaviour
+{
+   public delegate void Action();
+
+   public event System.Action<string> SequenceCompleted;
+
+   public void RaiseSequenceCompleted(string seqName)
+   {
+      if (SequenceCompleted != null) SequenceCompleted(seqName);
+   }
+   public string sequence;
+
+   public List<GameAction> seq;
+
+   public void Setup(GameActionSequenceScriptableObject ssObj, string sequenceName)
+   {
+      seq = new List<GameAction>();
+      sequence = sequenceName;
+
+      foreach(GameAction ga in ssObj.actionsList)
+      {
+         seq.Add(Instantiate(ga));
+      }
+   }
+   public void CompletedAGameActionInSeq()
+   {
+      if(null==seq||0==seq.Count)
+      {
+         RaiseSequenceCompleted(sequence);
+      }
+      else
+      {
+         seq[0].GameActionCompleted -=
+            CompletedAGameActionInSeq;
+         seq.RemoveAt(0);
+
+         ExecuteSequence();
+      }
+   }
+
+   public void ExecuteSequence()
+   {
+      if(null!=seq&&0<seq.Count)
+      {
+         if (!seq[0].isExecuting)
+         {
+            if (seq[0].blocking)
+            {
+               seq[0].GameActionCompleted +=
+                  CompletedAGameActionInSeq;
+            }
+            seq[0].StartGameAction();
+            StartCoroutine(seq[0].GameActionLogicEnumerator());
+
+            if (0==seq.Count || !seq[0].blocking)
+            {
+               CompletedAGameActionInSeq();
+            }
+         }
+      }
+      else
+      {
+         CompletedAGameActionInSeq();
+      }
+   }
+}
