@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
-using frame8.Logic.Misc.Visual.UI;
 using frame8.Logic.Misc.Visual.UI.ScrollRectItemsAdapter;
 using frame8.ScrollRectItemsAdapter.Util;
-using UnityEngine.SceneManagement;
 
 public class HomeBannerCarouselScroll : SRIA<HomeBannerCarouselParam, HomeBannerCarouselPrefabHolder>
 {

@@ -2,8 +2,6 @@ using System;
 using ObsaRioEngine;
 using WELREREN;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>

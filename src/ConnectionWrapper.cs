@@ -330,7 +330,7 @@ public PSConstants.NetworkController GetConnectionType(PSGameManager.IGameData c
 	public IEnumerator UploadPhoto(string filename, string foldername) {
 
         WWWForm form = new WWWForm();
-        Texture2D tex = Util.LoadImageFromFile(filename, topLeftCorner: false);
+        Texture2D tex = Util.LoadImageFromFile(filename, isScreenShot: false);
         byte[] imageData = null;
         if (tex != null)
         {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using WordsMatch.Message;
 using System;
 using System.Collections;
 using System.Collections.Generic;

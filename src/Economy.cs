@@ -1,4 +1,3 @@
-using SolteNex.Terp;
 using UnityEngine;
 
 public class Economy

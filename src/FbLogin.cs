@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using ObsaRioEngine;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WELREREN;
 

@@ -3,7 +3,6 @@ using Firebase.DynamicLinks;
 using System.Collections.Generic;
 using System;
 using Firebase;
-using static PSEngineEvents;
 using static PSGameManager;
 using System.Collections;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 
 public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IManager
@@ -23,6 +22,9 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
 
     private bool isSyncinProgress = false;
     private bool isSynced = false;
+    // Set once Initialize has taken the multiplayer game manager, which the notification
+    // handlers need.
+    public bool isReady = false;
 
     private List<PSJobManager.IManager> dependencySet;
     private MultiplayerGameDataManager mpGameDataManager;
@@ -48,6 +50,11 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
 
     public void SyncProgress()
     {
+        // Not synced until ready, so a later restore retries it.
+        if (!isReady)
+        {
+            return;
+        }
         if (initializationNeeded)
         {
             onNotifDataReceived += NotifDataHandler;
@@ -68,6 +75,7 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
     public void Initialize()
     {
         mpGameDataManager = MultiplayerGameDataManager.instance;
+        isReady = mpGameDataManager != null;
     }
     public void SetDependency(List<PSJobManager.IManager> dependencies)
     {

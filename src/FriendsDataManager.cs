@@ -1,6 +1,5 @@
 using Facebook.Unity;
 using Library;
-using seldatec.PSNetworkHandler;
 using System;
 using System.Collections.Generic;
 using System.Linq;

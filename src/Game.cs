@@ -6,7 +6,6 @@ using UnityEngine;
 using Firebase.Database;
 using UnityEngine.Purchasing;
 using DG.Tweening;
-using System.Runtime.InteropServices;
 
 public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 	#region PSJobManager.IManager implementation

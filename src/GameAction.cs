@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 
 [Serializable]
-public class GameAction : ScriptableObject
+public class GameAction : ScriptableObject, IGameAction
 {
    public bool isCompleted = false;
    public bool blocking = false;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SolteNex.Terp;
 using UnityEngine;
 
 public class GameActionSequence : MonoBehaviour

@@ -1,11 +1,8 @@
 using DG.Tweening;
-using JetBrains.Annotations;
 using ObsaRioEngine;
 using WELREREN;
 using StateMachine;
-using Tutorial;
 using UnityEngine;
-using Util;
 
 /// <summary>
 /// Game-over popup showing both overall scores, win or loss art, a resign notice and head-to-head
@@ -312,7 +309,7 @@ public class GameOverScreen : PopupScreen
       
       // The link is read from player prefs; if that key was never stored, GetString returns an
       // empty string and the text is shared with no link.
-      Util.Util.ShareTo(PlayerPrefs.GetString("CHALLENGE_DYNAMIC_LINK"),
+      Util.ShareTo(PlayerPrefs.GetString("CHALLENGE_DYNAMIC_LINK"),
          "Can you beat me in a game of Word Bingo?\nDownload now for free! ",
          "", "");
    }

@@ -9,7 +9,6 @@ using WELREREN;
 using StateMachine;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 

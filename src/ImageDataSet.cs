@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine.U2D;
-using Tordenor.FrameWork;
 using UnityEngine;
 
 public class ImageDataSet : PSGameManager.IGameData, PSGameManager.IRegistry
@@ -69,7 +68,7 @@ public class ImageDataSet : PSGameManager.IGameData, PSGameManager.IRegistry
 		isBotAtlasLoaded = true;
 	}
 
-	public void RegisterComponent(List<String> fileNames, PSGameUtil.LoadContentActionType type, PSConstants.NetworkController controller, PSConstants.ActionController actionController = PSConstants.ActionController.NONE)
+	public void RegisterComponent(List<String> fileNames, PSGameUtil.LoadContentActionType type, PSConstants.NetworkController controller = PSConstants.NetworkController.NONE, PSConstants.ActionController actionController = PSConstants.ActionController.NONE)
 	{
 		// With no file list given, a default list is built for this data set.
 		if (fileNames == null || fileNames.Count <= 0)

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using WELREREN;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

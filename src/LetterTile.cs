@@ -1,7 +1,6 @@
 using System;
 using WELREREN;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class LetterTile : MonoBehaviour
 {

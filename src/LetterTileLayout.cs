@@ -1,6 +1,5 @@
 using WELREREN;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Vector2 = UnityEngine.Vector2;
 
 public class LetterTileLayout : MonoBehaviour

@@ -1,7 +1,6 @@
 using ObsaRioEngine;
 using WELREREN;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class LoadingScreen : PopupScreen
 {

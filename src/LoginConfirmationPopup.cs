@@ -1,4 +1,5 @@
 using UnityEngine;
+using ObsaRioEngine;
 
 /// <summary>
 /// Asks a guest player to connect Facebook, falling back to the anonymous login popup.

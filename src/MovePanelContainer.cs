@@ -49,7 +49,7 @@ public class MovePanelContainer : MonoBehaviour
             if (yourMovePanelPrefab == null)
             {
                 yourMovePanelPrefab = (GameObject)WordOnAssetLoader.LoadAsset(yourMovePanelPrefab,
-                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, YOUR_MOVE_PANEL, artBundleOrAtlasName: "prefabbundle");
+                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, YOUR_MOVE_PANEL, assetBundleName: "prefabbundle");
             }
 
             return yourMovePanelPrefab;
@@ -64,7 +64,7 @@ public class MovePanelContainer : MonoBehaviour
             if (theirMovePanelPrefab == null)
             {
                 theirMovePanelPrefab = (GameObject)WordOnAssetLoader.LoadAsset(theirMovePanelPrefab,
-                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, THEIR_MOVE_PANEL, artBundleOrAtlasName: "prefabbundle");
+                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, THEIR_MOVE_PANEL, assetBundleName: "prefabbundle");
             }
 
             return theirMovePanelPrefab;
@@ -79,7 +79,7 @@ public class MovePanelContainer : MonoBehaviour
             if (resultGamePanelPrefab == null)
             {
                 resultGamePanelPrefab = (GameObject)WordOnAssetLoader.LoadAsset(resultGamePanelPrefab,
-                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, RESULT_GAME_PANEL, artBundleOrAtlasName: "prefabbundle");
+                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, RESULT_GAME_PANEL, assetBundleName: "prefabbundle");
             }
 
             return resultGamePanelPrefab;
@@ -93,7 +93,7 @@ public class MovePanelContainer : MonoBehaviour
             if (completedGamePanelPrefab == null)
             {
                 completedGamePanelPrefab = (GameObject)WordOnAssetLoader.LoadAsset(completedGamePanelPrefab,
-                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, COMPLETED_GAME_PANEL, artBundleOrAtlasName: "prefabbundle");
+                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, COMPLETED_GAME_PANEL, assetBundleName: "prefabbundle");
             }
 
             return completedGamePanelPrefab;
@@ -107,7 +107,7 @@ public class MovePanelContainer : MonoBehaviour
             if (acceptDeclineGamePanelPrefab == null)
             {
                 acceptDeclineGamePanelPrefab = (GameObject)WordOnAssetLoader.LoadAsset(acceptDeclineGamePanelPrefab,
-                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, ACCEPT_DECLINE_GAME_PANEL, artBundleOrAtlasName: "prefabbundle");
+                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, ACCEPT_DECLINE_GAME_PANEL, assetBundleName: "prefabbundle");
             }
 
             return acceptDeclineGamePanelPrefab;
@@ -122,7 +122,7 @@ public class MovePanelContainer : MonoBehaviour
             if (motdPanelPrefab == null)
             {
                 motdPanelPrefab = (GameObject)WordOnAssetLoader.LoadAsset(motdPanelPrefab,
-                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, MOTD_PANEL, artBundleOrAtlasName: "prefabbundle");
+                    PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, MOTD_PANEL, assetBundleName: "prefabbundle");
             }
 
             return motdPanelPrefab;

@@ -597,7 +597,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         switch (CurrentPlayer.GameStatus) {
             case StateMachineManager.GameStates.PlayerTurnState:
                 StateMachineManager.Events eventToPost =
-                    Bot ? StateMachineManager.Events.HitBotTURN : StateMachineManager.Events.HitWaitTURN;
+                    Bot ? StateMachineManager.Events.PassToBot : StateMachineManager.Events.PassToOpponent;
                 stateManager.ApplyTurn(this, eventToPost);
                 break;
             case StateMachineManager.GameStates.WaitForTurnState:
@@ -1468,9 +1468,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         public StateMachineManager.GameStates GameStatus {
             get => _gameStatus;
             set {
-                // A status of NONE is always overwritten. Otherwise the field is assigned only
+                // A status of NotSet is always overwritten. Otherwise the field is assigned only
                 // when the value differs.
-                if (_gameStatus == StateMachineManager.GameStates.NONE || _gameStatus != value) {
+                if (_gameStatus == StateMachineManager.GameStates.NotSet || _gameStatus != value) {
                     _gameStatus = value;
                 }
             }

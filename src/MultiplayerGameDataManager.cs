@@ -5,7 +5,6 @@ using Firebase.Database;
 using StateMachine;
 using StateMachine.GameStates;
 using System.Linq;
-using TextAsset = UnityEngine.TextAsset;
 
 public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegistry, PSJobManager.IManager {
 
@@ -128,7 +127,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		return dependencySet;
 	}
 	
-	public void SimulateMove(MultiPlayerGame.PlayerType type, string wordPlayed, int rowNo, int roundNo)
+	public void SimulateMove(MultiPlayerGame.PlayerType type, string wordPlayed, int rowNo = 0, int roundNo = 0)
 	{
 		if(stateManager != null && stateManager.CurrentlyPlayedGame != null)
 		{
@@ -181,7 +180,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// with cumulative chances: with INSTANT 30 and SHORT 50, a roll up to 30 is INSTANT, 31 to 80
 	/// is SHORT, and anything above is LONG.
 	/// </summary>
-	public MultiPlayerGame.BotGameType GetMpGameBotType(string refId, bool isMotd)
+	public MultiPlayerGame.BotGameType GetMpGameBotType(string refId, bool isMotd = false)
 	{
 		MultiPlayerGame.BotGameType gameType = MultiPlayerGame.BotGameType.BOT_INSTANT;
 		Dictionary<MultiPlayerGame.BotGameType, int> botFreq = new Dictionary<MultiPlayerGame.BotGameType, int>{ 

@@ -25,6 +25,7 @@ public class PSConstants
 		getSingleOnlineStatus,
 		getOnlineStatus,
         nudge,
+        updateSyncId,
 	};
 	
 	public enum NetworkController{
@@ -103,7 +104,18 @@ public class PSConstants
 
     public const string CLIENT_NAME_ANDROID = "Android";
     public const string CLIENT_NAME_IOS = "iOS";
+
+    public enum TrackingClient{
+        ANDROID = CLIENT_ANDROID,
+        IOS = CLIENT_IOS,
+    };
     // Client type end
+
+    //Network actions start
+    public class NetworkAction{
+        public const string MOVE_ACTION_PLAY = "play";
+    };
+    //Network actions end
 
     //processor start
     public const int WIDTH_HIGH_RES = 1080;

@@ -62,7 +62,7 @@ public class PSJobManager : MonoBehaviour
     /// </summary>
     /// <param name="manager">The manager that requires a dependency.</param>
     /// <param name="dependencies">The dependencies that need to be initialized before the given manager.</param>
-    public static void AddDependency(IManager manager, List<IManager> dependencies)
+    public static void AddDependency(IManager manager, params IManager[] dependencies)
     {
         if (unsortedListOfNodes == null)
         {
@@ -70,7 +70,7 @@ public class PSJobManager : MonoBehaviour
         }
         // Dependencies are stored on the manager itself, and Sort reads them back through
         // GetDependency.
-        manager.SetDependency(dependencies);
+        manager.SetDependency(dependencies.ToList());
         // A manager added twice still appears once in the sorted list, because Visit skips items
         // it has already finished.
         unsortedListOfNodes.Add(manager);

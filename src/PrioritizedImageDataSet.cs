@@ -1,8 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PS;
-using PSConstants;
+using static PSConstants;
 
 /// <summary>
 /// Instances register themselves in the static pImageDataSet, so the last one built is the one

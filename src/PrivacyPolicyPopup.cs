@@ -1,7 +1,6 @@
 using UnityEngine;
 using ObsaRioEngine;
 using TMPro;
-using UnityEngine.SocialPlatforms.Impl;
 
 /// <summary>
 /// Consent flow of up to three steps: country choice, age range for the US, then policy acceptance.

@@ -2,8 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
-using PSConstants;
-using PS;
+using static PSConstants;
 
 /// <summary>
 /// Keeps a device cache of profiles keyed by refid, with a per-refid sync timestamp that decides
@@ -103,7 +102,7 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 		return currentPD;
 	}
 
-	public void RegisterComponent(List<string> fileNames, PSGameUtil.LoadContentActionType type, NetworkController controller, ActionController actionController) {
+	public void RegisterComponent(List<string> fileNames, PSGameUtil.LoadContentActionType type, NetworkController controller, ActionController actionController = ActionController.NONE) {
 		PSGameUtil.MapComponentToContent (this, fileNames, type, controller, actionController);
 	}
 

@@ -3,8 +3,7 @@ using UnityEngine;
 using System;
 using System.Linq;
 
-using PSConstants;
-using PS;
+using static PSConstants;
 
 /// <summary>
 /// Fetches server players near the user's average word score and builds the 30-opponent list from

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using ObsaRioEngine;
-using GameEvents = ObsaRioEngine.ObsaRioGameEvents;
 
 public class ScreenManager : PSScreenManager
 {
@@ -68,7 +67,7 @@ public class ScreenManager : PSScreenManager
         if (baseScreen != null)
         {
             // The event is raised only when a screen was actually returned.
-            GameEvents.RaiseOnSuccessfullyScreenChanged(baseScreen);
+            ObsaRioGameEvents.RaiseOnSuccessfullyScreenChanged(baseScreen);
         }
 
         return baseScreen;

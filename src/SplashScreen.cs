@@ -1,11 +1,9 @@
 using System;
 using DG.Tweening;
-using I2.Loc;
 using WELREREN;
 using UnityEngine;
 
 using ObsaRioEngine;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// Exposes the last awakened instance through a static field; the other overrides do nothing.

@@ -6,7 +6,7 @@ using UnityEngine;
 /// A job-manager participant whose sync only finishes when SyncProgress runs, which then sends the
 /// quest setup to the native module.
 /// </summary>
-public class SytezoQuestsManager : PSJobManager.IManager
+public class SytezoQuestsManager : PSJobManager.IManager, PSGameManager.IGameData, PSGameManager.IRegistry
 {
 	private bool isSyncinProgress = false;
 	public static SytezoQuestsManager instance;
@@ -95,6 +95,42 @@ public class SytezoQuestsManager : PSJobManager.IManager
 	public List<PSJobManager.IManager> GetDependency()
 	{
 		return dependencySet;
+	}
+
+	public void RegisterComponent(List<string> fileNames, PSGameUtil.LoadContentActionType type, PSConstants.NetworkController controller, PSConstants.ActionController actionController)
+	{
+		PSGameUtil.MapComponentToContent(this, fileNames, type, controller, actionController);
+	}
+
+	// The manager keeps no state of its own, so there is nothing to save, restore or sync.
+	public JSONObject SaveContent(int index)
+	{
+		return new JSONObject();
+	}
+
+	public void RestoreContent(JSONObject obj, int index)
+	{
+	}
+
+	public void SyncToServer(bool forceSync = false)
+	{
+	}
+
+	public void HandleServerResponse(string data)
+	{
+	}
+
+	public void PreSave()
+	{
+	}
+
+	public void PostLoad()
+	{
+	}
+
+	public JSONObject ResetContent()
+	{
+		return new JSONObject();
 	}
 
 	public void InitializeFlutterQuestCenter()

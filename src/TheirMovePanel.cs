@@ -35,9 +35,9 @@ public class TheirMovePanel : MovePanel
 
     private void CheckAndShowMotdTag()
     {
-            // The tag only shows for CONTINUE games in stored rounds 0..2, which are displayed as
-            // rounds 1 to 3.
-            motdTag.SetActive(_mpGame.GetGameType == MultiPlayerGame.GameType.CONTINUE && _mpGame.RoundNo +1 <= 3);
+            // The tag only shows for match-of-the-day games in stored rounds 0..2, which are
+            // displayed as rounds 1 to 3.
+            motdTag.SetActive(_mpGame.GetGameType == MultiPlayerGame.GameType.MATCH_OF_THE_DAY && _mpGame.RoundNo +1 <= 3);
             
     }
     public void NudgeButtonClicked()
@@ -63,7 +63,7 @@ public class TheirMovePanel : MovePanel
             var nudgeMessage = new System.Text.StringBuilder("%NAME% was recently nudged, please try after some time" );
             nudgeMessage.Replace("%NAME%", Util.GetFirstName(_oppProfileData.Name));
                 GameEvents.RaiseOnInGameNotifTrigger(InGameNotifType.Nudge, nudgeMessage.ToString() , 
-                    profileData:  _oppProfileData);
+                    pd:  _oppProfileData);
         }
     }
 

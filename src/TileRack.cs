@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// Holds the tile slots, whose child order under the parent is their on-screen order. The registry

@@ -1,4 +1,3 @@
-using CCPAv2;
 using Firebase;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using ObsaRioEngine;
-using UnityEngine.SceneManagement;
 
 public class UIController : MonoBehaviour
 {

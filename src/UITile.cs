@@ -123,6 +123,38 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
 
     }
 
+    public void OnDrag(PointerEventData eventData)
+    {
+        // The tile follows the pointer in world space and keeps its own depth.
+        Vector3 curPos = _camera.ScreenToWorldPoint(eventData.position);
+        curPos.z = transform.position.z;
+        transform.position = curPos;
+
+        List<RaycastResult> list = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(eventData, list);
+
+        if (!CheckIfPointerOverTileRackArea(list)) return;
+
+        // A tile that is not on the rack opens one empty slot where the pointer enters it, so
+        // OnEndDrag has a rack slot to drop the tile into.
+        if (!tileRackSlotEnabled && _tileRackSlot == null)
+        {
+            CheckAndEnableRackSlot(list, curPos);
+            tileRackSlotEnabled = true;
+            return;
+        }
+
+        // Over another rack tile, that tile slides into the slot this tile holds and this tile
+        // takes the tile's slot, so the gap follows the pointer along the rack.
+        UITile overlappedTile = GetOverlappedUITile(list);
+        if (_tileRackSlot == null || overlappedTile == null || overlappedTile._tileRackSlot == null || uiTileShifitingInProgress) return;
+
+        draggingTileTargetSlot = overlappedTile._tileRackSlot;
+        ShiftUITile(overlappedTile, _tileRackSlot);
+        draggingTileTargetSlot.ResetTileRackSlot();
+        SetCurrentTileRack(this, draggingTileTargetSlot);
+    }
+
    
 
     /// <summary>

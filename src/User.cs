@@ -1,10 +1,8 @@
-using PS;
 using UnityEngine.Events;
-using PSConstants;
+using static PSConstants;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using System.Text;
-using PushNotificationsCS;
 using Facebook.Unity;
 using Firebase.DynamicLinks;
 

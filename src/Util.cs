@@ -5,8 +5,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Facebook.Unity;
-using FacebookWrappper;
-using Analytics;
+using static FacebookWrappper;
 using System.Text.RegularExpressions;
 using commonInfra.Unity;
 

@@ -240,7 +240,7 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
     {
     }
 
-    public void RegisterComponent(List<string> fileNames, PSGameUtil.LoadContentActionType type, PSConstants.NetworkController controller, PSConstants.ActionController action)
+    public void RegisterComponent(List<string> fileNames, PSGameUtil.LoadContentActionType type, PSConstants.NetworkController controller = PSConstants.NetworkController.NONE, PSConstants.ActionController action = PSConstants.ActionController.NONE)
     {
         PSGameUtil.MapComponentToContent(this, fileNames, type, controller, action);
     }

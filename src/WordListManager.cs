@@ -1,11 +1,9 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using System.Collections.Generic;
 using System;
 using System.Linq;
 
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// Holds the loaded dictionary as lookups by index, by word and by score; every lookup assumes

@@ -3,11 +3,8 @@ namespace StateMachine {
     using Appccelerate.StateMachine.Extensions;
     using Appccelerate.StateMachine.Infrastructure;
     using Appccelerate.StateMachine.Machine;
-    using Appccelerate.StateMachine.Machine.StateHistory;
     using Appccelerate.StateMachine.Machine.States;
-    using Appccelerate.StateMachine.Machine.Transitions;
     using Appccelerate.StateMachine.Persistence;
-    using Appccelerate.StateMachine.Syntax;
     using GameStates;
     using System;
     using System.Collections.Generic;

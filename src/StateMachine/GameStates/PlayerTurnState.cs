@@ -64,9 +64,9 @@ namespace StateMachine.GameStates {
                         this.gameManger.UpdateTurnParameters(score, wordSelected);
                     }
 
-                    // Pays 20 coins when a persistent game's current player has exactly one entry
-                    // in playerMoves.
-                    if (this.game.GetGameType == MultiPlayerGame.GameType.PERSISTENT &&
+                    // Pays 20 coins when a match-of-the-day game's current player has exactly one
+                    // entry in playerMoves.
+                    if (this.game.GetGameType == MultiPlayerGame.GameType.MATCH_OF_THE_DAY &&
                         this.game.CurrentPlayer.playerMoves.Keys.Count == 1) {
                         Economy.instance.AddCoins(20);
                         CoinsCounter.RaiseOnRefreshEconomy();

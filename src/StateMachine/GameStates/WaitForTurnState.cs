@@ -1,6 +1,4 @@
 using UnityEngine;
-using SolteNex.Terra;
-using Talrelix.Phoenix.StateMachine;
 
 namespace StateMachine.GameStates
 {

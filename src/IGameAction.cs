@@ -1,0 +1,6 @@
+/// <summary>
+/// A step of an action sequence; GameAction and its kinds implement it.
+/// </summary>
+public interface IGameAction
+{
+}

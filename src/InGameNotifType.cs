@@ -1,0 +1,8 @@
+public enum InGameNotifType
+{
+    Nudge,
+    Chat,
+    Move,
+    Error,
+    Internet,
+}

@@ -1,0 +1,23 @@
+// Stand-in for the phone's native side (UnityEngine.AndroidJavaClass/AndroidJavaObject). This is a
+// standalone player, so no Java class exists: calls do nothing and return the type's default.
+using System;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) => default(T);
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) => default(T);
+        public T Get<T>(string fieldName) => default(T);
+        public T GetStatic<T>(string fieldName) => default(T);
+        public void Dispose() { }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+}

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using StateMachine;
+using UnityEngine;
+using Xunit;
+
+// Rules the game rests on that run without the scene: row scores, the letter bag, turn passing.
+public class RulesTests
+{
+    static RulesTests()
+    {
+        Player.UseThisThread();
+        LetterBag.tileDrawScriptableObject = (TileDrawScriptableObject)WordOnAssetLoader.LoadAsset(null,
+            PSAssetLoader.AssetTypes.ASSET_TYPE_SCRIPTABLEOBJECT, "TileDrawCombos", WordOnAssetLoader.CONTENT_BUNDLE);
+    }
+
+    static MultiPlayerGame NewGame(string id)
+    {
+        var game = new MultiPlayerGame();
+        game.GameId = id;
+        game.CurrentPlayer = new MultiPlayerGame.PlayerMetaData("p1", "Player", "");
+        game.OpponentPlayer = new MultiPlayerGame.PlayerMetaData("p2", "Opponent", "");
+        game.LBag = new LetterBag(1);
+        return game;
+    }
+
+    [Fact]
+    public void RowScoreAppliesLetterValuesRoundAndMultipliers()
+    {
+        var game = NewGame("g1");
+        game.GridData = new Dictionary<int, List<ScoreMultiplier>>
+        {
+            [0] = new List<ScoreMultiplier> { ScoreMultiplier.DL, ScoreMultiplier.TL, ScoreMultiplier.DW, ScoreMultiplier.None },
+        };
+        // Round 1: C=3 doubled, A=1 tripled, T=1, then the DW doubles the word: (6+3+1)*2.
+        game.CurrentPlayer.LastPlayedSet.PlayerRoundNo = 1;
+        Assert.Equal(20, game.CalculateRowScore("cat", 0, MultiPlayerGame.PlayerType.PLAYER));
+        // The preview scores the round about to be played, where letters are worth twice as much.
+        Assert.Equal(40, game.CalculateRowScore("cat", 0, MultiPlayerGame.PlayerType.PLAYER, true));
+    }
+
+    [Fact]
+    public void LetterBagDrawsTheWholeBagWithAPlayableFirstRack()
+    {
+        var bag = new LetterBag(3);
+        Assert.Equal(33, bag.LetterScoreMap["Q"]);
+        Assert.Equal(3, bag.LetterScoreMap["E"]);
+
+        string queue = bag.MakeLetterQueue();
+        var expected = new LetterBag(1).LetterOccurenceMap;
+        Assert.Equal(expected.Values.Sum(), queue.Length);
+        foreach (var letter in expected.Keys)
+            Assert.Equal(expected[letter], queue.Count(c => c.ToString() == letter));
+        Assert.True(queue.Substring(0, 7).Count(c => "AEIOU".Contains(c)) >= 2);
+    }
+
+    [Fact]
+    public void StateMachinePassesTheTurnToTheBotAndBackThenEndsTheGame()
+    {
+        var host = new GameObject("Managers");
+        // As PSGameManager does on waking, the registry is set up before any manager registers,
+        // and the job manager initializes the game list before any game is played.
+        PSGameUtil.Initialize();
+        host.AddComponent<MultiplayerGameDataManager>().Initialize();
+        var manager = host.AddComponent<StateMachineManager>();
+        var game = NewGame("nogid-test");
+        game.Bot = true;
+
+        // A new game starts with the player's turn; the stored status follows every switch.
+        manager.CurrentlyPlayedGame = game;
+        Assert.Equal(StateMachineManager.GameStates.PlayerTurnState, game.CurrentPlayer.GameStatus);
+
+        manager.ApplyTurn(game, StateMachineManager.Events.PassToBot);
+        Assert.Equal(StateMachineManager.GameStates.BotTurnState, game.CurrentPlayer.GameStatus);
+        // The bot state has no move to the opponent: the event is ignored.
+        manager.ApplyTurn(game, StateMachineManager.Events.PassToOpponent);
+        Assert.Equal(StateMachineManager.GameStates.BotTurnState, game.CurrentPlayer.GameStatus);
+
+        manager.ApplyTurn(game, StateMachineManager.Events.PassToPlayer);
+        Assert.Equal(StateMachineManager.GameStates.PlayerTurnState, game.CurrentPlayer.GameStatus);
+
+        manager.ApplyTurn(game, StateMachineManager.Events.Won);
+        Assert.Equal(StateMachineManager.GameStates.GameWonState, game.CurrentPlayer.GameStatus);
+        manager.ApplyTurn(game, StateMachineManager.Events.Complete);
+        Assert.Equal(StateMachineManager.GameStates.CompletedState, game.CurrentPlayer.GameStatus);
+        Object.DestroyImmediate(host);
+    }
+}
