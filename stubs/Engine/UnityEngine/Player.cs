@@ -91,6 +91,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Wires what a scene's editor would have wired on an object the host builds: unset
+        /// serialized references of the game's components get blank objects, as for assets.
+        /// </summary>
+        public static void FillUnsetReferences(GameObject root)
+        {
+            AssetReader.FillBlanks(root, 0);
+            foreach (var g in root.SelfAndDescendants()) g.inScene = root.inScene;
+        }
+
         /// <summary>Runs frames for the given seconds of game time.</summary>
         public static void Run(float seconds)
         {

@@ -7,8 +7,9 @@
 // For a prefab "$type" is the root component; "$name", "$active", "$components" (more components
 // on the same object) and "$children" (child objects, each in the same format) are optional.
 // A field's value may be {"$asset": "name"} or {"$asset": "bundle/name"} (another asset),
-// {"$path": "Child/Grandchild"} (an object in the same prefab), or for a component or GameObject
-// field an object with "$type" (a child object named after the field, carrying that component).
+// {"$path": "Child/Grandchild"} (an object in the same prefab), an object with "$type" naming a
+// ScriptableObject class (an instance made in place), or for a component or GameObject field an
+// object with "$type" (a child object named after the field, carrying that component).
 // Serialized component and GameObject fields of the game's own classes that the file leaves out
 // are filled, as the editor would have wired them, with a blank child object named after the field
 // carrying the field's component; fields named like a prefab are left as the file gives them.
@@ -65,9 +66,16 @@ namespace UnityEngine
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
-            if (IsPlainSerializable(t) && !t.IsValueType) return Activator.CreateInstance(t, true);
+            if (IsPlainSerializable(t) && !t.IsValueType) return New(t);
             return null;
         }
+
+        // A new instance as Unity's serializer makes one: through the parameterless constructor
+        // when the class has one, else without running a constructor.
+        internal static object New(Type t) =>
+            t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
     }
 
     internal static class Cloner
@@ -158,7 +166,7 @@ namespace UnityEngine
             }
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || !Serialized.IsPlainSerializable(type)) return value;
-            var copy = type.IsValueType ? value : Activator.CreateInstance(type, true);
+            var copy = type.IsValueType ? value : Serialized.New(type);
             CopyFields(value, copy, map);
             return copy;
         }
@@ -289,7 +297,7 @@ namespace UnityEngine
                 return list;
             }
             if (typeof(Object).IsAssignableFrom(t)) return ReadReference(e, t, fieldName, owner, ctx);
-            var obj = t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true);
+            var obj = Serialized.New(t);
             Apply(obj, e, owner, ctx);
             return obj;
         }
@@ -310,6 +318,13 @@ namespace UnityEngine
                 found = p == "" ? ctx.Root.transform : ctx.Root.transform.Find(p)
                     ?? throw new ArgumentException("No object at path " + p + " in prefab " + ctx.Root.name);
             }
+            else if (e.TryGetProperty("$type", out var inline) && typeof(ScriptableObject).IsAssignableFrom(ResolveType(inline.GetString())))
+            {
+                var so = ScriptableObject.CreateInstance(ResolveType(inline.GetString()));
+                so.name = fieldName;
+                Apply(so, e, owner, ctx);
+                found = so;
+            }
             else if (owner != null)
             {
                 found = BuildObject(e, fieldName, owner.transform, ctx);
@@ -327,7 +342,7 @@ namespace UnityEngine
         // Fills what the asset file leaves unset, as Unity's editor and serializer would: strings and
         // collections empty, serializable classes new, references of the game's own components wired
         // to blank child objects, art to blank placeholders.
-        static void FillBlanks(GameObject go, int depth)
+        internal static void FillBlanks(GameObject go, int depth)
         {
             foreach (var c in go.components.ToArray())
             {
