@@ -31,7 +31,7 @@ public class CreateBotGameAction : GameAction
 						ProfileData botProfile = ProfileManager.profileManager.GetProfile(botId);
 						if (botProfile != null)
 						{
-								MultiPlayerGame.CreateNewGame(botProfile, MultiPlayerGame.GameType.BOT);
+								MultiPlayerGame.CreateNewGame(botProfile, MultiPlayerGame.GameType.BOT, false);
 						}
 				}
 		 }

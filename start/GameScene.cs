@@ -29,6 +29,7 @@ public static class GameScene
         var popups = Child(ui, "PopupCanvas");
         var unstretchedPopups = Child(ui, "UnstretchedPopupCanvas");
         var header = Child(ui, "TopProfileHeaderParent");
+        header.AddComponent<Image>();
         var navBar = Child(ui, "BottomNavBarParent");
         var toasts = Child(ui, "ToasterCanvas");
         var events = Child(ui, "EventSystem").AddComponent<EventSystem>();
@@ -47,9 +48,14 @@ public static class GameScene
         Set(controller, typeof(UIController), "toasterCanvas", toasts.transform);
         Set(controller, typeof(UIController), "eventSystem", events);
 
+        // The banners wait hidden until a notification shows one.
         var notifs = Child(ui, "InGameNotifs").AddComponent<InGameNotifController>();
-        Set(notifs, typeof(InGameNotifController), "commonNotifPanel", Child(notifs.gameObject, "CommonNotifPanel").AddComponent<CommonInGameNotif>());
-        Set(notifs, typeof(InGameNotifController), "errorAndInternetNotifPanel", Child(notifs.gameObject, "ErrorNotifPanel").AddComponent<ErrorInGameNotif>());
+        var common = Child(notifs.gameObject, "CommonNotifPanel");
+        var error = Child(notifs.gameObject, "ErrorNotifPanel");
+        common.SetActive(false);
+        error.SetActive(false);
+        Set(notifs, typeof(InGameNotifController), "commonNotifPanel", common.AddComponent<CommonInGameNotif>());
+        Set(notifs, typeof(InGameNotifController), "errorAndInternetNotifPanel", error.AddComponent<ErrorInGameNotif>());
         Child(notifs.gameObject, "InGameNotifSlider").AddComponent<Button>();
         Set(notifs, typeof(InGameNotifController), "inGameNotifSliderController", notifs.transform.Find("InGameNotifSlider").gameObject.AddComponent<InGameNotifSliderController>());
 
