@@ -19,7 +19,6 @@ namespace UnityEngine
         static string streamingDir;
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
         public static bool isPlaying => true;
         public static string version => "1.0.0";
         public static string identifier => "com.example.wordgame";
@@ -91,14 +90,10 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
 
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out var i) ? i : defaultValue;
-
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
 
         public static string GetString(string key, string defaultValue = "") =>
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
@@ -108,12 +103,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             if (Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
@@ -126,15 +115,12 @@ namespace UnityEngine
         public static string deviceModel => "Standalone";
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static DeviceType deviceType => DeviceType.Desktop;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
     }
 
     public static class Screen
     {
         public static int width => 1080;
         public static int height => 1920;
-        public static float dpi => 420f;
-        public static Rect safeArea => new Rect(0, 0, width, height);
     }
 
     public static class Debug
@@ -143,8 +129,6 @@ namespace UnityEngine
 
         /// <summary>Where log lines go; the host may point it elsewhere.</summary>
         public static TextWriter Output = Console.Error;
-
-        public static bool isDebugBuild => false;
 
         static void Write(string level, object message)
         {
@@ -159,7 +143,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Write("[warning] ", message);
         public static void LogError(object message) => Write("[error] ", message);
         public static void LogError(object message, Object context) => Write("[error] ", message);
-        public static void LogErrorFormat(string format, params object[] args) => Write("[error] ", string.Format(format, args));
         public static void LogAssertion(object message) => Write("[assert] ", message);
         public static void LogException(Exception exception) => Write("[exception] ", exception);
         public static void Assert(bool condition, object message = null) { if (!condition) Write("[assert] ", message ?? "Assertion failed"); }

@@ -48,7 +48,6 @@ namespace UnityEngine
         }
 
         public static byte[] EncodeToJPG(this Texture2D tex) => tex.data;
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.data;
     }
 
     public class Sprite : Object
@@ -71,15 +70,12 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool playOnAwake { get; set; }
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
         public void PlayOneShot(AudioClip oneShot) { }
         public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
     }
@@ -140,7 +136,6 @@ namespace UnityEngine
             return type.IsInstanceOfType(asset) ? asset : null;
         }
 
-        public string[] GetAllAssetNames() => Directory.GetFiles(folder, "*.json").Select(Path.GetFileNameWithoutExtension).ToArray();
 
         public void Unload(bool unloadAllLoadedObjects)
         {

@@ -93,7 +93,6 @@ namespace UnityEngine
         internal bool started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
 
         // The most derived method of that name wins; one taking no argument is preferred unless an
         // argument is sent.

@@ -11,7 +11,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -32,8 +31,6 @@ namespace UnityEngine
         public static int touchCount => current.Touches.Count;
         public static Touch GetTouch(int index) => current.Touches[index];
         public static bool GetKeyDown(KeyCode key) => current.Keys.Contains(key);
-        public static bool GetKey(KeyCode key) => current.Keys.Contains(key);
-        public static bool GetMouseButtonDown(int button) => button == 0 && current.Touches.Exists(t => t.phase == TouchPhase.Began);
         public static Vector3 mousePosition => current.Touches.Count > 0 ? (Vector3)current.Touches[0].position : Vector3.zero;
 
         /// <summary>Queues a key press for the next frame that has no input yet.</summary>

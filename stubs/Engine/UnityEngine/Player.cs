@@ -246,9 +246,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
 
         internal static void Advance(float step)
         {

@@ -2,24 +2,20 @@
 // the same plane here), Canvas, CanvasGroup, RectTransformUtility.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
     public class Camera : Behaviour
     {
         public static Camera main => FindObjectOfType<Camera>();
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
-        public Vector3 WorldToScreenPoint(Vector3 position) => position;
     }
 
     public sealed class Canvas : Behaviour
     {
         [SerializeField] int m_SortingOrder;
         [SerializeField] bool m_OverrideSorting;
-        [SerializeField] RenderMode m_RenderMode;
 
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public Canvas rootCanvas
         {
