@@ -110,7 +110,6 @@ public class PSGameUtil
     /// </summary>
     public static void LoggerUtil(string LogType, string LogMessage)
     {
-        Debug.Log("DBG " + LogType + ":" + LogMessage);
     }
     
     public static void LoggerError(string LogType, string LogMessage)

@@ -208,6 +208,7 @@ namespace UnityEngine
         {
             public AssetBundle Bundle;
             public GameObject Root;
+            public bool Late;
             public readonly List<Action> Deferred = new List<Action>();
         }
 
@@ -221,7 +222,7 @@ namespace UnityEngine
                 if (typeof(Component).IsAssignableFrom(type))
                 {
                     var root = BuildObject(e, assetName, null, ctx);
-                    for (int i = 0; i < ctx.Deferred.Count; i++) ctx.Deferred[i]();
+                    ResolveDeferred(ctx);
                     FillBlanks(root, 0);
                     return root;
                 }
@@ -229,9 +230,17 @@ namespace UnityEngine
                 var so = ScriptableObject.CreateInstance(type);
                 so.name = assetName;
                 Apply(so, e, null, ctx);
-                for (int i = 0; i < ctx.Deferred.Count; i++) ctx.Deferred[i]();
+                ResolveDeferred(ctx);
                 return so;
             }
+        }
+
+        // Values that name objects by path are read once the whole prefab stands; read then, they
+        // are assigned at once, so a struct holding one is assigned whole.
+        static void ResolveDeferred(Context ctx)
+        {
+            ctx.Late = true;
+            for (int i = 0; i < ctx.Deferred.Count; i++) ctx.Deferred[i]();
         }
 
         static GameObject BuildObject(JsonElement e, string defaultName, Transform parent, Context ctx)
@@ -264,7 +273,7 @@ namespace UnityEngine
                 var f = fields.FirstOrDefault(x => x.Name == p.Name) ?? throw new ArgumentException(target.GetType().Name + " has no serialized field " + p.Name);
                 var value = p.Value.Clone();
                 var field = f;
-                if (NeedsDeferral(value)) ctx.Deferred.Add(() => field.SetValue(target, ReadValue(value, field.FieldType, field.Name, owner, ctx)));
+                if (!ctx.Late && NeedsDeferral(value)) ctx.Deferred.Add(() => field.SetValue(target, ReadValue(value, field.FieldType, field.Name, owner, ctx)));
                 else field.SetValue(target, ReadValue(value, f.FieldType, f.Name, owner, ctx));
             }
         }
