@@ -35,7 +35,9 @@ public static class Program
         float waitUntil = 0f;
         while (!Player.QuitRequested)
         {
-            if (Time.time >= waitUntil && lines.TryTake(out var line))
+            // Without the clock, time moves only while the game runs a command or a wait.
+            string line = null;
+            if (Time.time >= waitUntil && (Player.PaceToRealTime ? lines.TryTake(out line) : lines.TryTake(out line, -1)))
             {
                 line = line.Trim();
                 if (line.Length > 0 && !line.StartsWith("#"))

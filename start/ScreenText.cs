@@ -22,6 +22,7 @@ public static class ScreenText
         if (canvas != null)
             foreach (Transform child in canvas.transform) Write(child.gameObject, 0, sb);
         foreach (var line in GUILayout.Lines) sb.Append("gui: ").AppendLine(line);
+        sb.AppendLine("== end");
         return sb.ToString();
     }
 
