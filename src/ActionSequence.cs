@@ -100,13 +100,11 @@ public class ActionSequenceManager : MonoBehaviour
         }
     }
 
+    // The executor is made as the manager wakes: a returning player's first screen can start a
+    // sequence before this manager's Start would run.
     private void Awake()
     {
         instance = this;
-    }
-
-    void Start()
-    {
         if (gameActionsExecutor == null)
         {
             gameActionsExecutor =

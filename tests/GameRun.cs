@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 // Runs the game as its start command does: the server stand-in, then the start program fed a
@@ -51,6 +53,75 @@ public sealed class GameServer : IDisposable
     {
         if (!process.HasExited) process.Kill(true);
         process.Dispose();
+        try
+        {
+            Directory.Delete(Folder, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}
+
+// One running game, fed typed commands one at a time, as a player at the phone.
+public sealed class GameSession : IDisposable
+{
+    readonly Process process;
+    readonly BlockingCollection<string> output = new BlockingCollection<string>();
+    public readonly StringBuilder Log = new StringBuilder();
+
+    public GameSession(GameServer server, string saveFolder)
+    {
+        var info = new ProcessStartInfo("dotnet", GameRun.Built("start", "Start.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+        info.Environment["GAME_FAST"] = "1";
+        info.Environment["GAME_SAVE_DIR"] = saveFolder;
+        info.Environment["GAME_SERVER"] = server.Address;
+        process = Process.Start(info);
+        process.OutputDataReceived += (s, e) => { if (e.Data != null) output.Add(e.Data); };
+        process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Log) Log.AppendLine(e.Data); };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+    }
+
+    public void Send(string command)
+    {
+        process.StandardInput.WriteLine(command);
+        process.StandardInput.Flush();
+    }
+
+    /// <summary>Runs the commands, then answers the screen as the player sees it.</summary>
+    public string Show(params string[] commands)
+    {
+        foreach (var c in commands) Send(c);
+        Send("show");
+        var screen = new StringBuilder();
+        bool inDump = false;
+        while (output.TryTake(out var line, 120000))
+        {
+            if (line.StartsWith("== screen")) inDump = true;
+            if (!inDump) continue;
+            if (line == "== end") return screen.ToString();
+            screen.AppendLine(line);
+        }
+        throw new TimeoutException("the game printed no screen");
+    }
+
+    public void Dispose()
+    {
+        try
+        {
+            process.StandardInput.Close();
+            if (!process.WaitForExit(60000)) process.Kill(true);
+        }
+        finally
+        {
+            process.Dispose();
+        }
     }
 }
 
@@ -75,27 +146,12 @@ public static class GameRun
     internal static string Built(string project, string dll) =>
         Path.Combine(Root, project, "bin", "Debug", "net10.0", dll);
 
-    /// <summary>Plays a script of typed commands with the given save folder; answers the screens printed.</summary>
-    public static string Play(GameServer server, string saveFolder, params string[] commands)
+    /// <summary>A new save folder; a flag the game would toss a coin for can be set beforehand.</summary>
+    public static string NewSave(GameServer server, string playerPrefsJson = null)
     {
-        var info = new ProcessStartInfo("dotnet", Built("start", "Start.dll"))
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        };
-        info.Environment["GAME_FAST"] = "1";
-        info.Environment["GAME_SAVE_DIR"] = saveFolder;
-        info.Environment["GAME_SERVER"] = server.Address;
-        using (var process = Process.Start(info))
-        {
-            process.ErrorDataReceived += (s, e) => { };
-            process.BeginErrorReadLine();
-            process.StandardInput.Write(string.Join("\n", commands) + "\n");
-            process.StandardInput.Close();
-            var output = process.StandardOutput.ReadToEndAsync();
-            if (!process.WaitForExit(180000)) process.Kill(true);
-            return output.Result;
-        }
+        var folder = Path.Combine(server.Folder, "save-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        if (playerPrefsJson != null) File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), playerPrefsJson);
+        return folder;
     }
 }
