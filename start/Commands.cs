@@ -14,7 +14,10 @@ public static class Commands
 {
     public static void Click(string name)
     {
-        var go = Find(name, g => g.GetComponent<IPointerClickHandler>() != null);
+        // A quoted name taps what shows that text.
+        var go = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"")
+            ? FindText(name.Substring(1, name.Length - 2))
+            : Find(name, g => g.GetComponent<IPointerClickHandler>() != null);
         if (go == null && GUILayout.Lines.Any(l => l.Contains("[" + name + "]")))
         {
             GUILayout.Click(name);
@@ -78,12 +81,23 @@ public static class Commands
     // (popups over screens, later siblings over earlier ones).
     static GameObject Find(string name, Func<GameObject, bool> preferred)
     {
+        var matches = Visible().Where(g => g.name == name || Path(g).EndsWith("/" + name)).ToList();
+        return matches.FirstOrDefault(g => preferred == null || preferred(g)) ?? matches.FirstOrDefault();
+    }
+
+    static GameObject FindText(string text)
+    {
+        var shown = Visible().Where(g => g.GetComponent<TMPro.TMP_Text>() is TMPro.TMP_Text t && t.enabled && t.text == text).ToList();
+        return shown.FirstOrDefault(g => g.GetComponentInParent<IPointerClickHandler>() != null) ?? shown.FirstOrDefault();
+    }
+
+    static List<GameObject> Visible()
+    {
         var all = new List<GameObject>();
         foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
             Collect(root.gameObject, all);
         all.Reverse();
-        var matches = all.Where(g => g.name == name || Path(g).EndsWith("/" + name)).ToList();
-        return matches.FirstOrDefault(g => preferred == null || preferred(g)) ?? matches.FirstOrDefault();
+        return all;
     }
 
     static void Collect(GameObject go, List<GameObject> all)
