@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// A game against a bot through the start's scene, played as a player reads the board: the rack's
+// letters, the free rows, a dictionary word tapped tile by tile.
+public class BotGameTests
+{
+    static HashSet<string> words;
+
+    static HashSet<string> Words
+    {
+        get
+        {
+            if (words == null)
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "Game.slnx"))) dir = dir.Parent;
+                using (var doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir.FullName, "StreamingAssets", "content", "Dictionary.json"))))
+                    words = new HashSet<string>(doc.RootElement.GetProperty("words").EnumerateArray().Select(w => w.GetString().ToUpperInvariant()));
+            }
+            return words;
+        }
+    }
+
+    // A signed-in player at home with the tutorial's games, the one against Emma an instant bot.
+    internal static GameSession SignedIn(GameServer server)
+    {
+        var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
+        FirstRunTests.SignInAsGuest(game, "Alex Player");
+        game.Show(FirstRunTests.Tutorial);
+        game.Show("click ContinueButton", "wait 2");
+        return game;
+    }
+
+    // The rack's tiles by name, each with its letter.
+    internal static Dictionary<string, char> Rack(string screen)
+    {
+        var rack = new Dictionary<string, char>();
+        string tile = null;
+        foreach (var line in Lines(screen))
+        {
+            var t = line.Trim();
+            if (Regex.IsMatch(t, @"^Tile\d$")) tile = t;
+            var letter = Regex.Match(t, "^Letter \"(.)\"$");
+            if (letter.Success && tile != null) rack[tile] = letter.Groups[1].Value[0];
+        }
+        return rack;
+    }
+
+    // The text of each of a side's rows (UserRow or OppRow), by row number.
+    internal static Dictionary<int, string> Blocks(string screen, string side)
+    {
+        var rows = new Dictionary<int, string>();
+        int row = -1;
+        foreach (var line in Lines(screen))
+        {
+            var t = line.Trim();
+            var m = Regex.Match(t, @"^(UserRow|OppRow)(\d)$");
+            if (m.Success)
+            {
+                row = m.Groups[1].Value == side ? int.Parse(m.Groups[2].Value) : -1;
+                if (row >= 0) rows[row] = "";
+                continue;
+            }
+            if (t == "TileDragArea" || t.StartsWith("GameOverScreen")) row = -1;
+            if (row >= 0) rows[row] += t + "\n";
+        }
+        return rows;
+    }
+
+    // Each of a side's rows with whether it holds a played word and whether it offers to play.
+    internal static Dictionary<int, (bool played, bool playable)> Rows(string screen, string side = "UserRow") =>
+        Blocks(screen, side).ToDictionary(r => r.Key, r => (r.Value.Contains("PlayedScore"), r.Value.Contains("ScoreButton [button]\n")));
+
+    // A side's total: its rows' scores, and the bingo bonus when every row holds a word as long as
+    // the row (rows hold 3 to 7 letters).
+    static int Total(string screen, string side)
+    {
+        var blocks = Blocks(screen, side);
+        int sum = blocks.Values.Sum(b => Regex.Matches(b, "PlayedScore \"(\\d+)\"").Sum(m => int.Parse(m.Groups[1].Value)));
+        bool bingo = blocks.All(b => Regex.Matches(b.Value, "BoardTile\\(Clone\\)").Count == b.Key + 3);
+        return sum + (bingo ? 100 : 0);
+    }
+
+    static int Score(string screen, string name) => int.Parse(Regex.Matches(screen, name + " \"(\\d+)\"").Last().Groups[1].Value);
+
+    static IEnumerable<string> Lines(string screen) => screen.Replace("\r", "").Split('\n');
+
+    // The longest dictionary word the tiles make, as the tiles to tap, no longer than max.
+    internal static List<string> Word(Dictionary<string, char> rack, int max)
+    {
+        var tiles = rack.Keys.ToList();
+        for (int length = Math.Min(max, tiles.Count); length >= 3; length--)
+        {
+            var found = Find(tiles, rack, length, new List<string>());
+            if (found != null) return found;
+        }
+        return null;
+    }
+
+    static List<string> Find(List<string> tiles, Dictionary<string, char> rack, int length, List<string> chosen)
+    {
+        if (chosen.Count == length)
+            return Words.Contains(new string(chosen.Select(t => rack[t]).ToArray())) ? new List<string>(chosen) : null;
+        foreach (var t in tiles.Where(t => !chosen.Contains(t)))
+        {
+            chosen.Add(t);
+            var found = Find(tiles, rack, length, chosen);
+            chosen.RemoveAt(chosen.Count - 1);
+            if (found != null) return found;
+        }
+        return null;
+    }
+
+    // Plays one round: the longest word that fits a free row, on the shortest row it fits.
+    internal static string PlayRound(GameSession game, string board)
+    {
+        var free = Rows(board).Where(r => !r.Value.played).Select(r => r.Key).ToList();
+        var tiles = Word(Rack(board), free.Max() + 3);
+        Assert.NotNull(tiles);
+        var taps = tiles.SelectMany(t => new[] { "click " + t, "wait 0.3" }).ToArray();
+        var formed = game.Show(taps);
+        int row = Rows(formed).Where(r => r.Value.playable && !r.Value.played && r.Key + 3 >= tiles.Count).Min(r => r.Key);
+        return game.Show("click UserRow" + row + "/ScoreSlot/ScoreButton", "wait 13");
+    }
+
+    [Fact]
+    public void PlayerPlaysFiveWordsAgainstTheBotToTheGameOverAndHomeShowsTheResult()
+    {
+        using (var server = new GameServer())
+        using (var game = SignedIn(server))
+        {
+            var board = game.Show("click \"Emma\"", "wait 8");
+            Assert.Contains("== screen: GameboardScreen", board);
+            Assert.Contains("RoundText \"ROUND 1 OF 5\"", board);
+
+            for (int round = 1; round <= 5; round++)
+            {
+                board = PlayRound(game, board);
+                Assert.Equal(round, Rows(board).Count(r => r.Value.played));
+                // The bot answers each word with one of its own on its side of the board.
+                Assert.Equal(round, Rows(board, "OppRow").Count(r => r.Value.played));
+            }
+
+            // The totals are the rows' scores, and the head-to-head count goes to the winner.
+            Assert.Contains("popups: GameOverScreen", board);
+            int player = Score(board, "PlayerScore"), bot = Score(board, "OpponentScore");
+            Assert.Equal(Total(board, "UserRow"), player);
+            Assert.Equal(Total(board, "OppRow"), bot);
+            Assert.Contains(player > bot ? "PlayerWins \"1\"" : "OpponentWins \"1\"", board);
+            var home = game.Show("click ContinueButton", "wait 3");
+            Assert.Contains("== screen: HomeScreen", home);
+            Assert.Contains("ResultGamePanel(Clone)", home);
+        }
+    }
+}
