@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using StateMachine;
 using UnityEngine;
 using Xunit;
 
-// Rules the game rests on that run without the scene: row scores, the letter bag, turn passing.
+// Rules the game rests on that run without the scene: row scores and the bingo bonus, the letter
+// bag, the dictionary and the bot's move, turn passing.
 public class RulesTests
 {
     static RulesTests()
@@ -12,7 +14,13 @@ public class RulesTests
         Player.UseThisThread();
         LetterBag.tileDrawScriptableObject = (TileDrawScriptableObject)WordOnAssetLoader.LoadAsset(null,
             PSAssetLoader.AssetTypes.ASSET_TYPE_SCRIPTABLEOBJECT, "TileDrawCombos", WordOnAssetLoader.CONTENT_BUNDLE);
+        WordListManager.LoadWordDictionaryNew((DictionaryScriptableObject)WordOnAssetLoader.LoadAsset(null,
+            PSAssetLoader.AssetTypes.ASSET_TYPE_SCRIPTABLEOBJECT, "Dictionary", WordOnAssetLoader.CONTENT_BUNDLE));
     }
+
+    // Five rows of 3 to 7 slots, as the board has them.
+    static Dictionary<int, List<ScoreMultiplier>> Grid() =>
+        Enumerable.Range(0, 5).ToDictionary(r => r, r => Enumerable.Repeat(ScoreMultiplier.None, r + 3).ToList());
 
     static MultiPlayerGame NewGame(string id)
     {
@@ -37,6 +45,48 @@ public class RulesTests
         Assert.Equal(20, game.CalculateRowScore("cat", 0, MultiPlayerGame.PlayerType.PLAYER));
         // The preview scores the round about to be played, where letters are worth twice as much.
         Assert.Equal(40, game.CalculateRowScore("cat", 0, MultiPlayerGame.PlayerType.PLAYER, true));
+    }
+
+    [Fact]
+    public void BingoBonusNeedsEveryRowFilledByAWordAsLongAsTheRow()
+    {
+        var game = NewGame("g2");
+        game.GridData = Grid();
+        string[] words = { "cat", "cats", "carts", "carpet", "carpets" };
+        for (int row = 0; row < 5; row++)
+            game.CurrentPlayer.UpdatePlayerMovesScores(row, words[row], 10, row + 1);
+        Assert.Equal(150, game.CalculateOverallScore(game.CurrentPlayer));
+
+        var shortRow = NewGame("g3");
+        shortRow.GridData = Grid();
+        for (int row = 0; row < 5; row++)
+            shortRow.CurrentPlayer.UpdatePlayerMovesScores(row, row == 4 ? "carpet" : words[row], 10, row + 1);
+        Assert.Equal(50, shortRow.CalculateOverallScore(shortRow.CurrentPlayer));
+    }
+
+    [Fact]
+    public void OnlyDictionaryWordsPlayAndTheBotPlaysOneItsLettersMake()
+    {
+        Assert.True(WordListManager.CheckIfWordPlayable("Cart"));
+        Assert.False(WordListManager.CheckIfWordPlayable("tarc"));
+
+        new Game();
+        Game.GameInstance.PlayerLevel = 1;
+        var game = NewGame("bot-move");
+        game.Bot = true;
+        game.GridData = Grid();
+        game.CurrentPlayer.LastPlayedSet.PlayerRoundNo = 1;
+        game.OpponentPlayer.LetterBag = "RTEAOSLNDIUCMPXZQJKVWBGHY";
+        game.GenerateBotMoves(null, new DoWorkEventArgs(null));
+        game.CalculateMoveToPlay();
+
+        var move = game.SelectedMove;
+        Assert.True(WordListManager.CheckIfWordPlayable(move.WordSelected));
+        Assert.True(move.WordSelected.Length <= move.RowSelected + 3);
+        // The bot draws on the first 21 letters of its bag, each letter once.
+        var letters = game.OpponentPlayer.LetterBag.Substring(0, 21).ToList();
+        foreach (var c in move.WordSelected.ToUpperInvariant())
+            Assert.True(letters.Remove(c), move.WordSelected + " needs a letter the bot has not got");
     }
 
     [Fact]
