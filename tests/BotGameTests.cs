@@ -158,4 +158,22 @@ public class BotGameTests
             Assert.Contains("ResultGamePanel(Clone)", home);
         }
     }
+
+    [Fact]
+    public void ResigningEndsTheGameAsALoss()
+    {
+        using (var server = new GameServer())
+        using (var game = SignedIn(server))
+        {
+            game.Show("click \"Emma\"", "wait 8");
+            var over = game.Show("click OptionsButton", "wait 1", "click ResignButton", "wait 8");
+            Assert.Contains("popups: GameOverScreen", over);
+            Assert.Contains("You Resigned", over);
+            var home = game.Show("click ContinueButton", "wait 3");
+            // The game is over for good: it leaves the games waiting for a move for the results.
+            Assert.Contains("Header \"Results (1):\"", home);
+            Assert.Contains("resultRoundText \"You resigned\"", home);
+            Assert.Contains("Header \"Your moves (3):\"", home);
+        }
+    }
 }
