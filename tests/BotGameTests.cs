@@ -28,13 +28,20 @@ public class BotGameTests
     }
 
     // A signed-in player at home with the tutorial's games, the one against Emma an instant bot.
+    // The match of the day is a bot drawn at random; a player whose draw is Emma too, so that two
+    // panels name her, is passed over.
     internal static GameSession SignedIn(GameServer server)
     {
-        var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
-        FirstRunTests.SignInAsGuest(game, "Alex Player");
-        game.Show(FirstRunTests.Tutorial);
-        game.Show("click ContinueButton", "wait 2");
-        return game;
+        while (true)
+        {
+            var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
+            FirstRunTests.SignInAsGuest(game, "Alex Player");
+            game.Show(FirstRunTests.Tutorial);
+            var home = game.Show("click ContinueButton", "wait 2");
+            var panels = home.Substring(0, Math.Max(0, home.IndexOf("BestMatchContainer")));
+            if (Regex.Matches(panels, "nameText \"Emma\"").Count == 1) return game;
+            game.Dispose();
+        }
     }
 
     // The rack's tiles by name, each with its letter.
