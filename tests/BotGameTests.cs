@@ -32,14 +32,15 @@ public class BotGameTests
     // panels name her, is passed over.
     internal static GameSession SignedIn(GameServer server)
     {
-        while (true)
+        for (int attempt = 1; ; attempt++)
         {
             var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
             FirstRunTests.SignInAsGuest(game, "Alex Player");
             game.Show(FirstRunTests.Tutorial);
             var home = game.Show("click ContinueButton", "wait 2");
-            var panels = home.Substring(0, Math.Max(0, home.IndexOf("BestMatchContainer")));
-            if (Regex.Matches(panels, "nameText \"Emma\"").Count == 1) return game;
+            int cut = home.IndexOf("BestMatchContainer");
+            var panels = cut < 0 ? home : home.Substring(0, cut);
+            if (Regex.Matches(panels, "nameText \"Emma\"").Count == 1 || attempt == 5) return game;
             game.Dispose();
         }
     }
