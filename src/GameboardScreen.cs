@@ -1231,9 +1231,11 @@ public class GameboardScreen : TweenedScreen {
         string newLetters = oldLetterBag.Substring(0, listCount);
         oldLetterBag += charString;
 
+        // The swapped-in tiles show their letter values for this round, as InitUITiles does.
+        associatedGame.LBag.MakeLetterScoreMap(associatedGame.RoundNo < 5 ? associatedGame.RoundNo + 1 : associatedGame.RoundNo);
         for (int i = 0; i < listCount; i++)
         {
-            uiTilesWithAChar[i].ReInitTileChar(newLetters[i].ToString());
+            uiTilesWithAChar[i].ReInitTileChar(newLetters[i].ToString(), associatedGame.LBag.LetterScoreMap[newLetters[i].ToString()]);
         }
         #endregion
         #region Save Tile Rack /New Letterbox Combination

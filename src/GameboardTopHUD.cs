@@ -110,15 +110,12 @@ public class GameboardTopHUD : MonoBehaviour
         }
     }
     /// <summary>
-    /// Only the side that played last gets its score refreshed. The other score is assumed
-    /// unchanged since the last update.
+    /// Both scores are refreshed, since an instant bot answers within the same played turn.
     /// </summary>
     private void UpdateScore(params object[] args)
     {
-        if (mpGame.LastPlayedBy == User.UserInstance.SyncId)
-            userHeader.scoreText.text = mpGame.GetUserScore().ToString();
-        else
-            opponentHeader.scoreText.text = mpGame.GetOpponentScore().ToString();
+        userHeader.scoreText.text = mpGame.GetUserScore().ToString();
+        opponentHeader.scoreText.text = mpGame.GetOpponentScore().ToString();
     }
 
     public void BackButtonClicked()

@@ -98,10 +98,11 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
 	    if (_camera == null) _camera = Camera.main;
     }
 
-    public void ReInitTileChar(string character)
+    public void ReInitTileChar(string character, int letterScore = -1)
     { 
         _ch = character;
         letter.text = _ch;
+        if (letterScore >= 0) score.text = letterScore.ToString();
     }
 
     private TileRackSlot closestTileRackSlot;

@@ -50,8 +50,10 @@ namespace StateMachine.GameStates {
             try {
                 base.OnExit();
                 // Plays out and scores the player's last word as the turn is left. The score and
-                // word are then passed to the game manager.
-                if (this.mainGameBoard != null && this.game != null && this.game.mpGameDataManager != null) {
+                // word are then passed to the game manager. A turn left for the result after both
+                // players finished the last round played no word, so nothing is played out again.
+                if (this.mainGameBoard != null && this.game != null && this.game.mpGameDataManager != null
+                    && !MultiPlayerGame.IsGameCompleted(this.game.CurrentPlayer, this.game.OpponentPlayer)) {
                     int score = this.mainGameBoard.PlayOutLastWord(this.game.GetLastPlayedSet(MultiPlayerGame.PlayerType.PLAYER), MultiPlayerGame.PlayerType.PLAYER);
                     string wordSelected = this.game.GetLastPlayedSet(MultiPlayerGame.PlayerType.PLAYER).LastWordPlayed;
 
