@@ -184,4 +184,27 @@ public class BotGameTests
             Assert.Contains("Header \"Your moves (3):\"", home);
         }
     }
+
+    [Fact]
+    public void SwapsAreFreeTwiceThenCostCoinsAndTheStoreOpensWhenCoinsAreShort()
+    {
+        using (var server = new GameServer())
+        using (var game = SignedIn(server))
+        {
+            game.Show("click \"Emma\"", "wait 8");
+            var free = game.Show("click SwapButton", "wait 1", "click SwapButton", "wait 1");
+            Assert.Contains("Coins \"100\"", free);
+            Assert.Contains("Value \"35\"", free);
+
+            var paid = game.Show("click SwapButton", "wait 1", "click SwapButton", "wait 1");
+            Assert.Contains("Coins \"30\"", paid);
+
+            var store = game.Show("click SwapButton", "wait 2");
+            Assert.Contains("== screen: StoreScreen", store);
+            Assert.Contains("coinsCounterText \"30\"", store);
+            // The store's billing answers unpaid: nothing is granted.
+            var unpaid = game.Show("click CoinPack0/BuyButton", "wait 2");
+            Assert.Contains("coinsCounterText \"30\"", unpaid);
+        }
+    }
 }
