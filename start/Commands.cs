@@ -64,6 +64,26 @@ public static class Commands
         throw new ArgumentException(words[0] + " has no public method " + words[1] + " taking " + args.Length + " arguments");
     }
 
+    // A finger dragged over an object: its drag handlers get the drag's start, steps and end.
+    public static void Drag(string text)
+    {
+        var words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var go = Find(words[0], g => g.GetComponent<IBeginDragHandler>() != null || g.GetComponent<IEndDragHandler>() != null)
+            ?? throw new ArgumentException("nothing named " + words[0] + " on screen");
+        if (EventSystem.current == null)
+        {
+            Console.WriteLine("! input is blocked");
+            return;
+        }
+        var from = (Vector2)go.transform.position;
+        var by = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+        var data = new PointerEventData(EventSystem.current) { position = from, dragging = true };
+        foreach (var h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
+        data.position = from + by;
+        foreach (var h in go.GetComponents<IDragHandler>()) h.OnDrag(data);
+        foreach (var h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
+    }
+
     public static void Type(string text)
     {
         var words = text.Split(' ', 2);

@@ -16,6 +16,7 @@ public static class Program
   type <object> <text>      type text into an input field
   key <back|escape|space>   press a key (back is the phone's back button)
   tap <x> <y> | swipe <x1> <y1> <x2> <y2> [frames]   touch the screen
+  swipe <object> <dx> <dy>  drag an object (the board, a tile) by so far
   gui <label>               press a debug-menu button
   wait <seconds>            let the game run
   quit";
@@ -91,6 +92,11 @@ public static class Program
                 Input.Tap(new Vector2(t[0], t[1]));
                 return 0f;
             case "swipe":
+                if (!char.IsDigit(rest[0]) && rest[0] != '-')
+                {
+                    Commands.Drag(rest);
+                    return 0f;
+                }
                 var s = Numbers(rest);
                 Input.Swipe(new Vector2(s[0], s[1]), new Vector2(s[2], s[3]), s.Length > 4 ? (int)s[4] : 10);
                 return 0f;
