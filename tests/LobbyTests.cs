@@ -32,4 +32,23 @@ public class LobbyTests
             Assert.Matches("OpponentImage\\s+nameText \"" + next + "\"", board);
         }
     }
+
+    [Fact]
+    public void FriendsScreenOffersFacebookToAGuestAndPlayOnARecommendedPlayerStartsAGame()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            var friends = game.Show("click FriendsButton", "wait 2");
+            Assert.Contains("== screen: FriendScreen", friends);
+            Assert.Contains("ConnectFacebookButton [button]", friends);
+            Assert.DoesNotContain("YourFriendsTitle", friends);
+            var cards = Regex.Matches(friends, "BestMatchCardSmall\\(Clone\\)\\s+PlayerImage\\s+nameText \"(.+)\"");
+            Assert.Equal(4, cards.Count);
+
+            var board = game.Show("click PlayButton", "wait 3");
+            Assert.Contains("== screen: GameboardScreen", board);
+            Assert.Matches("OpponentImage\\s+nameText \"" + cards[3].Groups[1].Value + "\"", board);
+        }
+    }
 }
