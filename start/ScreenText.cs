@@ -1,5 +1,5 @@
 // The screen as text: the focused screen and its popups, then every active object under the
-// game's canvas that shows something — a text, an input field, a button, a toggle — indented by
+// game's canvas that shows something — a text, an input field, a button, a toggle or switch — indented by
 // depth, with the objects on the way to them; the debug menu's lines come last.
 using System.Collections.Generic;
 using System.Linq;
@@ -50,6 +50,8 @@ public static class ScreenText
         if (input != null) parts.Add("[input \"" + input.text + "\"]");
         var toggle = go.GetComponent<Toggle>();
         if (toggle != null) parts.Add(toggle.isOn ? "[on]" : "[off]");
+        var toggleSwitch = go.GetComponent<WELRERENToggleSwitch>();
+        if (toggleSwitch != null) parts.Add(toggleSwitch.state ? "[on]" : "[off]");
         var button = go.GetComponent<Button>();
         if (button != null) parts.Add(button.IsInteractable() && button.enabled ? "[button]" : "[button disabled]");
         return string.Join(" ", parts);

@@ -51,4 +51,86 @@ public class LobbyTests
             Assert.Matches("OpponentImage\\s+nameText \"" + cards[3].Groups[1].Value + "\"", board);
         }
     }
+
+    [Fact]
+    public void ProfileShowsTheStatsOfAGameWithAWordPlayedThenResigned()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            BotGameTests.PlayRound(game, game.Show("click \"Emma\"", "wait 8"));
+            game.Show("click OptionsButton", "wait 1", "click ResignButton", "wait 8", "click ContinueButton", "wait 3");
+
+            var profile = game.Show("click ProfileImage", "wait 2");
+            Assert.Contains("== screen: ProfileScreen", profile);
+            Assert.Contains("winGameCount \"0\"", profile);
+            Assert.Contains("lostGameCount \"1\"", profile);
+            Assert.Contains("numberOfBingos \"0\"", profile);
+            Assert.Matches("averageWordScore \"[1-9]", profile);
+            Assert.Matches("Tile\\(Clone\\)\\s+Letter \"[A-Z]\"", profile);
+            Assert.DoesNotContain("NoBestWordYet", profile);
+            Assert.Matches("joinedOn \"JOINED ON : \\d+ \\w+ \\d{4}\"", profile);
+            Assert.Contains("== screen: HomeScreen", game.Show("click BackButton", "wait 2"));
+        }
+    }
+
+    [Fact]
+    public void SettingsSoundStaysOffOnTheNextStartAndHowToPlayAndProfileOpenFromThere()
+    {
+        using (var server = new GameServer())
+        {
+            var save = GameRun.NewSave(server, "{\"WO_loginflow\":0}");
+            using (var first = new GameSession(server, save))
+            {
+                FirstRunTests.SignInAsGuest(first, "Alex Player");
+                first.Show(FirstRunTests.Tutorial);
+                var settings = first.Show("click ContinueButton", "wait 2", "click SettingsButton", "wait 1");
+                Assert.Contains("popups: SettingsScreen", settings);
+                Assert.Contains("SoundToggle [on]", settings);
+                Assert.Contains("SoundToggle [off]", first.Show("click SoundToggle", "wait 1"));
+            }
+            using (var again = new GameSession(server, save))
+            {
+                Assert.Contains("SoundToggle [off]", again.Show("wait 6", "click SettingsButton", "wait 1"));
+                Assert.Contains("SoundToggle [on]", again.Show("click SoundToggle", "wait 1"));
+
+                var page1 = again.Show("click HowToPlayButton", "wait 2");
+                Assert.Contains("== screen: HowToPlayScreen", page1);
+                Assert.Contains("Play words to get maximum points on the board", page1);
+                Assert.Contains("Use SWAP to replace letters", again.Show("click NextButton", "wait 1"));
+                var page3 = again.Show("swipe 600 500 200 500", "wait 1");
+                Assert.Contains("leave no tile blank", page3);
+                Assert.Contains("Text \"LET’S GO!\"", page3);
+                Assert.Contains("== screen: HomeScreen", again.Show("click SkipButton", "wait 2"));
+
+                var profile = again.Show("click SettingsButton", "wait 1", "click ViewProfileButton", "wait 2");
+                Assert.Contains("== screen: ProfileScreen", profile);
+                Assert.Contains("nameText \"Alex Player\"", profile);
+            }
+        }
+    }
+
+    // What the help centre's native side sends back to the game for its privacy actions.
+    static string HelpCentre(string json) => "call Canvas UIController.SendDataToCCPAv3 " + json;
+
+    [Fact]
+    public void HelpCentreOpensTheDataSharingPopupAndTheDeletionLockThatOnlyCancelCloses()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            var sharing = game.Show(HelpCentre("{\"action\":\"data_sharing\"}"), "wait 1");
+            Assert.Contains("popups: CCPAv3DataSharingPopup", sharing);
+            Assert.DoesNotContain("CCPAv3DataSharingPopup", game.Show("key back", "wait 1"));
+
+            long deletion = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + (2 * 24 + 3) * 3600 + 1800;
+            var locked = game.Show(HelpCentre("{\"action\":\"delete\",\"ts\":\"" + deletion + "\"}"), "wait 1");
+            Assert.Contains("popups: CCPAv3DeleteOrCancelPopup", locked);
+            Assert.Contains("You have - 2 days: 3 hrs : ", locked);
+            Assert.Contains("popups: CCPAv3DeleteOrCancelPopup", game.Show("key back", "wait 1"));
+
+            var cancelled = game.Show("click CancelDeletionButton", "wait 5");
+            Assert.Contains("== screen: HomeScreen\n", cancelled.Replace("\r", ""));
+        }
+    }
 }
