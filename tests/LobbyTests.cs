@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -131,6 +132,23 @@ public class LobbyTests
 
             var cancelled = game.Show("click CancelDeletionButton", "wait 5");
             Assert.Contains("== screen: HomeScreen\n", cancelled.Replace("\r", ""));
+        }
+    }
+
+    [Fact]
+    public void StoreShowsThePriceOfEveryPackAndAnUnpaidPurchaseGrantsNothing()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            var store = game.Show("click StoreButton", "wait 2");
+            Assert.Contains("== screen: StoreScreen", store);
+            Assert.Equal(new[] { "$4.99", "$9.99", "$19.99", "$49.99" },
+                Regex.Matches(store, "CoinPack\\d[\\s\\S]*?Price \"(.*)\"").Select(m => m.Groups[1].Value));
+
+            var declined = game.Show("click CoinPack0/BuyButton", "wait 2");
+            Assert.Contains("Oops!  Error occured. Please try again later", declined);
+            Assert.Contains("coinsCounterText \"100\"", declined);
         }
     }
 }

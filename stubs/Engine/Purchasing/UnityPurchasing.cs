@@ -1,12 +1,15 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a billing service that answers unpaid. Initialize
 // hands the listener, in the next frame, a store controller holding the products the builder was
-// given. There is no store catalogue here, so a product's metadata carries no price (the
-// localized price string is empty). InitiatePurchase answers OnPurchaseFailed with PaymentDeclined
+// given. Each product's localized price is the one the game's store configuration sets for it
+// (StreamingAssets/content/IAPScriptableObject.json lists products as "<id>:<price>:..."; empty for
+// a product it does not list). InitiatePurchase answers OnPurchaseFailed with PaymentDeclined
 // on the main thread in the next frame. Only tests call UnityPurchasing.PayNextPurchase: after it,
 // the next purchase of that product is paid and goes to the listener's ProcessPurchase.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace UnityEngine.Purchasing
 {
@@ -59,15 +62,41 @@ namespace UnityEngine.Purchasing
 
     public sealed class ProductMetadata
     {
-        public string localizedPriceString => "";
+        static Dictionary<string, string> prices;
+
+        internal ProductMetadata(string id)
+        {
+            if (prices == null)
+            {
+                prices = new Dictionary<string, string>();
+                var file = Path.Combine(Application.streamingAssetsPath, "content", "IAPScriptableObject.json");
+                if (File.Exists(file))
+                    using (var doc = JsonDocument.Parse(File.ReadAllText(file)))
+                        foreach (var entry in Strings(doc.RootElement).Select(v => v.Split(':')).Where(v => v.Length > 1))
+                            prices.TryAdd(entry[0], entry[1]);
+            }
+            localizedPriceString = prices.TryGetValue(id, out var price) ? price : "";
+        }
+
+        static IEnumerable<string> Strings(JsonElement e) =>
+            e.ValueKind == JsonValueKind.String ? new[] { e.GetString() }
+            : e.ValueKind == JsonValueKind.Array ? e.EnumerateArray().SelectMany(Strings)
+            : e.ValueKind == JsonValueKind.Object ? e.EnumerateObject().SelectMany(p => Strings(p.Value))
+            : Enumerable.Empty<string>();
+
+        public string localizedPriceString { get; }
     }
 
     public sealed class Product
     {
-        internal Product(string id) { definition = new ProductDefinition(id); }
+        internal Product(string id)
+        {
+            definition = new ProductDefinition(id);
+            metadata = new ProductMetadata(id);
+        }
 
         public ProductDefinition definition { get; }
-        public ProductMetadata metadata { get; } = new ProductMetadata();
+        public ProductMetadata metadata { get; }
         public bool availableToPurchase => true;
         public string transactionID { get; internal set; } = "";
     }
