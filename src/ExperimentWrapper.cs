@@ -30,9 +30,8 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
     public void SyncProgress()
     {
         IsSyncinProgress = true;
-        // Setting IsSynced clears the in-progress flag again and raises the completion event, so
-        // this call ends with only IsSynced true.
-        IsSynced = true;
+        PerformHardCodedAllocations();
+        PSEngineEvents.RaiseSyncToServer(this, true);
     }
 
     public void ResetSyncComplete()
