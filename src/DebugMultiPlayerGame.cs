@@ -92,11 +92,11 @@ public class DebugMultiPlayerGame : PSGenericItem
             GUILayout.BeginHorizontal();
             if (GUILayout.Button("Simulate Opponent Move",GUILayout.Width(300),GUILayout.Height(100)))
             {
-                _gameDataManager.SimulateMove(MultiPlayerGame.PlayerType.OPPONENT,PSConstants.NetworkAction.MOVE_ACTION_PLAY);
+                _gameDataManager.SimulateMove(MultiPlayerGame.PlayerType.OPPONENT,PSConstants.NetworkAction.MOVE_ACTION_PLAY, 1);
             }
             if (GUILayout.Button("Simulate Player Move",GUILayout.Width(300),GUILayout.Height(100)))
             {
-                _gameDataManager.SimulateMove(MultiPlayerGame.PlayerType.PLAYER,PSConstants.NetworkAction.MOVE_ACTION_PLAY);
+                _gameDataManager.SimulateMove(MultiPlayerGame.PlayerType.PLAYER,PSConstants.NetworkAction.MOVE_ACTION_PLAY, 1);
             }
             GUILayout.EndHorizontal();
             

@@ -141,6 +141,12 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			}
 			else
 			{
+				if(type == MultiPlayerGame.PlayerType.OPPONENT)
+				{
+					MultiPlayerGame game = stateManager.CurrentlyPlayedGame;
+					game.SyncLastPlayedSet(wordPlayed.ToUpper(), rowNo, type);
+					game.OpponentPlayer.UpdatePlayerMovesScores(rowNo, wordPlayed.ToUpper(), game.CalculateRowScore(wordPlayed, rowNo, type), game.OpponentPlayer.LastPlayedSet.PlayerRoundNo);
+				}
 				stateManager.CurrentlyPlayedGame.PlayTurn();
 				
 			}

@@ -67,7 +67,7 @@ public class ShowPopupScreenAction : GameAction
 		        case ROUND_INFO_SCREEN:
 			         if (show)
 			         {
-				        if (smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
+				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
 				        {
 				          return;
 				        }
@@ -87,7 +87,7 @@ public class ShowPopupScreenAction : GameAction
 		        case MULTIPLIER_INFO_SCREEN:
 			        if (show)
 			         {
-				        if (smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
+				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
 				        {
 				          return;
 				        }

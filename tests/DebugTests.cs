@@ -31,4 +31,24 @@ public class DebugTests
             Assert.DoesNotContain("\"a\":\"update\",\"c\":\"exp\"", again.Log.ToString());
         }
     }
+
+    [Fact]
+    public void DebugPopupOpensFromTheBoardAndItsMenuStartsAGameAndPlaysAMove()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            // Opened while the board's start sequence still runs.
+            var popup = game.Show("click \"Emma\"", "wait 1", "click DebugButton", "wait 6");
+            Assert.Contains("== screen: MagicPopup", popup);
+            Assert.Contains("gui: [MultiPlayerGame]", popup);
+
+            var board = game.Show("gui MultiPlayerGame", "wait 0.5", "gui Games", "wait 0.5", "gui Start", "wait 3",
+                "gui CurrentGame", "wait 0.5", "gui Simulate Player Move", "wait 5");
+            Assert.Contains("== screen: GameboardScreen", board);
+            var row = board.Substring(board.IndexOf("UserRow1"), board.IndexOf("UserRow2") - board.IndexOf("UserRow1"));
+            Assert.Matches("Letter \"P\"(.|\n)*Letter \"L\"(.|\n)*Letter \"A\"(.|\n)*Letter \"Y\"(.|\n)*PlayedScore", row.Replace("\r", ""));
+            Assert.DoesNotContain("Exception", game.Log.ToString());
+        }
+    }
 }
