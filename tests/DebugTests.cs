@@ -33,22 +33,27 @@ public class DebugTests
     }
 
     [Fact]
-    public void DebugPopupOpensFromTheBoardAndItsMenuStartsAGameAndPlaysAMove()
+    public void DebugMenuPlaysAMoveForEachSideAndItsPopupOpensFromTheBoard()
     {
         using (var server = new GameServer())
         using (var game = BotGameTests.SignedIn(server))
         {
-            // Opened while the board's start sequence still runs.
-            var popup = game.Show("click \"Emma\"", "wait 1", "click DebugButton", "wait 6");
+            // The corner menu: a new game against another player, then a move for each side.
+            var board = game.Show("tap 800 1800", "wait 0.5", "tap 800 1800", "wait 0.5", "gui MultiPlayerGame", "wait 0.5",
+                "gui Games", "wait 0.5", "gui Create New Game", "wait 7", "gui CurrentGame", "wait 0.5",
+                "gui Simulate Player Move", "wait 2", "gui Simulate Opponent Move", "wait 8").Replace("\r", "");
+            Assert.Contains("RoundText \"ROUND 2 OF 5\"", board);
+            Assert.Matches("Letter \"P\"(.|\n)*Letter \"L\"(.|\n)*Letter \"A\"(.|\n)*Letter \"Y\"(.|\n)*PlayedScore", Between(board, "UserRow1", "UserRow2"));
+            Assert.Contains("PlayedScore", Between(board, "OppRow1", "OppRow2"));
+
+            // The board's debug popup, opened while the next new game's start sequence runs.
+            var popup = game.Show("gui Games", "wait 0.5", "gui Create New Game", "wait 1", "click DebugButton", "wait 6");
             Assert.Contains("== screen: MagicPopup", popup);
             Assert.Contains("gui: [MultiPlayerGame]", popup);
-
-            var board = game.Show("gui MultiPlayerGame", "wait 0.5", "gui Games", "wait 0.5", "gui Start", "wait 3",
-                "gui CurrentGame", "wait 0.5", "gui Simulate Player Move", "wait 5");
-            Assert.Contains("== screen: GameboardScreen", board);
-            var row = board.Substring(board.IndexOf("UserRow1"), board.IndexOf("UserRow2") - board.IndexOf("UserRow1"));
-            Assert.Matches("Letter \"P\"(.|\n)*Letter \"L\"(.|\n)*Letter \"A\"(.|\n)*Letter \"Y\"(.|\n)*PlayedScore", row.Replace("\r", ""));
             Assert.DoesNotContain("Exception", game.Log.ToString());
         }
     }
+
+    static string Between(string text, string from, string to) =>
+        text.Substring(text.IndexOf(from), text.IndexOf(to) - text.IndexOf(from));
 }
