@@ -169,6 +169,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
   {
     if(isTokenRefreshed == false && Util.IsFbLoggedIn()) {
       isTokenRefreshed = true;
+      ConnectionWrapper.Conn.SetConnectionStatus(this, false);
       FacebookWrappper.Wrappper.RefreshAccessToken(null);
     }else {
       if(Facebook.Unity.FB.IsInitialized && Util.IsFbLoggedIn()) {
@@ -176,6 +177,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       }else {
         // Without an initialized, logged-in SDK, the sync is marked complete at once so dependent
         // jobs are not blocked.
+        ConnectionWrapper.Conn.SetConnectionStatus(this, false);
         IsSynced = true;
       }
 

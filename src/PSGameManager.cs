@@ -74,14 +74,13 @@ public class PSGameManager : MonoBehaviour
     {
         try
         {
-            var reservedAllScripts = new JSONObject();
-            var reservedScriptObj = new JSONObject();
-
             var managerCollection = PSGameUtil.RegisteredManagers;
             foreach (KeyValuePair<string, PSGameUtil.ComponentTypeRegistry> managerEntity in managerCollection)
             {
                 for (var fileNum = 0; fileNum < managerEntity.Value.FileNames.Count; fileNum++)
                 {
+                    var reservedAllScripts = new JSONObject();
+                    var reservedScriptObj = new JSONObject();
                     var fileName = managerEntity.Value.FileNames[fileNum];
                     reservedScriptObj.AddField(managerEntity.Key, managerEntity.Value.GameData.ResetContent());
                     reservedAllScripts.AddField("scriptsData", reservedScriptObj);

@@ -417,9 +417,13 @@ public class UIController : MonoBehaviour
     public void ShowHomeScreen(params object[] args)
     {
         // Does nothing if the home screen is already on top, so that repeated calls do not stack
-        // home screens.
+        // home screens; only a loading popup left over from a login on home is closed.
         if (PSScreenManager.IsTopTweenedScreenOfType(typeof(HomeScreen)))
         {
+            if (PSScreenManager.GetTopMostBaseScreen() is LoadingScreen)
+            {
+                ToggleLoadingScreen();
+            }
             return;
         }
         PSScreenManager.ShowScreen<HomeScreen>();

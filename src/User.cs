@@ -91,6 +91,7 @@ public class User : UserWrapper
 
                 PSJobManager.JobManager.ResetSync();
                 PSEngineEvents.RaiseOnAllEntitiesReset();
+                PSEngineEvents.onAllEntitiesSynced -= UIController.instance.CheckAndShowFirstScreen;
                 PSEngineEvents.onAllEntitiesSynced += UIController.instance.CheckAndShowFirstScreen;
             }
 
