@@ -274,6 +274,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       }
 
       if(fbRefId != "" && User.UserInstance.SyncId.Equals(fbRefId) == false) {
+        fbPlayer.refId = fbRefId;
         if(fbPlayingFriends.Contains(fbRefId) == false) {
           fbPlayingFriends.Add(fbRefId);  
         }
@@ -302,7 +303,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       if(fbFriendResponse.GetField(DATA_FIELD_FB).list.Count > 0) {
           JSONObject paginghJsonObj = fbFriendResponse.GetField(PAGING_FIELD_FB);
           foreach(JSONObject friendJsonObj in fbFriendResponse.GetField(DATA_FIELD_FB).list) {
-            PlayerInfo info = new PlayerInfo(friendJsonObj.GetField(NAME_FIELD_FB).str, friendJsonObj.GetField(ID_FIELD_FB).str,"");
+            PlayerInfo info = new PlayerInfo(friendJsonObj.GetField(ID_FIELD_FB).str, friendJsonObj.GetField(NAME_FIELD_FB).str,"");
             fbPlayingFriendsInfo.Add(info);
           }
 

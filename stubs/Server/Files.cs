@@ -4,8 +4,9 @@
 // answered 403, as the storage service does for a key it has not got, which the client takes as
 // "no file yet"), and profile-images.example/<file> serves the profile pictures uploaded to
 // WordOn/profilepicture_st (404 when absent). configs.example serves the runtime config built
-// from runtime.txt beside the program. Facebook profile pictures are not held here (404), and the
-// connectivity probe to www.google.com is answered 200.
+// from runtime.txt beside the program. graph.facebook.com/<id>/picture answers a blank picture for
+// a Facebook user who has signed in here (404 for others), and the connectivity probe to
+// www.google.com is answered 200.
 using System;
 using System.IO;
 using System.Linq;
@@ -25,6 +26,8 @@ namespace GameServer
         const string ConfigPath = "/misc_web_server/configs/staging/runtimes/app/current/config.json";
         const string FacebookGraphHost = "graph.facebook.com";
         const string ConnectivityProbeHost = "www.google.com";
+        // A blank 1x1 PNG, the placeholder for every Facebook profile picture.
+        static readonly byte[] BlankPicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGP4DwABAQEAsTj2FAAAAABJRU5ErkJggg==");
 
         readonly Store store;
         readonly string runtimePath;
@@ -56,6 +59,14 @@ namespace GameServer
             }
             if (host == FacebookGraphHost && get)
             {
+                var parts = path.Trim('/').Split('/');
+                lock (store.Gate)
+                {
+                    if (parts.Length == 2 && parts[1] == "picture" && store.State.FacebookUsers.ContainsKey(parts[0]))
+                    {
+                        return new Answer { ContentType = "image/png", Body = BlankPicture };
+                    }
+                }
                 return Answer.Text(404, "No picture.");
             }
             if (host == ConnectivityProbeHost && get)
