@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using Xunit;
+
+// Facebook sign-in through the start's scene, the Facebook stand-in reading its settings file
+// (GAME_FACEBOOK, inherited by the game the test starts) at each login.
+public class FacebookTests
+{
+    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"friends\":[]}";
+
+    static string Settings(GameServer server, string json)
+    {
+        var file = Path.Combine(server.Folder, "facebook.json");
+        File.WriteAllText(file, json);
+        Environment.SetEnvironmentVariable("GAME_FACEBOOK", file);
+        return file;
+    }
+
+    [Fact]
+    public void FacebookSignInReachesHomeAndASecondInstallTakesTheAccountOver()
+    {
+        using (var server = new GameServer())
+        {
+            var settings = Settings(server, "{\"error\":\"Network error\"}");
+            using (var first = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
+            {
+                var failed = first.Show("wait 5", "click OtherCountryButton", "wait 1", "click AcceptButton", "wait 1",
+                    "click FacebookLoginButton", "wait 3");
+                Assert.Contains("== screen: FbLogin\n", failed.Replace("\r", ""));
+
+                File.WriteAllText(settings, Ann);
+                Assert.Contains("== screen: GameboardFTUEScreen", first.Show("click FacebookLoginButton", "wait 30"));
+                first.Show(FirstRunTests.Tutorial);
+                var home = first.Show("click ContinueButton", "wait 2");
+                Assert.Contains("nameText \"Ann\"", home);
+                // The Facebook picture replaced the name's letter.
+                Assert.DoesNotContain("nameLetterText \"A\"", home);
+            }
+            using (var second = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
+            {
+                var home = second.Show("wait 5", "click OtherCountryButton", "wait 1", "click AcceptButton", "wait 1",
+                    "click FacebookLoginButton", "wait 30");
+                Assert.Contains("== screen: HomeScreen", home);
+                Assert.Contains("nameText \"Ann\"", home);
+                Assert.Contains("coinsCounterText \"100\"", home);
+                Assert.Contains("Header \"Your moves (4):\"", home);
+            }
+        }
+    }
+
+    [Fact]
+    public void GuestConnectingFacebookAtHomeGetsTheRewardAndTheLoadingPopupCloses()
+    {
+        using (var server = new GameServer())
+        {
+            Settings(server, Ann);
+            using (var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
+            {
+                FirstRunTests.SignInAsGuest(game, "Sam Player");
+                game.Show(FirstRunTests.Tutorial);
+                Assert.Contains("coinsCounterText \"100\"", game.Show("click ContinueButton", "wait 2"));
+
+                var home = game.Show("click ButtonPanel/FacebookButton", "wait 30");
+                Assert.Contains("== screen: HomeScreen\n", home.Replace("\r", ""));
+                Assert.Contains("coinsCounterText \"200\"", home);
+            }
+        }
+    }
+}
