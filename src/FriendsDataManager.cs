@@ -285,6 +285,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
   }
 
   public void GetPlayingFriends() {
+    fbPlayingFriendsInfo.Clear();
     Facebook.Unity.FB.API(FB_FRIENDS_QUERY, HttpMethod.GET, this.FriendListCallback);
   }
 

@@ -1,12 +1,19 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 // Facebook sign-in through the start's scene, the Facebook stand-in reading its settings file
 // (GAME_FACEBOOK, inherited by the game the test starts) at each login.
 public class FacebookTests
 {
-    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"friends\":[]}";
+    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"friends\":[{\"id\":\"1002\",\"name\":\"Bob Ray\"}]}";
+    const string Bob = "{\"id\":\"1002\",\"name\":\"Bob Ray\",\"friends\":[{\"id\":\"1001\",\"name\":\"Ann Lee\"}]}";
+
+    static readonly string[] SignIn =
+    {
+        "wait 5", "click OtherCountryButton", "wait 1", "click AcceptButton", "wait 1", "click FacebookLoginButton", "wait 30"
+    };
 
     static string Settings(GameServer server, string json)
     {
@@ -36,10 +43,13 @@ public class FacebookTests
                 // The Facebook picture replaced the name's letter.
                 Assert.DoesNotContain("nameLetterText \"A\"", home);
             }
+            // The server stand-in marks each account's saves by the second, running ahead of the
+            // clock on quick saves; a second install whose mark met the first one's would be taken
+            // as up to date with it.
+            Thread.Sleep(8000);
             using (var second = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
             {
-                var home = second.Show("wait 5", "click OtherCountryButton", "wait 1", "click AcceptButton", "wait 1",
-                    "click FacebookLoginButton", "wait 30");
+                var home = second.Show(SignIn);
                 Assert.Contains("== screen: HomeScreen", home);
                 Assert.Contains("nameText \"Ann\"", home);
                 Assert.Contains("coinsCounterText \"100\"", home);
@@ -63,6 +73,36 @@ public class FacebookTests
                 var home = game.Show("click ButtonPanel/FacebookButton", "wait 30");
                 Assert.Contains("== screen: HomeScreen\n", home.Replace("\r", ""));
                 Assert.Contains("coinsCounterText \"200\"", home);
+            }
+        }
+    }
+
+    [Fact]
+    public void FacebookFriendsWhoPlaySeeEachOtherAndOneStartsAGame()
+    {
+        using (var server = new GameServer())
+        {
+            var annSave = GameRun.NewSave(server, "{\"WO_loginflow\":0}");
+            Settings(server, Ann);
+            using (var ann = new GameSession(server, annSave))
+            {
+                ann.Show(SignIn);
+            }
+            Settings(server, Bob);
+            using (var bob = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
+            {
+                bob.Show(SignIn);
+                bob.Show(FirstRunTests.Tutorial);
+                bob.Show("click ContinueButton", "wait 2");
+                Assert.Contains("name \"Ann Lee\"", bob.Show("click FriendsButton", "wait 3"));
+                var board = bob.Show("click FriendPanel(Clone)/PlayButton", "wait 5");
+                Assert.Contains("== screen: GameboardScreen", board);
+                Assert.Contains("nameText \"Ann\"", board);
+            }
+            Settings(server, Ann);
+            using (var ann = new GameSession(server, annSave))
+            {
+                Assert.Contains("name \"Bob Ray\"", ann.Show("wait 40", "click FriendsButton", "wait 3"));
             }
         }
     }
