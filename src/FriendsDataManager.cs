@@ -169,6 +169,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
   {
     if(isTokenRefreshed == false && Util.IsFbLoggedIn()) {
       isTokenRefreshed = true;
+      ConnectionWrapper.Conn.SetConnectionStatus(this, false);
       FacebookWrappper.Wrappper.RefreshAccessToken(null);
     }else {
       if(Facebook.Unity.FB.IsInitialized && Util.IsFbLoggedIn()) {
@@ -176,6 +177,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       }else {
         // Without an initialized, logged-in SDK, the sync is marked complete at once so dependent
         // jobs are not blocked.
+        ConnectionWrapper.Conn.SetConnectionStatus(this, false);
         IsSynced = true;
       }
 
@@ -272,6 +274,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       }
 
       if(fbRefId != "" && User.UserInstance.SyncId.Equals(fbRefId) == false) {
+        fbPlayer.refId = fbRefId;
         if(fbPlayingFriends.Contains(fbRefId) == false) {
           fbPlayingFriends.Add(fbRefId);  
         }
@@ -282,6 +285,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
   }
 
   public void GetPlayingFriends() {
+    fbPlayingFriendsInfo.Clear();
     Facebook.Unity.FB.API(FB_FRIENDS_QUERY, HttpMethod.GET, this.FriendListCallback);
   }
 
@@ -300,7 +304,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       if(fbFriendResponse.GetField(DATA_FIELD_FB).list.Count > 0) {
           JSONObject paginghJsonObj = fbFriendResponse.GetField(PAGING_FIELD_FB);
           foreach(JSONObject friendJsonObj in fbFriendResponse.GetField(DATA_FIELD_FB).list) {
-            PlayerInfo info = new PlayerInfo(friendJsonObj.GetField(NAME_FIELD_FB).str, friendJsonObj.GetField(ID_FIELD_FB).str,"");
+            PlayerInfo info = new PlayerInfo(friendJsonObj.GetField(ID_FIELD_FB).str, friendJsonObj.GetField(NAME_FIELD_FB).str,"");
             fbPlayingFriendsInfo.Add(info);
           }
 
