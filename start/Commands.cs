@@ -14,8 +14,12 @@ public static class Commands
 {
     public static void Click(string name)
     {
-        // A quoted name taps what shows that text.
-        var go = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"")
+        // A quoted name taps what shows that text; `"text" object` taps the object in the card or
+        // panel that shows the text.
+        int close = name.StartsWith("\"") ? name.IndexOf('"', 1) : -1;
+        var go = close > 0 && close < name.Length - 1
+            ? FindIn(FindText(name.Substring(1, close - 1)), name.Substring(close + 1).Trim())
+            : name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"")
             ? FindText(name.Substring(1, name.Length - 2))
             : Find(name, g => g.GetComponent<IPointerClickHandler>() != null);
         if (go == null && GUILayout.Lines.Any(l => l.Contains("[" + name + "]")))
@@ -109,6 +113,19 @@ public static class Commands
     {
         var shown = Visible().Where(g => g.GetComponent<TMPro.TMP_Text>() is TMPro.TMP_Text t && t.enabled && t.text == text).ToList();
         return shown.FirstOrDefault(g => g.GetComponentInParent<IPointerClickHandler>() != null) ?? shown.FirstOrDefault();
+    }
+
+    // The object named so in the nearest card or panel around a text.
+    static GameObject FindIn(GameObject text, string name)
+    {
+        for (var t = text == null ? null : text.transform; t != null; t = t.parent)
+        {
+            var all = new List<GameObject>();
+            Collect(t.gameObject, all);
+            var go = all.FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name));
+            if (go != null) return go;
+        }
+        return null;
     }
 
     static List<GameObject> Visible()

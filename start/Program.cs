@@ -12,6 +12,7 @@ public static class Program
   show                      the screen as text
   click <object>            tap an object by name or path (a button, a toggle, a tile...)
   click ""<text>""          tap what shows that text
+  click ""<text>"" <object>  tap the object in the card or panel that shows the text
   call <object> <method> [args]   call a public method of a component of the object
   type <object> <text>      type text into an input field
   key <back|escape|space>   press a key (back is the phone's back button)
