@@ -18,6 +18,7 @@ public static class Program
   key <back|escape|space>   press a key (back is the phone's back button)
   tap <x> <y> | swipe <x1> <y1> <x2> <y2> [frames]   touch the screen
   swipe <object> <dx> <dy>  drag an object (the board, a tile) by so far
+  link <url>                open a link (a challenge link) in the game, as the phone does
   gui <label>               press a debug-menu button
   wait <seconds>            let the game run
   quit";
@@ -100,6 +101,9 @@ public static class Program
                 }
                 var s = Numbers(rest);
                 Input.Swipe(new Vector2(s[0], s[1]), new Vector2(s[2], s[3]), s.Length > 4 ? (int)s[4] : 10);
+                return 0f;
+            case "link":
+                Firebase.DynamicLinks.DynamicLinks.Receive(rest);
                 return 0f;
             case "gui":
                 GUILayout.Click(rest);
