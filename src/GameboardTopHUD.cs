@@ -130,6 +130,9 @@ public class GameboardTopHUD : MonoBehaviour
     public void ToggleThinkingUI(bool showUI = false)
     {
         thinkingUI.SetActive(showUI);
+        // The thinking ends as the opponent's move arrives, and its score shows with it (on a
+        // board that shows a game).
+        if (mpGame != null) UpdateScore();
     }
 
     private void OnDestroy()

@@ -873,8 +873,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         var roundNo = (type == PlayerType.OPPONENT)
             ? CurrentPlayer.LastPlayedSet.PlayerRoundNo
             : OpponentPlayer.LastPlayedSet.PlayerRoundNo;
+        // The player who accepted the game moves second in each round, so its turn waits for the
+        // opponent's next round.
         if (playerMeta.LastRowPlayed != -1 && playerMeta.ReflectedOnUi.Count > roundNo && roundNo > 0) {
-            return playerMeta.ReflectedOnUi[roundNo - 1];
+            return playerMeta.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
         }
 
         return true;
