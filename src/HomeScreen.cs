@@ -496,8 +496,8 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
 
         Dictionary<string, GameObject> moveIdGameObjectMap = new Dictionary<string, GameObject>();
 
-        // Only active children are collected, so panels already parked inactive are not reordered.
-        List<MovePanel> movePanels = new List<MovePanel>(yourMovePanelContainer.GetComponent<MovePanelContainer>().PanelContainer.GetComponentsInChildren<MovePanel>());
+        // The panels are collected while EmptyContent has parked their section inactive.
+        List<MovePanel> movePanels = new List<MovePanel>(yourMovePanelContainer.GetComponent<MovePanelContainer>().PanelContainer.GetComponentsInChildren<MovePanel>(true));
         List<MultiPlayerGame> mpGames = new List<MultiPlayerGame>();
         List<MultiPlayerGame> mpGamesExpiring = new List<MultiPlayerGame>();
         List<MultiPlayerGame> mpGamesNotExpiring = new List<MultiPlayerGame>();
@@ -577,6 +577,8 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
                 mpGame.SetCurrentGameAsCompleted();                                                         //we call setCurrentGameAsCompleted so that the game has been set to game completed
                 StateMachine.StateMachineManager.Instance.CurrentlySelectedGame = mpGame;                   //we set the current game here so that it can be saved and synced
                 mpGame.SaveAndSyncGame();
+                mpGame.LastPlayedBy = User.UserInstance.SyncId;                                             //the resign is this player's move: the opponent is told of it
+                mpGame.mpGameDataManager.UpdateOpponentData(mpGame);
                 UnityEngine.Object.Destroy(movePanel);                                                      //Destroying movePael to remove it from visualisation and functionality
             }
         }

@@ -845,6 +845,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             CurrentPlayer.LastPlayedSet = playerMeta;
             LastPlayedBy = User.UserInstance.SyncId;
         }
+        // Timeouts and the expiry count from the last move.
+        lastPlayed = PSUtil.GetCurrentTimestamp();
 
         // The shared round number only moves when both players have reached the same personal
         // round. A player who is one move ahead does not change RoundNo.
