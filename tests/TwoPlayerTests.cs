@@ -1,0 +1,58 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Two players on one server stand-in, each with its own save folder, as two phones.
+public class TwoPlayerTests
+{
+    static GameSession NewPlayer(GameServer server, string name)
+    {
+        var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
+        FirstRunTests.SignInAsGuest(game, name);
+        game.Show(FirstRunTests.Tutorial);
+        game.Show("click ContinueButton", "wait 2");
+        return game;
+    }
+
+    static int Played(string board, string side) => BotGameTests.Rows(board, side).Count(r => r.Value.played);
+
+    static string Score(string board, string name) => Regex.Match(board, name + " \"(\\d+)\"").Groups[1].Value;
+
+    [Fact]
+    public void BStartsAGameFromABestMatchCardAndBothBoardsFollowEachOthersMovesToTheGameOver()
+    {
+        using (var server = new GameServer())
+        using (var a = NewPlayer(server, "Anna Able"))
+        using (var b = NewPlayer(server, "Bob Baker"))
+        {
+            var carousel = b.Show("click \"Anna\" PlayButton", "wait 1");
+            Assert.Contains("popups: BestMatchCarouselPopup", carousel);
+            var bBoard = BotGameTests.PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+
+            var request = a.Show("wait 3");
+            Assert.Contains("resultRoundText \"New Request\"", request);
+            var aBoard = a.Show("click \"B\" AcceptButton", "wait 12");
+            Assert.Equal(1, Played(aBoard, "OppRow"));
+
+            for (int round = 1; round <= 5; round++)
+            {
+                aBoard = BotGameTests.PlayRound(a, aBoard);
+                bBoard = b.Show("wait 8");
+                // B's open board shows A's word, score and round as it arrives.
+                Assert.Equal(round, Played(bBoard, "OppRow"));
+                Assert.Equal(Score(aBoard, "UserScore"), Score(bBoard, "OpponentScore"));
+                if (round == 5) break;
+                Assert.Contains("RoundText \"ROUND " + (round + 1) + " OF 5\"", bBoard);
+                bBoard = BotGameTests.PlayRound(b, bBoard);
+                aBoard = a.Show("wait 8");
+                Assert.Equal(round + 1, Played(aBoard, "OppRow"));
+                Assert.Equal(Score(bBoard, "UserScore"), Score(aBoard, "OpponentScore"));
+            }
+
+            Assert.Contains("popups: GameOverScreen", a.Show("wait 8"));
+            Assert.Contains("popups: GameOverScreen", bBoard = b.Show("wait 8"));
+            Assert.Contains("Header \"Results (1):\"", a.Show("click ContinueButton", "wait 3"));
+            Assert.Contains("Header \"Results (1):\"", b.Show("click ContinueButton", "wait 3"));
+        }
+    }
+}
