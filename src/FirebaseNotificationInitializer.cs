@@ -115,6 +115,7 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
 
     private void Awake()
     {
+        instance = this;
     }
 
     private void NotifDataHandler(List<string> notifDataList, Action postNotifHandlerExecution = null)

@@ -577,8 +577,6 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
                 mpGame.SetCurrentGameAsCompleted();                                                         //we call setCurrentGameAsCompleted so that the game has been set to game completed
                 StateMachine.StateMachineManager.Instance.CurrentlySelectedGame = mpGame;                   //we set the current game here so that it can be saved and synced
                 mpGame.SaveAndSyncGame();
-                mpGame.LastPlayedBy = User.UserInstance.SyncId;                                             //the resign is this player's move: the opponent is told of it
-                mpGame.mpGameDataManager.UpdateOpponentData(mpGame);
                 UnityEngine.Object.Destroy(movePanel);                                                      //Destroying movePael to remove it from visualisation and functionality
             }
         }

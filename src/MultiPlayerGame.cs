@@ -562,7 +562,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         if (!localCopy && !Bot && CurrentPlayer != null && stateManager != null &&
             stateManager.AllStates.ContainsKey(CurrentPlayer.GameStatus)) {
             var state = stateManager.AllStates[CurrentPlayer.GameStatus];
-            if (!state.InitialCheckForCompletion(null)) {
+            if (!state.InitialCheckForCompletion(this)) {
                 state.CheckForTimeOuts(this);
                 if (!Bot) {
                     var waitForPlayer = state as WaitForTurnState;
@@ -1140,6 +1140,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                 string completionString = playerMetaJson.GetField(GAME_COMPLETION_STATUS).str;
                 Enum.TryParse(completionString, out completionType);
                 playerMetaData.GameCompletionStatus = completionType;
+                // A resign (also a declined request) is sent as the completion status.
+                playerMetaData.LastPlayedSet.ResignGame = completionType == GameCompletionType.LOSS_BY_RESIGN;
             }
             else {
                 playerMetaData.GameStatus = pmd.GameStatus;

@@ -4,6 +4,8 @@
 // by the server's time in milliseconds, and answers the stored value. Paths are '/'-separated
 // segments, each URL-escaped. As in Firebase, writing null or an empty object deletes the value,
 // and objects left empty are removed. The tree is kept with the rest of the server's state.
+// Push messages to a player's install wait under messages/<push id>/<key> (the push id the player's
+// game data last sent) until the client's Messaging stand-in reads and deletes them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,6 +53,17 @@ namespace GameServer
                 }
             }
             return Answer.Text(405, "The database answers GET and PUT.");
+        }
+
+        // A push message with one data field to the install a player last saved its push id from.
+        internal static void Push(State state, string refId, string field, JsonNode value)
+        {
+            state.GameData.TryGetValue(refId, out var game);
+            var pushId = Json.Str(game, "pushid");
+            if (pushId.Length == 0) return;
+            if (!(state.Database["messages"] is JsonObject messages)) state.Database["messages"] = messages = new JsonObject();
+            if (!(messages[pushId] is JsonObject box)) messages[pushId] = box = new JsonObject();
+            box[DateTime.UtcNow.Ticks + "_" + box.Count] = new JsonObject { [field] = value };
         }
 
         JsonNode Get(string[] segments)

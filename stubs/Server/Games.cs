@@ -7,7 +7,8 @@
 // previous one are taken as that one was.
 // Coins are kept as a balance that the client's increments and decrements are applied to.
 // Profiles of other players are built from their saved game data and accounts; a player counts as
-// online from the last time a request carried their sync id.
+// online from the last time a request carried their sync id. A nudge is kept and sent to the
+// nudged player as a push message ("nudgeData").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,6 +118,7 @@ namespace GameServer
             var nudge = Json.Parse(Json.Str(d, "nudgeData")) as JsonObject ?? new JsonObject();
             nudge["ts"] = Json.Now;
             State.Nudges.Add(nudge);
+            Database.Push(State, Json.Str(nudge, "receiverRefId"), "nudgeData", Json.Str(d, "nudgeData"));
             store.Seen(Json.Str(nudge, "senderRefId"));
             return Reply.Make("game", "nudge", true, new JsonObject
             {

@@ -5,7 +5,8 @@
 // a game from the server (MultiPlayerGame.RestoreContent): numbers, bools and nested objects. A
 // start gives the game its id and keeps the client's temporary id as "tempid"; "gc" (created) and
 // "lu" (last updated) are the server's times in seconds. Replies carry a game, or a list of games,
-// as JSON text.
+// as JSON text. The other player is sent a push message with the game: "startGameData" for a new
+// game, "moveData" for an update, "gameOverData" when it is completed.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -69,6 +70,7 @@ namespace GameServer
             {
                 return Reply.Make("mpGame", "start", false, null);
             }
+            Tell(game, syncId, "startGameData");
             return One("start", game);
         }
 
@@ -85,6 +87,7 @@ namespace GameServer
                 return Reply.Make("mpGame", action, false, null);
             }
             if (action == "completeGame") game["go"] = true;
+            Tell(game, syncId, action == "completeGame" ? "gameOverData" : "moveData");
             return One(action, game);
         }
 
@@ -137,6 +140,9 @@ namespace GameServer
                 ["mpGames"] = games.Length == 0 ? "null" : Json.Write(new JsonArray(games))
             });
         }
+
+        void Tell(JsonObject game, string syncId, string field) =>
+            Database.Push(State, Json.Str(game, Json.Str(game, "pid") == syncId ? "oid" : "pid"), field, Json.Embedded(game));
 
         static JsonObject One(string action, JsonObject game) =>
             Reply.Make("mpGame", action, true, new JsonObject { ["mpGame"] = Json.Embedded(game) });

@@ -2,11 +2,15 @@
 // folder, so each client has its own; it is handed to TokenReceived once, on the main thread in
 // the next frame, after a handler is attached. Push messages come from the host through
 // FirebaseMessaging.Deliver and are raised as MessageReceived on the main thread; as the SDK does,
-// messages that arrive before any handler is attached wait for one.
+// messages that arrive before any handler is attached wait for one. While a handler is attached,
+// the messages the game's server stand-in keeps for this install (messages/<token> of the
+// database stand-in's tree) are read about once a second of game time, delivered and deleted.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using UnityEngine;
 
 namespace Firebase.Messaging
@@ -38,6 +42,7 @@ namespace Firebase.Messaging
         static EventHandler<MessageReceivedEventArgs> messageReceived;
         static EventHandler<TokenReceivedEventArgs> tokenReceived;
         static bool tokenDue;
+        static float nextRead;
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived
         {
@@ -81,6 +86,17 @@ namespace Firebase.Messaging
                 tokenDue = false;
                 var args = new TokenReceivedEventArgs(Token());
                 Player.Safe(() => onToken(null, args));
+            }
+            if (messageReceived != null && Time.unscaledTime >= nextRead)
+            {
+                nextRead = Time.unscaledTime + 1f;
+                var box = Database.FirebaseDatabase.DefaultInstance.Get("messages/" + Token());
+                if (box.HasValue && box.Value.ValueKind == JsonValueKind.Object)
+                    foreach (var message in box.Value.EnumerateObject())
+                    {
+                        Deliver(message.Value.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString()));
+                        Database.FirebaseDatabase.DefaultInstance.Put("messages/" + Token() + "/" + message.Name, null);
+                    }
             }
             while (messageReceived != null)
             {
