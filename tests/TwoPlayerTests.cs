@@ -5,9 +5,11 @@ using Xunit;
 // Two players on one server stand-in, each with its own save folder, as two phones.
 public class TwoPlayerTests
 {
-    static GameSession NewPlayer(GameServer server, string name)
+    static GameSession NewPlayer(GameServer server, string name) => NewPlayer(server, name, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
+
+    static GameSession NewPlayer(GameServer server, string name, string save)
     {
-        var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}"));
+        var game = new GameSession(server, save);
         FirstRunTests.SignInAsGuest(game, name);
         game.Show(FirstRunTests.Tutorial);
         game.Show("click ContinueButton", "wait 2");
@@ -53,6 +55,31 @@ public class TwoPlayerTests
             Assert.Contains("popups: GameOverScreen", bBoard = b.Show("wait 8"));
             Assert.Contains("Header \"Results (1):\"", a.Show("click ContinueButton", "wait 3"));
             Assert.Contains("Header \"Results (1):\"", b.Show("click ContinueButton", "wait 3"));
+        }
+    }
+
+    [Fact]
+    public void AMoveMadeWhileAIsClosedIsHandledOnItsNextStartAndANudgeReachesItRunning()
+    {
+        using (var server = new GameServer())
+        {
+            var save = GameRun.NewSave(server, "{\"WO_loginflow\":0}");
+            NewPlayer(server, "Anna Able", save).Dispose();
+            using (var b = NewPlayer(server, "Bob Baker"))
+            {
+                b.Show("click \"Anna\" PlayButton", "wait 1");
+                BotGameTests.PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+                using (var a = new GameSession(server, save))
+                {
+                    var start = a.Show("wait 3");
+                    Assert.Contains("inGameNotifText \"Bob played their move.\"", start);
+                    Assert.Contains("resultRoundText \"New Request\"", start);
+                    a.Show("wait 8");
+
+                    b.Show("click BackButton", "wait 3", "click \"Anna\" NudgeButton", "wait 2");
+                    Assert.Contains("inGameNotifText \"Bob nudged you! Play your turn\"", a.Show("wait 2"));
+                }
+            }
         }
     }
 }
