@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -80,6 +81,41 @@ public class TwoPlayerTests
                     Assert.Contains("inGameNotifText \"Bob nudged you! Play your turn\"", a.Show("wait 2"));
                 }
             }
+        }
+    }
+
+    [Fact]
+    public void AChallengeLinkGivenToBOpensAGameWithAOnceAndThenHasExpired()
+    {
+        using (var server = new GameServer())
+        {
+            var save = GameRun.NewSave(server, "{\"WO_loginflow\":0}");
+            NewPlayer(server, "Anna Able", save).Dispose();
+            var link = Regex.Match(File.ReadAllText(Path.Combine(save, "PlayerPrefs.json")), "\"CHALLENGE_DYNAMIC_LINK\":\"([^\"]+)\"").Groups[1].Value;
+            using (var b = NewPlayer(server, "Bob Baker"))
+            {
+                var home = b.Show("link " + link, "wait 3");
+                Assert.Contains("Header \"Your moves (5):\"", home);
+                Assert.Matches("YourMovePanel\\(Clone\\) \\[button\\]\\s+profileImage\\s+nameText \"Anna\"", home);
+                Assert.Contains("inGameNotifText \"Link Expired\"", b.Show("link " + link, "wait 1"));
+            }
+        }
+    }
+}
+
+// The match of the day: its panel at home opens its game, and the first word played earns the reward.
+public class MatchOfTheDayTests
+{
+    [Fact]
+    public void TheMatchOfTheDayPanelOpensItsGameAndAPlayedWordGrantsItsReward()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            var board = game.Show("click \"MATCH OF THE DAY\"", "wait 8");
+            Assert.Contains("== screen: GameboardScreen", board);
+            Assert.Contains("Coins \"100\"", board);
+            Assert.Contains("Coins \"120\"", BotGameTests.PlayRound(game, board));
         }
     }
 }
