@@ -60,6 +60,27 @@ public class TwoPlayerTests
     }
 
     [Fact]
+    public void ADeclinesBsRequestAndBsGameEndsAsTheyResigned()
+    {
+        using (var server = new GameServer())
+        using (var a = NewPlayer(server, "Anna Able"))
+        using (var b = NewPlayer(server, "Bob Baker"))
+        {
+            b.Show("click \"Anna\" PlayButton", "wait 1");
+            BotGameTests.PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+            Assert.Contains("Header \"Their moves (1):\"", b.Show("click BackButton", "wait 3"));
+
+            Assert.Contains("You Declined the Request", a.Show("wait 3", "click \"B\" DeclineButton", "wait 2"));
+            // The next visit home resigns the declined game.
+            Assert.Contains("resultRoundText \"You resigned\"", a.Show("click CreateButton", "wait 2", "click GamesButton", "wait 3"));
+
+            var home = b.Show("wait 4");
+            Assert.Contains("resultRoundText \"They resigned\"", home);
+            Assert.DoesNotContain("Their moves", home);
+        }
+    }
+
+    [Fact]
     public void AMoveMadeWhileAIsClosedIsHandledOnItsNextStartAndANudgeReachesItRunning()
     {
         using (var server = new GameServer())
