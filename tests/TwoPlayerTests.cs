@@ -17,6 +17,14 @@ public class TwoPlayerTests
         return game;
     }
 
+    // Plays a round; a rack that makes no dictionary word is swapped first.
+    internal static string PlayRound(GameSession game, string board)
+    {
+        for (int swap = 0; swap < 2 && BotGameTests.Word(BotGameTests.Rack(board), 3) == null; swap++)
+            board = game.Show("click SwapButton", "wait 1");
+        return BotGameTests.PlayRound(game, board);
+    }
+
     static int Played(string board, string side) => BotGameTests.Rows(board, side).Count(r => r.Value.played);
 
     static string Score(string board, string name) => Regex.Match(board, name + " \"(\\d+)\"").Groups[1].Value;
@@ -30,7 +38,7 @@ public class TwoPlayerTests
         {
             var carousel = b.Show("click \"Anna\" PlayButton", "wait 1");
             Assert.Contains("popups: BestMatchCarouselPopup", carousel);
-            var bBoard = BotGameTests.PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+            var bBoard = PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
 
             var request = a.Show("wait 3");
             Assert.Contains("resultRoundText \"New Request\"", request);
@@ -39,14 +47,14 @@ public class TwoPlayerTests
 
             for (int round = 1; round <= 5; round++)
             {
-                aBoard = BotGameTests.PlayRound(a, aBoard);
+                aBoard = PlayRound(a, aBoard);
                 bBoard = b.Show("wait 8");
                 // B's open board shows A's word, score and round as it arrives.
                 Assert.Equal(round, Played(bBoard, "OppRow"));
                 Assert.Equal(Score(aBoard, "UserScore"), Score(bBoard, "OpponentScore"));
                 if (round == 5) break;
                 Assert.Contains("RoundText \"ROUND " + (round + 1) + " OF 5\"", bBoard);
-                bBoard = BotGameTests.PlayRound(b, bBoard);
+                bBoard = PlayRound(b, bBoard);
                 aBoard = a.Show("wait 8");
                 Assert.Equal(round + 1, Played(aBoard, "OppRow"));
                 Assert.Equal(Score(bBoard, "UserScore"), Score(aBoard, "OpponentScore"));
@@ -67,7 +75,7 @@ public class TwoPlayerTests
         using (var b = NewPlayer(server, "Bob Baker"))
         {
             b.Show("click \"Anna\" PlayButton", "wait 1");
-            BotGameTests.PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+            PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
             Assert.Contains("Header \"Their moves (1):\"", b.Show("click BackButton", "wait 3"));
 
             Assert.Contains("You Declined the Request", a.Show("wait 3", "click \"B\" DeclineButton", "wait 2"));
@@ -90,7 +98,7 @@ public class TwoPlayerTests
             using (var b = NewPlayer(server, "Bob Baker"))
             {
                 b.Show("click \"Anna\" PlayButton", "wait 1");
-                BotGameTests.PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+                PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
                 using (var a = new GameSession(server, save))
                 {
                     var start = a.Show("wait 3");
@@ -136,7 +144,7 @@ public class MatchOfTheDayTests
             var board = game.Show("click \"MATCH OF THE DAY\"", "wait 8");
             Assert.Contains("== screen: GameboardScreen", board);
             Assert.Contains("Coins \"100\"", board);
-            Assert.Contains("Coins \"120\"", BotGameTests.PlayRound(game, board));
+            Assert.Contains("Coins \"120\"", TwoPlayerTests.PlayRound(game, board));
         }
     }
 }
