@@ -148,3 +148,31 @@ public class MatchOfTheDayTests
         }
     }
 }
+
+// The timeout and expiry rules of a game against a real player count from its last move.
+public class RealGameTimeoutTests
+{
+    [Fact]
+    public void ATimedOutTurnStartsANewWindowAndASecondTimeoutInARowForfeits()
+    {
+        if (User.UserInstance == null) new User();
+        var game = new MultiPlayerGame();
+        game.CurrentPlayer = new MultiPlayerGame.PlayerMetaData("p1", "Player", "");
+        game.OpponentPlayer = new MultiPlayerGame.PlayerMetaData("p2", "Opponent", "");
+        game.CurrentPlayer.GameStatus = StateMachine.StateMachineManager.GameStates.PlayerTurnState;
+        game.OpponentPlayer.LastPlayedSet.PlayerRoundNo = 1;
+        game.LastPlayed = Game.ServerTime - 73 * 3600;
+        Assert.True(game.IsGameExpiring());
+
+        // The player's turn times out once: the round is used up and the last move is now.
+        Assert.True(game.CheckForTimeouts());
+        Assert.Equal(1, game.CurrentPlayer.TimeOutCounter);
+        Assert.False(game.IsGameExpiring());
+        Assert.False(game.CheckForTimeouts());
+
+        game.LastPlayed = Game.ServerTime - 73 * 3600;
+        Assert.True(game.CheckForTimeouts());
+        Assert.Equal(MultiPlayerGame.PlayerType.OPPONENT, game.CheckForGameCompletion());
+        Assert.Equal(MultiPlayerGame.GameCompletionType.LOSS_BY_TIMEOUT, game.CurrentPlayer.GameCompletionStatus);
+    }
+}
