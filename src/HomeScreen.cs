@@ -496,8 +496,8 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
 
         Dictionary<string, GameObject> moveIdGameObjectMap = new Dictionary<string, GameObject>();
 
-        // Only active children are collected, so panels already parked inactive are not reordered.
-        List<MovePanel> movePanels = new List<MovePanel>(yourMovePanelContainer.GetComponent<MovePanelContainer>().PanelContainer.GetComponentsInChildren<MovePanel>());
+        // The panels are collected while EmptyContent has parked their section inactive.
+        List<MovePanel> movePanels = new List<MovePanel>(yourMovePanelContainer.GetComponent<MovePanelContainer>().PanelContainer.GetComponentsInChildren<MovePanel>(true));
         List<MultiPlayerGame> mpGames = new List<MultiPlayerGame>();
         List<MultiPlayerGame> mpGamesExpiring = new List<MultiPlayerGame>();
         List<MultiPlayerGame> mpGamesNotExpiring = new List<MultiPlayerGame>();

@@ -562,7 +562,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         if (!localCopy && !Bot && CurrentPlayer != null && stateManager != null &&
             stateManager.AllStates.ContainsKey(CurrentPlayer.GameStatus)) {
             var state = stateManager.AllStates[CurrentPlayer.GameStatus];
-            if (!state.InitialCheckForCompletion(null)) {
+            if (!state.InitialCheckForCompletion(this)) {
                 state.CheckForTimeOuts(this);
                 if (!Bot) {
                     var waitForPlayer = state as WaitForTurnState;
@@ -845,6 +845,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             CurrentPlayer.LastPlayedSet = playerMeta;
             LastPlayedBy = User.UserInstance.SyncId;
         }
+        // Timeouts and the expiry count from the last move.
+        lastPlayed = PSUtil.GetCurrentTimestamp();
 
         // The shared round number only moves when both players have reached the same personal
         // round. A player who is one move ahead does not change RoundNo.
@@ -873,8 +875,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         var roundNo = (type == PlayerType.OPPONENT)
             ? CurrentPlayer.LastPlayedSet.PlayerRoundNo
             : OpponentPlayer.LastPlayedSet.PlayerRoundNo;
+        // The player who accepted the game moves second in each round, so its turn waits for the
+        // opponent's next round.
         if (playerMeta.LastRowPlayed != -1 && playerMeta.ReflectedOnUi.Count > roundNo && roundNo > 0) {
-            return playerMeta.ReflectedOnUi[roundNo - 1];
+            return playerMeta.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
         }
 
         return true;
@@ -1136,6 +1140,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                 string completionString = playerMetaJson.GetField(GAME_COMPLETION_STATUS).str;
                 Enum.TryParse(completionString, out completionType);
                 playerMetaData.GameCompletionStatus = completionType;
+                // A resign (also a declined request) is sent as the completion status.
+                playerMetaData.LastPlayedSet.ResignGame = completionType == GameCompletionType.LOSS_BY_RESIGN;
             }
             else {
                 playerMetaData.GameStatus = pmd.GameStatus;

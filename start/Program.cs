@@ -12,11 +12,13 @@ public static class Program
   show                      the screen as text
   click <object>            tap an object by name or path (a button, a toggle, a tile...)
   click ""<text>""          tap what shows that text
+  click ""<text>"" <object>  tap the object in the card or panel that shows the text
   call <object> <method> [args]   call a public method of a component of the object
   type <object> <text>      type text into an input field
   key <back|escape|space>   press a key (back is the phone's back button)
   tap <x> <y> | swipe <x1> <y1> <x2> <y2> [frames]   touch the screen
   swipe <object> <dx> <dy>  drag an object (the board, a tile) by so far
+  link <url>                open a link (a challenge link) in the game, as the phone does
   gui <label>               press a debug-menu button
   wait <seconds>            let the game run
   quit";
@@ -99,6 +101,9 @@ public static class Program
                 }
                 var s = Numbers(rest);
                 Input.Swipe(new Vector2(s[0], s[1]), new Vector2(s[2], s[3]), s.Length > 4 ? (int)s[4] : 10);
+                return 0f;
+            case "link":
+                Firebase.DynamicLinks.DynamicLinks.Receive(rest);
                 return 0f;
             case "gui":
                 GUILayout.Click(rest);
