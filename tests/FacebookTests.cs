@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 // Facebook sign-in through the start's scene, the Facebook stand-in reading its settings file
@@ -43,10 +42,6 @@ public class FacebookTests
                 // The Facebook picture replaced the name's letter.
                 Assert.DoesNotContain("nameLetterText \"A\"", home);
             }
-            // The server stand-in marks each account's saves by the second, running ahead of the
-            // clock on quick saves; a second install whose mark met the first one's would be taken
-            // as up to date with it.
-            Thread.Sleep(8000);
             using (var second = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
             {
                 var home = second.Show(SignIn);

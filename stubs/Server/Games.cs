@@ -88,8 +88,9 @@ namespace GameServer
             record["csh"] = balance + Json.Long(sent, "cshi") - Json.Long(sent, "cshd");
             record["cshi"] = 0;
             record["cshd"] = 0;
-            // Each save gets a later sync time than the last, so no two saves share one.
-            record["ls"] = Math.Max(Json.Now, stored != null ? Json.Long(stored, "ls") + 1 : 0);
+            // Each save gets a later sync time than the last of any account, so no two saves share
+            // one, and another account's install is never taken as up to date with this one.
+            record["ls"] = State.LastSaveStamp = Math.Max(Json.Now, Math.Max(State.LastSaveStamp, stored != null ? Json.Long(stored, "ls") : 0) + 1);
             State.GameData[syncId] = record;
             State.GameSaves[syncId] = new SaveMark { Install = install, BasedOn = basedOn, Balance = balance, Ahead = ahead };
 

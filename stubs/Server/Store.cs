@@ -57,6 +57,8 @@ namespace GameServer
         // Sync id -> the saved game data (game/save), with numbers and bools typed.
         public Dictionary<string, JsonObject> GameData { get; set; } = new Dictionary<string, JsonObject>();
         public Dictionary<string, SaveMark> GameSaves { get; set; } = new Dictionary<string, SaveMark>();
+        // The last sync time given to any save: no two saves, of any accounts, share one.
+        public long LastSaveStamp { get; set; }
         // Game id -> multiplayer game.
         public Dictionary<string, JsonObject> MpGames { get; set; } = new Dictionary<string, JsonObject>();
         // Sync id -> experiment name -> "name:version:variant".
