@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -12,6 +13,10 @@ public class BotGameTests
 {
     static HashSet<string> words;
 
+    // The dictionary's words the game won't play.
+    static readonly HashSet<string> Explicit = (HashSet<string>)typeof(WordListManager)
+        .GetField("EXPLICIT_WORDS", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
     static HashSet<string> Words
     {
         get
@@ -21,7 +26,8 @@ public class BotGameTests
                 var dir = new DirectoryInfo(AppContext.BaseDirectory);
                 while (!File.Exists(Path.Combine(dir.FullName, "Game.slnx"))) dir = dir.Parent;
                 using (var doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir.FullName, "StreamingAssets", "content", "Dictionary.json"))))
-                    words = new HashSet<string>(doc.RootElement.GetProperty("words").EnumerateArray().Select(w => w.GetString().ToUpperInvariant()));
+                    words = new HashSet<string>(doc.RootElement.GetProperty("words").EnumerateArray().Select(w => w.GetString())
+                        .Where(w => !Explicit.Contains(w)).Select(w => w.ToUpperInvariant()));
             }
             return words;
         }
