@@ -131,9 +131,12 @@ public class BotGameTests
         return null;
     }
 
-    // Plays one round: the longest word that fits a free row, on the shortest row it fits.
+    // Plays one round: the longest word that fits a free row, on the shortest row it fits. A rack
+    // that makes no dictionary word is swapped first.
     internal static string PlayRound(GameSession game, string board)
     {
+        for (int swap = 0; swap < 2 && Word(Rack(board), 3) == null; swap++)
+            board = game.Show("click SwapButton", "wait 1");
         var free = Rows(board).Where(r => !r.Value.played).Select(r => r.Key).ToList();
         var tiles = Word(Rack(board), free.Max() + 3);
         Assert.NotNull(tiles);

@@ -17,13 +17,7 @@ public class TwoPlayerTests
         return game;
     }
 
-    // Plays a round; a rack that makes no dictionary word is swapped first.
-    internal static string PlayRound(GameSession game, string board)
-    {
-        for (int swap = 0; swap < 2 && BotGameTests.Word(BotGameTests.Rack(board), 3) == null; swap++)
-            board = game.Show("click SwapButton", "wait 1");
-        return BotGameTests.PlayRound(game, board);
-    }
+    static string PlayRound(GameSession game, string board) => BotGameTests.PlayRound(game, board);
 
     static int Played(string board, string side) => BotGameTests.Rows(board, side).Count(r => r.Value.played);
 
@@ -144,7 +138,7 @@ public class MatchOfTheDayTests
             var board = game.Show("click \"MATCH OF THE DAY\"", "wait 8");
             Assert.Contains("== screen: GameboardScreen", board);
             Assert.Contains("Coins \"100\"", board);
-            Assert.Contains("Coins \"120\"", TwoPlayerTests.PlayRound(game, board));
+            Assert.Contains("Coins \"120\"", BotGameTests.PlayRound(game, board));
         }
     }
 }
