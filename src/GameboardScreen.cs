@@ -831,6 +831,8 @@ public class GameboardScreen : TweenedScreen {
 
         #region Rotate Score Button
 
+        // A skip or a timeout has no row: nothing is animated.
+        if (rowIndex != -1)
         _oppGridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(
             wordFormedSequence,
             associatedGame.OpponentPlayer.playerScores[associatedGame.OpponentPlayer.LastPlayedSet.LastRowPlayed]);
@@ -923,8 +925,9 @@ public class GameboardScreen : TweenedScreen {
     {
         int score = 0;
 
-        // A resign or skip places no word and scores 0. The rack and bag are not touched.
-        if (playSet.ResignGame || playSet.SkipTurn)
+        // A resign or skip places no word and scores 0. The rack and bag are not touched. An
+        // opponent's skip or timeout arrives as a move without a row.
+        if (playSet.ResignGame || playSet.SkipTurn || (type == MultiPlayerGame.PlayerType.OPPONENT && playSet.LastRowPlayed == -1))
         {
             return score;
         }

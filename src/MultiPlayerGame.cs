@@ -557,19 +557,20 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         // The server-side checks run only for non-bot games restored from a server response. The
-        // state's completion check goes first, and timeouts and progress are examined only if the
-        // game is not complete.
+        // state's completion check goes first, and progress and timeouts are examined only if the
+        // game is not complete. Progress comes first, so a timeout is charged to whoever's turn
+        // the server's copy shows.
         if (!localCopy && !Bot && CurrentPlayer != null && stateManager != null &&
             stateManager.AllStates.ContainsKey(CurrentPlayer.GameStatus)) {
             var state = stateManager.AllStates[CurrentPlayer.GameStatus];
             if (!state.InitialCheckForCompletion(this)) {
-                state.CheckForTimeOuts(this);
                 if (!Bot) {
                     var waitForPlayer = state as WaitForTurnState;
                     if (waitForPlayer != null) {
                         waitForPlayer.CheckForProgress(this);
                     }
                 }
+                state.CheckForTimeOuts(this);
             }
         }
 
@@ -876,8 +877,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             ? CurrentPlayer.LastPlayedSet.PlayerRoundNo
             : OpponentPlayer.LastPlayedSet.PlayerRoundNo;
         // The player who accepted the game moves second in each round, so its turn waits for the
-        // opponent's next round.
-        if (playerMeta.LastRowPlayed != -1 && playerMeta.ReflectedOnUi.Count > roundNo && roundNo > 0) {
+        // opponent's next round. A round without a word (a skip or a timeout) counts as one with.
+        if (playerMeta.ReflectedOnUi.Count > roundNo && roundNo > 0) {
             return playerMeta.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
         }
 

@@ -37,6 +37,8 @@ public class WordFormedAction : GameAction
            {
               case OPPONENT:
                  gameboard.PlayOpponentWordFormedAnimation( delegate {
+                                                    // A skip or a timeout placed no word.
+                                                    if (playSet.LastRowPlayed != -1)
                                                     gameboard.PlayWordOnGrid(playSet.LastWordPlayed,
                             playSet.LastRowPlayed,
                             mpGame.OpponentPlayer.playerScores[ playSet.LastRowPlayed],

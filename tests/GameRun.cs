@@ -11,7 +11,8 @@ using System.Threading;
 // script of typed commands; what it prints is the screens the player saw.
 public sealed class GameServer : IDisposable
 {
-    readonly Process process;
+    Process process;
+    readonly int port;
     public readonly string Address;
     public readonly string Folder;
 
@@ -21,9 +22,24 @@ public sealed class GameServer : IDisposable
         Directory.CreateDirectory(Folder);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Address = "http://127.0.0.1:" + port;
+        Start();
+    }
+
+    /// <summary>Stops the server, lets its data be changed, and starts it again at its address.</summary>
+    public void Restart(Action change)
+    {
+        process.Kill(true);
+        process.WaitForExit();
+        process.Dispose();
+        change();
+        Start();
+    }
+
+    void Start()
+    {
         var info = new ProcessStartInfo("dotnet", GameRun.Built("stubs/Server", "Server.dll") + " --urls " + Address)
         {
             RedirectStandardOutput = true,

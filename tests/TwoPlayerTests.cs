@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -39,25 +43,98 @@ public class TwoPlayerTests
             var aBoard = a.Show("click \"B\" AcceptButton", "wait 12");
             Assert.Equal(1, Played(aBoard, "OppRow"));
 
-            for (int round = 1; round <= 5; round++)
+            // A skips its first turn: B's open board gets the turn and a rack.
+            a.Show("click OptionsButton", "wait 1", "click SkipTurnButton", "wait 8");
+            bBoard = b.Show("wait 8");
+            Assert.Contains("RoundText \"ROUND 2 OF 5\"", bBoard);
+            Assert.NotEmpty(BotGameTests.Rack(bBoard));
+
+            for (int round = 2; round <= 5; round++)
             {
-                aBoard = PlayRound(a, aBoard);
-                bBoard = b.Show("wait 8");
-                // B's open board shows A's word, score and round as it arrives.
-                Assert.Equal(round, Played(bBoard, "OppRow"));
-                Assert.Equal(Score(aBoard, "UserScore"), Score(bBoard, "OpponentScore"));
-                if (round == 5) break;
-                Assert.Contains("RoundText \"ROUND " + (round + 1) + " OF 5\"", bBoard);
                 bBoard = PlayRound(b, bBoard);
                 aBoard = a.Show("wait 8");
-                Assert.Equal(round + 1, Played(aBoard, "OppRow"));
+                // Each open board shows the other's word, score and round as it arrives.
+                Assert.Equal(round, Played(aBoard, "OppRow"));
                 Assert.Equal(Score(bBoard, "UserScore"), Score(aBoard, "OpponentScore"));
+                aBoard = PlayRound(a, aBoard);
+                bBoard = b.Show("wait 8");
+                Assert.Equal(round - 1, Played(bBoard, "OppRow"));
+                Assert.Equal(Score(aBoard, "UserScore"), Score(bBoard, "OpponentScore"));
+                if (round < 5) Assert.Contains("RoundText \"ROUND " + (round + 1) + " OF 5\"", bBoard);
             }
 
             Assert.Contains("popups: GameOverScreen", a.Show("wait 8"));
-            Assert.Contains("popups: GameOverScreen", bBoard = b.Show("wait 8"));
+            Assert.Contains("popups: GameOverScreen", b.Show("wait 8"));
             Assert.Contains("Header \"Results (1):\"", a.Show("click ContinueButton", "wait 3"));
             Assert.Contains("Header \"Results (1):\"", b.Show("click ContinueButton", "wait 3"));
+        }
+    }
+
+    static readonly JsonSerializerOptions Relaxed = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+    // Three days pass: the last move of each real game is set back in the server's data (also in
+    // the push messages waiting for a closed install) and in the saves.
+    static void ThreeDaysPass(GameServer server, params string[] saves)
+    {
+        foreach (var file in saves.Select(s => Path.Combine(s, "_mpGameInfo_st.dat")).Append(Path.Combine(server.Folder, "server-data", "state.json")))
+            File.WriteAllText(file, SetBack(JsonNode.Parse(File.ReadAllText(file))).ToJsonString(Relaxed));
+    }
+
+    static JsonNode SetBack(JsonNode node)
+    {
+        const long seconds = 73 * 3600;
+        if (node is JsonValue text && text.TryGetValue(out string json) && json.StartsWith("{\"") && json.Contains("\"lp\""))
+            return SetBack(JsonNode.Parse(json)).ToJsonString(Relaxed);
+        if (node is JsonObject o)
+        {
+            foreach (var key in o.Select(p => p.Key).ToList())
+            {
+                var value = SetBack(o[key]);
+                if (value != o[key]) o[key] = value;
+            }
+            if (o["lp"] != null && o["bot"]?.ToString() is "false" or "False")
+                o["lp"] = o["lp"].GetValueKind() == JsonValueKind.String
+                    ? (JsonNode)(long.Parse(o["lp"].GetValue<string>()) - seconds).ToString()
+                    : o["lp"].GetValue<long>() - seconds;
+        }
+        return node;
+    }
+
+    [Fact]
+    public void ATurnThatTimesOutPassesToTheOtherPlayerAndASecondTimeoutInARowEndsTheGame()
+    {
+        using (var server = new GameServer())
+        {
+            var saveA = GameRun.NewSave(server, "{\"WO_loginflow\":0}");
+            var saveB = GameRun.NewSave(server, "{\"WO_loginflow\":0}");
+            using (var a = NewPlayer(server, "Anna Able", saveA))
+            using (var b = NewPlayer(server, "Bob Baker", saveB))
+            {
+                b.Show("click \"Anna\" PlayButton", "wait 1");
+                PlayRound(b, b.Show("click \"Anna\" PlayButton", "wait 8"));
+                a.Show("wait 3", "click \"B\" AcceptButton", "wait 12", "click BackButton", "wait 3");
+            }
+
+            // A lets its turn time out: the turn passes to B, who plays while A is closed.
+            server.Restart(() => ThreeDaysPass(server, saveA, saveB));
+            using (var b = new GameSession(server, saveB))
+            {
+                using (var a = new GameSession(server, saveA))
+                    Assert.Contains("Header \"Their moves (1):\"", a.Show("wait 5"));
+                var board = b.Show("wait 5", "click \"Anna\"", "wait 8");
+                Assert.Contains("RoundText \"ROUND 2 OF 5\"", board);
+                PlayRound(b, board);
+                b.Show("click BackButton", "wait 3");
+            }
+
+            // A's next turn times out too: A loses the game by timeout.
+            server.Restart(() => ThreeDaysPass(server, saveA, saveB));
+            using (var a = new GameSession(server, saveA))
+            using (var b = new GameSession(server, saveB))
+            {
+                Assert.Contains("resultRoundText \"You timed out\"", a.Show("wait 5"));
+                Assert.Contains("resultRoundText \"They timed out\"", b.Show("wait 5"));
+            }
         }
     }
 
