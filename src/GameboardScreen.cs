@@ -1153,15 +1153,21 @@ public class GameboardScreen : TweenedScreen {
 
             // Show played word on grid
             List<int> oppRowIndices = new List<int>(associatedGame.OpponentPlayer.playerMoves.Keys.ToList());
-            // The opponent grid shows one round fewer than the player's count. This keeps the
-            // opponent's word for the current round hidden until its animation plays.
-            int roundNo = associatedGame.CurrentPlayer.LastPlayedSet.PlayerRoundNo - 1;
+            // The opponent grid shows the rounds before the player's count. This keeps the
+            // opponent's word for the current round hidden until its animation plays. The player
+            // who accepted the game moves second, so until the last round it sees the opponent's
+            // rounds up to its own count; a completed game plays no animation.
+            int roundNo = associatedGame.CurrentPlayer.LastPlayedSet.PlayerRoundNo
+                - (associatedGame.CurrentPlayer.GameStatus == StateMachineManager.GameStates.CompletedState
+                   || (associatedGame.IsPlayingAsOpponent && !MultiPlayerGame.IsGameCompleted(associatedGame.CurrentPlayer, associatedGame.OpponentPlayer)) ? 0 : 1);
             Dictionary<int, int> oppRowIndexToRoundMapping = associatedGame.OpponentPlayer.rowToRoundMapping;
 
-            for (int j = 0; j < roundNo && oppRowIndices.Count > j; j++)
+            for (int j = 0; j < oppRowIndices.Count; j++)
             {
                 int row = oppRowIndices[j];
                 int round = oppRowIndexToRoundMapping[row];
+                // Rounds are read from each row, as a skip or a timeout leaves a round without one.
+                if (round > roundNo) continue;
                 GridRowData gridRowData = oppGridRows[row].GridRowData;
 
                 // Opponent rounds are passed as stored, because PlayWordOnGrid does not adjust

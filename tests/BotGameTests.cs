@@ -97,7 +97,7 @@ public class BotGameTests
     {
         var blocks = Blocks(screen, side);
         int sum = blocks.Values.Sum(b => Regex.Matches(b, "PlayedScore \"(\\d+)\"").Sum(m => int.Parse(m.Groups[1].Value)));
-        bool bingo = blocks.All(b => Regex.Matches(b.Value, "BoardTile\\(Clone\\)").Count == b.Key + 3);
+        bool bingo = Tiles(screen, side).All(t => t.Value == t.Key + 3);
         return sum + (bingo ? 100 : 0);
     }
 
@@ -130,6 +130,10 @@ public class BotGameTests
         }
         return null;
     }
+
+    // The number of letter tiles in each of a side's rows.
+    internal static Dictionary<int, int> Tiles(string screen, string side) =>
+        Blocks(screen, side).ToDictionary(r => r.Key, r => Regex.Matches(r.Value, "BoardTile\\(Clone\\)").Count);
 
     // Plays one round: the longest word that fits a free row, on the shortest row it fits. A rack
     // that makes no dictionary word is swapped first.
@@ -173,6 +177,13 @@ public class BotGameTests
             var home = game.Show("click ContinueButton", "wait 3");
             Assert.Contains("== screen: HomeScreen", home);
             Assert.Contains("ResultGamePanel(Clone)", home);
+
+            // Seen once more, the result goes to the completed games, whose review shows all ten
+            // words with their letters.
+            game.Show("click ResultGamePanel(Clone)", "wait 5", "click ContinueButton", "wait 3");
+            var review = game.Show("click CompletedGamePanel(Clone)/OptionsButton", "wait 1", "click ReviewButton", "wait 5");
+            var rows = Tiles(review, "UserRow").Concat(Tiles(review, "OppRow"));
+            Assert.Equal(10, rows.Count(r => r.Value >= 3 && r.Value <= r.Key + 3));
         }
     }
 

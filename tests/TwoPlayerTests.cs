@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Encodings.Web;
@@ -23,6 +22,13 @@ public class TwoPlayerTests
 
     static string PlayRound(GameSession game, string board) => BotGameTests.PlayRound(game, board);
 
+    // Each word one player played shows its letters on the other's side of the other's board.
+    static void SameWords(string board, string otherBoard)
+    {
+        Assert.Equal(BotGameTests.Tiles(board, "UserRow"), BotGameTests.Tiles(otherBoard, "OppRow"));
+        Assert.Equal(BotGameTests.Tiles(board, "OppRow"), BotGameTests.Tiles(otherBoard, "UserRow"));
+    }
+
     static int Played(string board, string side) => BotGameTests.Rows(board, side).Count(r => r.Value.played);
 
     static string Score(string board, string name) => Regex.Match(board, name + " \"(\\d+)\"").Groups[1].Value;
@@ -42,6 +48,7 @@ public class TwoPlayerTests
             Assert.Contains("resultRoundText \"New Request\"", request);
             var aBoard = a.Show("click \"B\" AcceptButton", "wait 12");
             Assert.Equal(1, Played(aBoard, "OppRow"));
+            SameWords(bBoard, aBoard);
 
             // A skips its first turn: B's open board gets the turn and a rack.
             a.Show("click OptionsButton", "wait 1", "click SkipTurnButton", "wait 8");
@@ -56,6 +63,13 @@ public class TwoPlayerTests
                 // Each open board shows the other's word, score and round as it arrives.
                 Assert.Equal(round, Played(aBoard, "OppRow"));
                 Assert.Equal(Score(bBoard, "UserScore"), Score(aBoard, "OpponentScore"));
+                SameWords(bBoard, aBoard);
+                if (round == 3)
+                {
+                    // So does A's board opened again from home.
+                    aBoard = a.Show("wait 5", "click BackButton", "wait 3", "click \"Bob\"", "wait 8");
+                    SameWords(bBoard, aBoard);
+                }
                 aBoard = PlayRound(a, aBoard);
                 bBoard = b.Show("wait 8");
                 Assert.Equal(round - 1, Played(bBoard, "OppRow"));
@@ -67,7 +81,17 @@ public class TwoPlayerTests
             Assert.Contains("popups: GameOverScreen", b.Show("wait 8"));
             Assert.Contains("Header \"Results (1):\"", a.Show("click ContinueButton", "wait 3"));
             Assert.Contains("Header \"Results (1):\"", b.Show("click ContinueButton", "wait 3"));
+            // Both reviews show every word played with its letters.
+            SameWords(Review(a), Review(b));
         }
+    }
+
+    static string Review(GameSession game)
+    {
+        game.Show("click ResultGamePanel(Clone)", "wait 5", "click ContinueButton", "wait 3");
+        var review = game.Show("click CompletedGamePanel(Clone)/OptionsButton", "wait 1", "click ReviewButton", "wait 5");
+        Assert.Equal(9, BotGameTests.Tiles(review, "UserRow").Values.Concat(BotGameTests.Tiles(review, "OppRow").Values).Count(t => t > 0));
+        return review;
     }
 
     static readonly JsonSerializerOptions Relaxed = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };

@@ -26,7 +26,9 @@ namespace StateMachine.GameStates {
 
             if (gameStarted)
                 ActionSequenceManager.instance.ExecuteSequence(GAME_START_SEQUENCE);
-            else if (this.game.RoundNo >= 1) {
+            // The player who accepted a game moves second: the opponent's word of its round
+            // comes first, from round 1 on.
+            else if (this.game.RoundNo >= 1 || this.game.IsPlayingAsOpponent) {
                 ActionSequenceManager.instance.ExecuteSequence(CONTINUE_GAME_SEQUENCE);
             }
         }
