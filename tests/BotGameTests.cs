@@ -135,6 +135,13 @@ public class BotGameTests
     internal static Dictionary<int, int> Tiles(string screen, string side) =>
         Blocks(screen, side).ToDictionary(r => r.Key, r => Regex.Matches(r.Value, "BoardTile\\(Clone\\)").Count);
 
+    // The result seen once more goes to the completed games; their first one opens for review.
+    internal static string Review(GameSession game)
+    {
+        game.Show("click ResultGamePanel(Clone)", "wait 5", "click ContinueButton", "wait 3");
+        return game.Show("click CompletedGamePanel(Clone)/OptionsButton", "wait 1", "click ReviewButton", "wait 5");
+    }
+
     // Plays one round: the longest word that fits a free row, on the shortest row it fits. A rack
     // that makes no dictionary word is swapped first.
     internal static string PlayRound(GameSession game, string board)
@@ -178,10 +185,8 @@ public class BotGameTests
             Assert.Contains("== screen: HomeScreen", home);
             Assert.Contains("ResultGamePanel(Clone)", home);
 
-            // Seen once more, the result goes to the completed games, whose review shows all ten
-            // words with their letters.
-            game.Show("click ResultGamePanel(Clone)", "wait 5", "click ContinueButton", "wait 3");
-            var review = game.Show("click CompletedGamePanel(Clone)/OptionsButton", "wait 1", "click ReviewButton", "wait 5");
+            // The review shows all ten words with their letters.
+            var review = Review(game);
             var rows = Tiles(review, "UserRow").Concat(Tiles(review, "OppRow"));
             Assert.Equal(10, rows.Count(r => r.Value >= 3 && r.Value <= r.Key + 3));
         }

@@ -88,8 +88,7 @@ public class TwoPlayerTests
 
     static string Review(GameSession game)
     {
-        game.Show("click ResultGamePanel(Clone)", "wait 5", "click ContinueButton", "wait 3");
-        var review = game.Show("click CompletedGamePanel(Clone)/OptionsButton", "wait 1", "click ReviewButton", "wait 5");
+        var review = BotGameTests.Review(game);
         Assert.Equal(9, BotGameTests.Tiles(review, "UserRow").Values.Concat(BotGameTests.Tiles(review, "OppRow").Values).Count(t => t > 0));
         return review;
     }
