@@ -33,8 +33,7 @@ public class PSScreenManager : MonoBehaviour
     private ObsaRioEngine.ScreenManagerDictionaryScriptableObject _dictionaryScriptableObjectInternal = null;
     
     /// <summary>
-    /// InvokeRepeating takes seconds, so this value makes pending actions run every 200 seconds,
-    /// not every 200 ms.
+    /// Pending actions run every 200 ms; InvokeRepeating takes seconds, so Start divides by 1000.
     /// </summary>
     private const float REPEAT_COMPUTATION_DURATION_MS = 200f;
 
@@ -174,7 +173,7 @@ public class PSScreenManager : MonoBehaviour
     }
     public virtual void Start()
     {
-        InvokeRepeating("InvokeRepeatingOnStart", 0.0f, REPEAT_COMPUTATION_DURATION_MS);
+        InvokeRepeating("InvokeRepeatingOnStart", 0.0f, REPEAT_COMPUTATION_DURATION_MS / 1000f);
     }
 
     public void InvokeRepeatingOnStart()
@@ -498,12 +497,16 @@ public class PSScreenManager : MonoBehaviour
         if (_instance != null)
         {
             // Pops the current entry and reopens the one below it. ShowInternalScreen appends that
-            // entry again, so it leaves the list and is added back at the top.
+            // entry again, so it leaves the list and is added back at the top. A screen kept out
+            // of the history has no entry to pop, so the top entry is the one reopened.
             if (ScreenHistory.Count > 1)
             {
                 caller.CheckHide();
 
-                ScreenHistory.RemoveAt(ScreenHistory.Count - 1);
+                if (!caller.ScreenData.excludeFromHistoryStack)
+                {
+                    ScreenHistory.RemoveAt(ScreenHistory.Count - 1);
+                }
 
                 ScreenManagerHistoryEntry historyEntry = ScreenHistory[ScreenHistory.Count - 1];
 
@@ -710,8 +713,8 @@ public class ScreenManagerHistoryEntry
     }
 
     /// <summary>
-    /// Parameters are compared by reference with !=, so boxed values or strings built separately
-    /// count as different. Entries made with the one-argument constructor have null Parameters and
+    /// Parameters are compared by value with Equals, so boxed values or strings built separately
+    /// count as the same. Entries made with the one-argument constructor have null Parameters and
     /// would throw here.
     /// </summary>
     public static bool ObjectComparer(ScreenManagerHistoryEntry a, ScreenManagerHistoryEntry b)
@@ -724,7 +727,7 @@ public class ScreenManagerHistoryEntry
             {
                 for (int i = 0; i < a.Parameters.Length; i++)
                 {
-                    if(a.Parameters[i] != b.Parameters[i])
+                    if(!Equals(a.Parameters[i], b.Parameters[i]))
                     {
                         isSame = false;
                         break;
