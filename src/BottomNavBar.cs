@@ -182,9 +182,8 @@ public class BottomNavBar : MonoBehaviour
 
                 createButtonIcon.transform.DORotate(ROTATED_VECTOR, TIME_TO_ROTATE_CREATE_ICON).OnComplete(() =>
                 {
-                    // The click lock taken in CreateButtonClicked is only released when a rotation
-                    // finishes, so a click that starts no rotation keeps further create clicks
-                    // blocked.
+                    // The click lock taken in CreateButtonClicked is held until the rotation it
+                    // started finishes.
                     createButtonClicked = false;
                     createButtonRotationInProgress = false;
                 });
@@ -253,6 +252,12 @@ public class BottomNavBar : MonoBehaviour
         else
         {
             PSScreenManager.ShowScreen<CreateScreen>();
+        }
+
+        // A click that started no rotation has nothing pending, so the next click is taken.
+        if (!createButtonRotationInProgress)
+        {
+            createButtonClicked = false;
         }
     }
     #endregion

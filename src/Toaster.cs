@@ -51,17 +51,17 @@ public class Toaster : MonoBehaviour {
 
     private void HideToaster()
     {
-        // After the fade-out the static panel is destroyed, so each toaster object shows one
-        // message at most.
-        panel.GetComponent<CanvasGroup>().DOFade(0, 0.5f).OnComplete(()=> {
-            panel.SetActive(false);
+        // After the fade-out this toaster is destroyed, so each toaster object shows one message
+        // at most, and a newer toaster shown meanwhile stays.
+        GetComponent<CanvasGroup>().DOFade(0, 0.5f).OnComplete(()=> {
+            gameObject.SetActive(false);
             DestroyPanel();
         });
     }
 
     public void DestroyPanel()
     {
-        Destroy(panel);
+        Destroy(gameObject);
         panel = null;
     }
 

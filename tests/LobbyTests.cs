@@ -151,4 +151,27 @@ public class LobbyTests
             Assert.Contains("coinsCounterText \"100\"", declined);
         }
     }
+
+    [Fact]
+    public void NavBarCreateClosesAfterATabLeftItMidTurnASecondToastShowsItsTimeAndBackWalksEachTabOnce()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            // The create screen left by another tab while its icon still turns: Create opens it, then closes it.
+            game.Show("click CreateButton", "wait 0.2", "click GamesButton", "wait 2");
+            Assert.Contains("== screen: CreateScreen", game.Show("click CreateButton", "wait 2"));
+            Assert.Contains("== screen: HomeScreen", game.Show("click CreateButton", "wait 2"));
+
+            // A second toast while the first fades out replaces it, and goes after its own time.
+            const string toast = "Quests will be available soon";
+            Assert.Single(Regex.Matches(game.Show("click QuestsButton", "wait 2.2", "click QuestsButton", "wait 1"), toast));
+            Assert.DoesNotContain(toast, game.Show("wait 2"));
+
+            // A tab opened again keeps one place in the history: back goes to the tab before it, then home.
+            game.Show("click StoreButton", "wait 2", "click FriendsButton", "wait 2", "click StoreButton", "wait 2");
+            Assert.Contains("== screen: FriendScreen", game.Show("key back", "wait 2"));
+            Assert.Contains("== screen: HomeScreen", game.Show("key back", "wait 2"));
+        }
+    }
 }
