@@ -83,7 +83,9 @@ public abstract class InGameNotifPanel : MonoBehaviour
     private void PlayInGameNotifAnimation()
     {
         // Both tweens target the same anchor; the close tween is delayed by the stay duration, so
-        // it takes over once the show tween has finished.
+        // it takes over once the show tween has finished. The previous notification's close tween
+        // is killed first, so it cannot close this one early.
+        notifTween?.Kill();
         ShowInGameNotif();
         CloseInGameNotif();
     }

@@ -32,13 +32,14 @@ public class InGameNotifSliderController : MonoBehaviour
     
     public void OnBeginDrag()
     {
-        // Disables the click for the rest of the drag so a swipe is not read as a tap; it is not
-        // turned back on in this class.
+        // Disables the click for the rest of the drag so a swipe is not read as a tap; OnEndDrag
+        // turns it back on.
         GetComponent<Button>().interactable = false;
     }
     
     public void OnEndDrag()
     {
+        GetComponent<Button>().interactable = true;
         // Example: releasing at 0.35 animates to 0 and closes; releasing at 0.55 springs back to
         // 0.5.
         if (scrollRect.horizontalNormalizedPosition < LEFT_DIRECTION_SCROLL_BEGIN_VALUE)

@@ -174,4 +174,22 @@ public class LobbyTests
             Assert.Contains("== screen: HomeScreen", game.Show("key back", "wait 2"));
         }
     }
+
+    [Fact]
+    public void ANoticeSwipedAwayLetsTheNextStayItsTimeAndADraggedBannerTakesTapsAgain()
+    {
+        using (var server = new GameServer())
+        using (var game = BotGameTests.SignedIn(server))
+        {
+            // Liam answers in minutes: his game waits at home, where a second nudge tells he was nudged.
+            BotGameTests.PlayRound(game, game.Show("click \"Liam\"", "wait 8"));
+            game.Show("click BackButton", "wait 3", "click \"Liam\" NudgeButton", "wait 1");
+            const string notice = "inGameNotifText \"Liam was recently nudged, please try after some time\"";
+            Assert.Contains(notice, game.Show("click \"Liam\" NudgeButton", "wait 1"));
+            Assert.Contains("InGameNotifSlider [button]", game.Show("call InGameNotifSlider OnBeginDrag", "call InGameNotifSlider OnEndDrag"));
+
+            // Swiped away, then the next notice: it stays past the time the first would have closed.
+            Assert.Contains(notice, game.Show("call InGameNotifSlider NotifClosed", "wait 1", "click \"Liam\" NudgeButton", "wait 2.5"));
+        }
+    }
 }

@@ -1,6 +1,6 @@
 // Stand-in for DOTween's TweenSettingsExtensions and TweenExtensions: the chained settings of a
 // tween (ease, delay, loops, relative end value, OnStart/OnComplete/OnKill, each replacing the
-// callback set before), a Sequence's Append/Join/Insert, Duration and WaitForCompletion.
+// callback set before), a Sequence's Append/Join/Insert, Duration, WaitForCompletion and Kill.
 using UnityEngine;
 
 namespace DG.Tweening
@@ -86,6 +86,9 @@ namespace DG.Tweening
             if (t.loops < 0) return float.PositiveInfinity;
             return t.CycleDuration * t.loops;
         }
+
+        // Stops the tween where it is, without completing it; its OnKill is called.
+        public static void Kill(this Tween t) => DOTween.Kill(t);
 
         // Lets a coroutine wait until the tween completes or is killed.
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitForTweenCompletion(t);
