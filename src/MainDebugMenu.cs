@@ -52,8 +52,9 @@ public class MainDebugMenu:MonoBehaviour {
         {
             Touch touch = Input.GetTouch(0);
             inputPos = touch.position;
-            // Touch y counts up from the bottom, so y above height - 200 is the top edge.
-            if (inputPos.x > _screenSpace.width && inputPos.x <_screenSpace.width + 200 && inputPos.y < (_screenHeight) && inputPos.y>(_screenHeight - 200))
+            // Touch y counts up from the bottom, so y above height - 200 is the top edge. Only the
+            // frame a touch begins toggles, so a touch held over several frames toggles once.
+            if (touch.phase == TouchPhase.Began && inputPos.x > _screenSpace.width && inputPos.x <_screenSpace.width + 200 && inputPos.y < (_screenHeight) && inputPos.y>(_screenHeight - 200))
             {
             inputPos = Vector2.zero;
             RenderMain = !RenderMain;

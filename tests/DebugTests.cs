@@ -54,6 +54,20 @@ public class DebugTests
         }
     }
 
+    [Fact]
+    public void EachCornerTouchTogglesTheDebugMenuOnceTheFirstClosingItsHiddenStart()
+    {
+        using (var server = new GameServer())
+        using (var game = new GameSession(server, GameRun.NewSave(server, "{\"WO_loginflow\":0}")))
+        {
+            game.Show("wait 5");
+            Assert.DoesNotContain("gui:", game.Show("tap 800 1800", "wait 0.5"));
+            Assert.Contains("gui: [MultiPlayerGame]", game.Show("tap 800 1800", "wait 0.5"));
+            // A touch held over several frames.
+            Assert.DoesNotContain("gui:", game.Show("swipe 800 1800 810 1790 5", "wait 0.5"));
+        }
+    }
+
     static string Between(string text, string from, string to) =>
         text.Substring(text.IndexOf(from), text.IndexOf(to) - text.IndexOf(from));
 }
