@@ -70,8 +70,9 @@ public class BestMatchRecyclerElement : RecyclerElement
 		
 		averageGameScoreText.text = _profileData.AvgGameScore.ToString();
 
-		// Win share from 0 to 1. Example: 3 wins, 1 loss gives 0.75.
-		winProgress.fillAmount = (float)_profileData.TotalWins / (float)(_profileData.TotalWins + _profileData.TotalLosses);
+		// Win share from 0 to 1. Example: 3 wins, 1 loss gives 0.75. With no games played the bar
+		// shows full, as on the profile screen.
+		winProgress.fillAmount = (_profileData.TotalWins + _profileData.TotalLosses) == 0 ? 1.0f : (float)_profileData.TotalWins / (float)(_profileData.TotalWins + _profileData.TotalLosses);
 	}
 
 	public void PlayButtonClicked()

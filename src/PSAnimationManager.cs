@@ -32,15 +32,15 @@ public class PSAnimationManager : MonoBehaviour
             return;
         }
 
-        // The control point sits at curvePoint ± curveVariation, so with the defaults the factor
-        // lies between 0.25 and 0.75.
+        // The control point sits curvePoint ± curveVariation of the way from start to end, so with
+        // the defaults between a quarter and three quarters of the way.
         float curvePointVariation = curvePoint + 
                                     UnityEngine.Random.Range(-curveVariation, curveVariation);
 
         Vector2[] path =
         {
         startPosition,
-        ((startPosition + endPosition) * curvePointVariation),
+        Vector2.LerpUnclamped(startPosition, endPosition, curvePointVariation),
         endPosition
         };
 

@@ -44,7 +44,7 @@ public class ProfileImage : MonoBehaviour
     /// <param name="fullName">Should setup full name.</param>
     public void Setup(string name, string refId, string fbId, int profilePidId = -1, bool fullName = false)
     {
-        pd = new ProfileData(refId, fbId, name, -1);
+        pd = new ProfileData(refId, fbId, name, profilePidId);
         ShowName(fullName);
         ShowImage();
     }
