@@ -343,9 +343,9 @@ namespace WELREREN
 					}
 				};
 
-				// Index _4 must exist in the PrimAndSecd palette. These arrays have three entries
-				// each, so if it falls outside, the base primary colour falls back to black.
-				output._basePrimaryColor = WELRERENIndexInPalette._4;
+				// Both indices must exist in the PrimAndSecd palette, which has three entries here;
+				// one outside it would make the base colour fall back to black.
+				output._basePrimaryColor = WELRERENIndexInPalette._1;
 				output._baseSecondaryColor = WELRERENIndexInPalette._1;
 
 				output.Body1FontAssetName = "Gotham Medium SDF";
@@ -470,6 +470,7 @@ namespace WELREREN
 		{
 			fontSize = Body2FontSize,
 			characterSpacing = Body2CharacterSpacing,
+			lineHeight = Body2LineHeight
 		};
 
 		public static WELRERENFontObj Subtitle1FontObj => new WELRERENFontObj()
