@@ -10,11 +10,12 @@ public class BridgeNative
 				{
 						try
 						{
-								AndroidJavaClass _utility = new AndroidJavaClass(UtilityClass);
-
-								if (null!=_utility)
+								using (AndroidJavaClass _utility = new AndroidJavaClass(UtilityClass))
 								{
-										   _utility.CallStatic("OpenGaleryToChooseImage",SCREEN);
+										if (null!=_utility)
+										{
+												   _utility.CallStatic("OpenGaleryToChooseImage",SCREEN);
+										}
 								}
 						}
 						catch (System.Exception e)

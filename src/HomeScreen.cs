@@ -654,5 +654,6 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
         GameEvents.onSuccessfullMpgameUpdate -= CreateMpGamePanel;
         GameEvents.OnBestMatchListRefresh -= CheckAndShowBestMatchSection;
         onSuccessfullPanelRemoval -= RemoveEntrtyFromPanelContainerMap;
+        PSEngineEvents.onAllEntitiesReset -= ResetHomeScreen;
     }
 }

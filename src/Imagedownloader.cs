@@ -41,7 +41,7 @@ public class ImageDownloader : MonoBehaviour
 
         if (playerSprite == null)
         {
-            StartCoroutine(DownloadAndLoadImage(profileImage, pd));
+            yield return StartCoroutine(DownloadAndLoadImage(profileImage, pd));
             yield break;
         }
 

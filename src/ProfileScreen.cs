@@ -240,6 +240,6 @@ public class ProfileScreen : TweenedScreen
 
     public override void DoBeforeHide()
     {
-        Track.TrackCounter("dialog", "", "", "profile", "view", "", "", "", "");
+        Track.TrackCounter("dialog", "", "", "profile", "close", "", "", "", "");
     }
 }

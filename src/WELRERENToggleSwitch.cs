@@ -63,15 +63,14 @@ public class WELRERENToggleSwitch : MonoBehaviour
         knob.localScale = FINAL_LOCAL_SCALE;
         if (animationInProgress == false)
         {
-            // The flag is cleared by the punch tween, which lasts DURATION (0.5s) regardless of
-            // transitionTime, so a longer transitionTime lets a new toggle start before the slide
-            // ends.
+            // The flag is cleared by the punch tween, which lasts DURATION (0.5s) or the slide's
+            // transitionTime if longer, so a new toggle never starts before the slide ends.
             animationInProgress = true;
             if (state == true)
             {
                 knob.DOAnchorMin(ANCHORS_RIGHT, transitionTime);
                 knob.DOAnchorMax(ANCHORS_RIGHT, transitionTime);
-                knob.DOPunchScale(Vector3.one * 0.2f, DURATION).OnComplete(() => { knob.localScale = FINAL_LOCAL_SCALE; animationInProgress = false; });
+                knob.DOPunchScale(Vector3.one * 0.2f, Mathf.Max(DURATION, transitionTime)).OnComplete(() => { knob.localScale = FINAL_LOCAL_SCALE; animationInProgress = false; });
                 // Callbacks fire after the pivot tween, not immediately, so listeners see the new
                 // state transitionTime later.
                 knob.DOPivot(PIVOT_ON, transitionTime).OnComplete(() => { OnTrue.Invoke(); });
@@ -81,7 +80,7 @@ public class WELRERENToggleSwitch : MonoBehaviour
             {
                 knob.DOAnchorMin(ANCHORS_LEFT, transitionTime);
                 knob.DOAnchorMax(ANCHORS_LEFT, transitionTime);
-                knob.DOPunchScale(Vector3.one * 0.2f, DURATION).OnComplete(() => { knob.localScale = FINAL_LOCAL_SCALE; animationInProgress = false; });
+                knob.DOPunchScale(Vector3.one * 0.2f, Mathf.Max(DURATION, transitionTime)).OnComplete(() => { knob.localScale = FINAL_LOCAL_SCALE; animationInProgress = false; });
                 knob.DOPivot(PIVOT_OFF, transitionTime).OnComplete(() => { OnFalse.Invoke(); });
                 knob.GetComponent<WELRERENImage>().DOColor(disabledColor, transitionTime);
             }
