@@ -906,6 +906,8 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 			}
 
 			FTUEManager.Instance.DecodeFTUESeen(gameData.GetField("ftue").str);
+			DecodeWowMoments(gameData.GetField(WOW_MOMENTS).str);
+			DecodeUniqueWords(gameData.GetField(UNIQUE_WORDS_FORMED).str);
 		}catch(Exception e){
 			PSGameUtil.LoggerError("SetGameData", "Error in setting game data" + e);
 		}
@@ -929,7 +931,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 		if(string.IsNullOrEmpty(encodedUniqueWords)) {
 			return;
 		}
-		List <string> wordsUsed = encodedUniqueWords.Split(';').ToList();
+		List <string> wordsUsed = encodedUniqueWords.Split(new[] {':'}, StringSplitOptions.RemoveEmptyEntries).ToList();
 		try{
 			foreach(string wordId in wordsUsed){
 				int value  = int.Parse(wordId);
@@ -960,7 +962,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 		if (string.IsNullOrEmpty (wowMoments)) {
 			return;
 		}
-		List<string> wowRecords = wowMoments.Split ( ';').ToList ();
+		List<string> wowRecords = wowMoments.Split (new[] {';'}, StringSplitOptions.RemoveEmptyEntries).ToList ();
 		try{
 		foreach (string wowData in wowRecords) {
 			string[] splitWowData = wowData.Split (':');

@@ -188,24 +188,32 @@ public class PSGameManager : MonoBehaviour
                 }                    
                 
 
-                for (var fileNum = 0; fileNum < managerEntity.Value.FileNames.Count; fileNum++)
+                try
                 {
-                    var fileName = managerEntity.Value.FileNames[fileNum];                    
-                    var readContent = GetPlayerContent(fileName);
-
-                    if (PSUtil.IsJsonObjectNull(readContent))
+                    for (var fileNum = 0; fileNum < managerEntity.Value.FileNames.Count; fileNum++)
                     {
-                        continue;
+                        var fileName = managerEntity.Value.FileNames[fileNum];                    
+                        var readContent = GetPlayerContent(fileName);
+
+                        if (PSUtil.IsJsonObjectNull(readContent))
+                        {
+                            continue;
+                        }
+
+                        var managerObj = readContent.GetField(managerEntity.Key);
+                        if (!PSUtil.IsJsonObjectNull(managerObj))
+                        {
+                            managerEntity.Value.GameData.RestoreContent(managerObj,fileNum);
+                        }
                     }
 
-                    var managerObj = readContent.GetField(managerEntity.Key);
-                    if (!PSUtil.IsJsonObjectNull(managerObj))
-                    {
-                        managerEntity.Value.GameData.RestoreContent(managerObj,fileNum);
-                    }
+                    managerEntity.Value.FirstReadComplete = true;
                 }
-
-                managerEntity.Value.FirstReadComplete = true;
+                catch (System.Exception ex)
+                {
+                    // This manager's first read stays incomplete, so its file is not saved over.
+                    PSGameUtil.LoggerUtil("LoadPlayerContent", "Error while loading content of " + managerEntity.Key + ex);
+                }
             }
 
             AllEntitiesRead = true;
@@ -264,6 +272,7 @@ public class PSGameManager : MonoBehaviour
         }
         catch (System.Exception)
         {
+            SaveInProgress = false;
             PSGameUtil.LoggerUtil("DoLocalSync", "Error while saving content locally");
         }
     }    
@@ -324,6 +333,7 @@ public class PSGameManager : MonoBehaviour
         }
         catch (System.Exception ex)
         {
+            CloudSyncInProgress = false;
             PSGameUtil.LoggerUtil("DoCloudSync", "Error while uploading content to server" +ex);
         }
     }
@@ -332,7 +342,7 @@ public class PSGameManager : MonoBehaviour
     {
         var myConnection = ConnectionWrapper.Conn;
 
-        if (manager == null || manager.GameData == null)
+        if (myConnection == null || manager == null || manager.GameData == null)
             return;
 
         var connectionType = myConnection.GetConnectionType(manager.GameData);

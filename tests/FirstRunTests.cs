@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // A new player's first run through the start's scene, and the return visit.
@@ -75,6 +77,23 @@ public class FirstRunTests
                 Assert.Contains("coinsCounterText \"100\"", home);
                 Assert.Contains("Header \"Your moves (4):\"", home);
             }
+            // Stats an earlier version saved, and an experiments record saved without its last
+            // user sync time: the player still goes home, and the stats are saved again.
+            var gameInfo = Path.Combine(save, "_gameInfo_st.dat");
+            File.WriteAllText(gameInfo, File.ReadAllText(gameInfo)
+                .Replace("\"wms\":\"\"", "\"wms\":\"WOW_MOMENT_50_PLUS:3;\"").Replace("\"uwf\":\"\"", "\"uwf\":\"12:345:\""));
+            var experiments = Path.Combine(save, "_expinfo_st.dat");
+            File.WriteAllText(experiments, Regex.Replace(File.ReadAllText(experiments), ",\"lastUserExperimentsSync\":\"\\d*\"", ""));
+            using (var third = new GameSession(server, save))
+            {
+                var home = third.Show("wait 6");
+                Assert.Contains("== screen: HomeScreen", home);
+                Assert.Contains("Header \"Your moves (4):\"", home);
+                third.Show("wait 10");
+            }
+            var saved = File.ReadAllText(gameInfo);
+            Assert.Contains("\"wms\":\"WOW_MOMENT_50_PLUS:3;\"", saved);
+            Assert.Contains("\"uwf\":\"12:345:\"", saved);
         }
     }
 }
