@@ -644,7 +644,7 @@ public abstract class UserWrapper : PSGameManager.IGameData , PSGameManager.IReg
             if (deviceId == "") deviceId = "unityexplorer";
         }
 
-        o.AddField("deviceId", "");
+        o.AddField("deviceId", deviceId);
 
         o.AddField("chosenCountry", chosenCountry);
         o.AddField("chosenMinAge", chosenMinAge);
@@ -1104,9 +1104,9 @@ public abstract class UserWrapper : PSGameManager.IGameData , PSGameManager.IReg
     /// </summary>
     private void CheckAndSendDailyActivityEvent()
     {
-        // Without a PsId no daily ping is sent. Reading PsId may itself load stored data for old
-        // users.
-        if (string.IsNullOrEmpty(PsId))
+        // Without a ref id no daily ping is sent. The field is read rather than PsId, whose getter
+        // loads stored data for old users, and that load calls this method again.
+        if (string.IsNullOrEmpty(refId))
         {
             return;
         }

@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// A new player's first run through the start's scene, and the return visit.
+// A new player's first run through the start's scene, the return visit, and an old install's start.
 public class FirstRunTests
 {
     // The login screen comes before the tutorial; the game otherwise tosses a coin for it.
@@ -77,6 +77,9 @@ public class FirstRunTests
                 Assert.Contains("coinsCounterText \"100\"", home);
                 Assert.Contains("Header \"Your moves (4):\"", home);
             }
+            // The saved user record, which goes to the server as it is, holds the device's id.
+            Assert.DoesNotContain("\"deviceId\":\"\"", File.ReadAllText(Path.Combine(save, "_playerInfo_st.dat")));
+
             // Stats an earlier version saved, and an experiments record saved without its last
             // user sync time: the player still goes home, and the stats are saved again.
             var gameInfo = Path.Combine(save, "_gameInfo_st.dat");
@@ -94,6 +97,22 @@ public class FirstRunTests
             var saved = File.ReadAllText(gameInfo);
             Assert.Contains("\"wms\":\"WOW_MOMENT_50_PLUS:3;\"", saved);
             Assert.Contains("\"uwf\":\"12:345:\"", saved);
+        }
+    }
+
+    [Fact]
+    public void OldInstallWhoseStoredUserHasNoRefIdStarts()
+    {
+        using (var server = new GameServer())
+        {
+            var save = GameRun.NewSave(server, "{\"FIRST_LAUNCH\":1,\"WO_loginflow\":0}");
+            File.WriteAllText(Path.Combine(save, "playerInfo2.dat"), "{\"refId\":\"\",\"name\":\"Old Player\",\"email\":\"\",\"gender\":\"\"," +
+                "\"fbId\":\"\",\"created\":\"\",\"advertiserId\":\"\",\"infoHash\":\"\",\"deviceHash\":\"\",\"deviceId\":\"\"," +
+                "\"adjustDeviceId\":\"\",\"fbAccessToken\":\"\",\"syncId\":\"1\"}");
+            using (var game = new GameSession(server, save))
+            {
+                Assert.Contains("== screen: GameboardFTUEScreen", game.Show("wait 8"));
+            }
         }
     }
 }
