@@ -26,9 +26,10 @@ public class AllGamesDataModel
     }
 
     /// <summary>
-    /// Always writes the first six fields. The last four are appended only when advertiserId is
-    /// non-empty. Example: gameId 10, refId "r1", versionCode 3, userCreated 100, lastGameOpenTime
-    /// 200, movesPlayed 7 with no advertiserId gives "10:r1:3:100:200:7".
+    /// Always writes the first six fields. The last four are appended when advertiserId is non-empty
+    /// or the coin wallet, payer flag or social flag is set. Example: gameId 10, refId "r1",
+    /// versionCode 3, userCreated 100, lastGameOpenTime 200, movesPlayed 7 with no advertiserId and
+    /// none of the three set gives "10:r1:3:100:200:7".
     /// </summary>
     public string Serialize()
     {
@@ -44,7 +45,7 @@ public class AllGamesDataModel
         profileStringBuilder.Append(lastGameOpenTime);
         profileStringBuilder.Append(":");
         profileStringBuilder.Append(movesPlayed);
-        if (!string.IsNullOrEmpty(advertiserId))
+        if (!string.IsNullOrEmpty(advertiserId) || coinWallet != 0 || payerflag != 0 || fbFlag != 0)
         {
             profileStringBuilder.Append(":");
             profileStringBuilder.Append(advertiserId);

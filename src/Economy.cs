@@ -191,6 +191,8 @@ public class Economy
          {
             Coins = val;
             ResetCoinIncrementDecrement();
+            CoinsDecrementTemp = 0;
+            CoinsIncrementTemp = 0;
          }
          else
          {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The rules the managers' start and sync rest on: the job manager's order and the routing of the
-// server's replies.
+// The rules the managers' start and sync rest on: the job manager's order, the routing of the
+// server's replies, the coins a sync leaves, and a profile's saved form.
 public class SyncTests
 {
     sealed class Manager : PSJobManager.IManager, PSGameManager.IGameData
@@ -110,5 +110,29 @@ public class SyncTests
             Environment.SetEnvironmentVariable("GAME_SERVER", null);
             UnityEngine.Object.DestroyImmediate(host);
         }
+    }
+
+    [Fact]
+    public void ServerCoinsThatTakeInEveryLocalChangeAreTheBalance()
+    {
+        Economy.iapScriptableObject = ScriptableObject.CreateInstance<IAPMangerInfo>();
+        Economy.iapScriptableObject.COIN_MAX_VALUE = 100000;
+        var economy = new Economy();
+        economy.Coins = 100;
+        economy.CoinsIncrement = 20;
+        // Coins earned while the sync was out, which the server's balance already holds.
+        economy.CoinsIncrementTemp = 35;
+        var reply = new JSONObject();
+        reply.AddField("csh", 155);
+        economy.RecieveDataFromServer(reply);
+        Assert.Equal(155, economy.TotalCoins);
+    }
+
+    [Fact]
+    public void ProfileRecordKeepsCoinsAndFlagsWithoutAnAdvertiserId()
+    {
+        var profile = new AllGamesDataModel { gameId = 10, refId = "r1", movesPlayed = 7, advertiserId = "", coinWallet = 250, payerflag = 1, fbFlag = 1 };
+        var restored = new AllGamesDataModel().Deserialize(profile.Serialize().Split(':'));
+        Assert.Equal(new[] { 7, 250, 1, 1 }, new[] { restored.movesPlayed, restored.coinWallet, restored.payerflag, restored.fbFlag });
     }
 }
