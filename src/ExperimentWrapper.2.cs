@@ -292,7 +292,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
             for (var j = 0; j < variant.Length; j++) {
                 JSONObject var = new JSONObject();
                 var.AddField("name", j);
-                var.AddField("prob", (float)System.Convert.ToDouble(variant[j]));
+                var.AddField("prob", (float)System.Convert.ToDouble(variant[j], System.Globalization.CultureInfo.InvariantCulture));
                 varArr[j] = var;
             }
             obj.AddField("variant", new JSONObject(varArr));
@@ -324,6 +324,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
         long.TryParse(obj.GetField("lastUserExperimentsSync").str, out _lastUserExperimentsSync);
         _lastSyncedUser = obj.GetField("lastSyncedUser").str;
         long.TryParse(obj.GetField("lastUpdate").str, out _lastUpdate);
+        long.TryParse(obj.GetField("userExpUpdate").str, out _userExpUpdate);
         expLoaded = true;
         PostLoad();
     }

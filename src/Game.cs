@@ -127,7 +127,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 			return name;
 		}
 		set {
-			name = _firstName + " " + _lastName;
+			name = value;
 		}
 	}
 	string _firstName;

@@ -44,7 +44,7 @@ public class PSDummyManager : MonoBehaviour, PSGameManager.IGameData
     public JSONObject SaveContent(int index)
     {
         var jObj = new JSONObject();
-        jObj.AddField("dint", _dummyInteger);
+        jObj.AddField("dint", _dummyInteger.ToString());
         return jObj;
     }
 

@@ -434,6 +434,7 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
                 profile = GetProfile(refId);
                 // Find max days won 
                 Stat multibot = Stat.GetMultiBotInfo(refId);
+                if (multibot == null) { continue; }
                 originalWinPercentage = System.Convert.ToInt32(multibot.winPercentage);
                 // Integer division rounds down. For 3 days at 60%, daysWon = 180/100 = 1 and
                 // losses = 2.

@@ -103,7 +103,8 @@ public class Util : PSUtil
 				byte[] bytes = File.ReadAllBytes(temppath);
 				if(!isScreenShot)
 					texture2D = new Texture2D(250, 250);
-				texture2D = new Texture2D(250, 250);
+				else
+					texture2D = new Texture2D(250, 250);
 				// LoadImage resizes the texture to the image's real size, so the 250x250 starting
 				// size does not limit the result.
 				texture2D.LoadImage(bytes);
@@ -142,13 +143,17 @@ public class Util : PSUtil
 		}
 		catch (Exception e)
 		{
-			// With no INTERNAL_PATH set, a failed write is swallowed with no log. The retry below
-			// is not guarded, so a second failure still throws to the caller.
+			// With no INTERNAL_PATH set there is nowhere else to write, so the failure goes to the
+			// caller. The retry below is not guarded, so a second failure also throws to the caller.
 			if (isPersistentPathSet)
 			{
 				Debug.LogError("Cannot write to internal storage: " + filename + ". Exception : " + e);
 				toWritePath = persistentDataPath;
 				File.WriteAllText(toWritePath + "/" + filename, dataString);
+			}
+			else
+			{
+				throw;
 			}
 		}
 	}
