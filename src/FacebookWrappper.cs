@@ -102,8 +102,6 @@ public class FacebookWrappper : MonoBehaviour
         }
         else
         {
-            // When not logged in here, no error event is raised, so listeners waiting on
-            // OnFbLoginError get nothing.
             if (FB.IsLoggedIn)
             {
                 var aToken = AccessToken.CurrentAccessToken;
@@ -119,6 +117,7 @@ public class FacebookWrappper : MonoBehaviour
             else
             {
                 Debug.Log("User cancelled login");
+                RaiseOnFbLoginError();
             }
         }
     }
@@ -132,16 +131,17 @@ public class FacebookWrappper : MonoBehaviour
         if (pResult.Cancelled)
         {
             Debug.Log("User detail fetch cancelled");
+            RaiseOnFbLoginError();
         }
         else if (!string.IsNullOrEmpty(pResult.Error))
         {
             Debug.Log("User detail fetch failed" + pResult.Error);
+            RaiseOnFbLoginError();
         }
         else
         {
             Debug.Log("user details are  : " + pResult.RawResult);
-            // Result with no error but an empty body raises no event at all, neither success nor
-            // error.
+            // A result with no error but an empty body raises the error event.
             if ((pResult.RawResult != null && pResult.RawResult != "") && pResult.Error == null)
             {
                 JSONObject jsonResponse = new JSONObject(pResult.RawResult);
@@ -170,6 +170,10 @@ public class FacebookWrappper : MonoBehaviour
                     Debug.Log(e.Message);
                 }
                 Wrappper.RaiseOnSuccessfullFbDataFetch();
+            }
+            else
+            {
+                RaiseOnFbLoginError();
             }
         }
     }

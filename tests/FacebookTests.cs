@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Facebook.Unity;
 using Xunit;
 
 // Facebook sign-in through the start's scene, the Facebook stand-in reading its settings file
@@ -100,5 +102,30 @@ public class FacebookTests
                 Assert.Contains("name \"Bob Ray\"", ann.Show("wait 40", "click FriendsButton", "wait 3"));
             }
         }
+    }
+
+    sealed class FailedFetch : IGraphResult
+    {
+        public string Error => "Network error";
+        public bool Cancelled => false;
+        public string RawResult => "";
+    }
+
+    [Fact]
+    public void AProfileFetchThatFailsAfterLoginEndsTheLoginAsFailed()
+    {
+        int errors = 0;
+        Action failed = () => errors++;
+        FacebookWrappper.OnFbLoginError += failed;
+        try
+        {
+            typeof(FacebookWrappper).GetMethod("UserDetailCallback", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { new FailedFetch() });
+        }
+        finally
+        {
+            FacebookWrappper.OnFbLoginError -= failed;
+        }
+        Assert.Equal(1, errors);
     }
 }
