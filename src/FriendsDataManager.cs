@@ -235,7 +235,10 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
             {
               psFriendsPlayerInfoMap.Add(refId, info);
             }
-            psFriends.Add(charSetValues[1]);
+            if (!psFriends.Contains(refId))
+            {
+              psFriends.Add(charSetValues[1]);
+            }
           }
         }
 
@@ -286,6 +289,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
 
   public void GetPlayingFriends() {
     fbPlayingFriendsInfo.Clear();
+    oldFbPlayingFriends = new List<string>(fbPlayingFriends);
     Facebook.Unity.FB.API(FB_FRIENDS_QUERY, HttpMethod.GET, this.FriendListCallback);
   }
 
@@ -296,7 +300,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
   /// </summary>
   void FriendListCallback(IResult result) {
     if(result.Error != null) {
-      fbPlayingFriends = oldFbPlayingFriends;
+      fbPlayingFriends = new List<string>(oldFbPlayingFriends);
       SyncPSFriends(true);
     }else {
       JSONObject fbFriendResponse = new JSONObject(result.RawResult);

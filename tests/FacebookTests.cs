@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Facebook.Unity;
 using Xunit;
 
@@ -101,8 +102,20 @@ public class FacebookTests
             {
                 Assert.Contains("name \"Bob Ray\"", ann.Show("wait 40", "click FriendsButton", "wait 3"));
             }
+            // A friends request that fails keeps the playing friends Ann had.
+            var playing = PlayingFriends(annSave);
+            Assert.NotEqual("", playing);
+            Settings(server, "{\"error\":\"Network error\"}");
+            using (var ann = new GameSession(server, annSave))
+            {
+                ann.Show("wait 40");
+            }
+            Assert.Equal(playing, PlayingFriends(annSave));
         }
     }
+
+    static string PlayingFriends(string save) =>
+        Regex.Match(File.ReadAllText(Path.Combine(save, "_friendsData_st.dat")), "\"playingFriendsRids\":\"([^\"]*)\"").Groups[1].Value;
 
     sealed class FailedFetch : IGraphResult
     {
