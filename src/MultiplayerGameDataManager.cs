@@ -49,6 +49,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	public const int NO_OF_DEBUG_GAMES = 20;
 	
 	public string refId = null;
+	Query newDataQuery = null;
 	public long lastGameUpdateFetched = 0;
 	private List<string> dataReceived = new List<string>();
 	
@@ -511,6 +512,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			break;
 			case PSConstants.ActionController.start:
 			case PSConstants.ActionController.updateGame:
+			case PSConstants.ActionController.getGame:
 			case PSConstants.ActionController.completeGame:
 			{
 
@@ -609,21 +611,17 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		if(!String.IsNullOrEmpty(refId))
 		{
 			Debug.LogWarning("**Unsubscribing for refid - " + refId);
-			FirebaseDatabase.DefaultInstance.GetReference("mpgames_st3/" + refId)
-					.ChildChanged -= HandleChildChanged;
-			FirebaseDatabase.DefaultInstance.GetReference("mpgames_st3/" + refId)
-					.ChildAdded -= HandleChildChanged;
+			newDataQuery.ChildChanged -= HandleChildChanged;
+			newDataQuery.ChildAdded -= HandleChildChanged;
 		}
 		refId = User.UserInstance.SyncId;
 		if(!String.IsNullOrEmpty(refId))
 		{
 			Debug.LogWarning("**Subscribing for refid - " + refId);
-			FirebaseDatabase.DefaultInstance.GetReference("mpgames_st3/" + refId)
-			.OrderByChild("st").StartAt(lastGameUpdateFetched + 1)
-			.ChildChanged += HandleChildChanged;
-			FirebaseDatabase.DefaultInstance.GetReference("mpgames_st3/" + refId)
-			.OrderByChild("st").StartAt(lastGameUpdateFetched + 1)
-			.ChildAdded += HandleChildChanged;
+			newDataQuery = FirebaseDatabase.DefaultInstance.GetReference("mpgames_st3/" + refId)
+			.OrderByChild("st").StartAt(lastGameUpdateFetched + 1);
+			newDataQuery.ChildChanged += HandleChildChanged;
+			newDataQuery.ChildAdded += HandleChildChanged;
 		}
 	}
 	
@@ -864,6 +862,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		List<MultiPlayerGame> list = MpGameDictionary[_toUpdate];
 		List<string> gameIdList = MpGameIdDictionary[_toUpdate];
 		list.Sort(MultiPlayerGame.CompareToIncreasing);
+		gameIdList = list.ConvertAll(game => game.GameId);
 		MultiPlayerGame tmpGame = list[0];
 		if(_toUpdate == MpListType.WON_GAMES || _toUpdate == MpListType.LOST_GAMES)
 		{

@@ -93,7 +93,7 @@ public class TwoPlayerTests
         return review;
     }
 
-    static readonly JsonSerializerOptions Relaxed = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+    internal static readonly JsonSerializerOptions Relaxed = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     // Three days pass: the last move of each real game is set back in the server's data (also in
     // the push messages waiting for a closed install) and in the saves.
@@ -268,5 +268,43 @@ public class RealGameTimeoutTests
         Assert.True(game.CheckForTimeouts());
         Assert.Equal(MultiPlayerGame.PlayerType.OPPONENT, game.CheckForGameCompletion());
         Assert.Equal(MultiPlayerGame.GameCompletionType.LOSS_BY_TIMEOUT, game.CurrentPlayer.GameCompletionStatus);
+    }
+}
+
+// The games lists of the multiplayer data: the server's copy of a game the player holds, and the
+// oldest result dropped once more than ten are kept.
+public class GamesListTests
+{
+    static MultiPlayerGame Game(string id, long lastPlayed)
+    {
+        var game = new MultiPlayerGame();
+        game.GameId = id;
+        game.LastPlayed = lastPlayed;
+        return game;
+    }
+
+    [Fact]
+    public void TheServersCopyUpdatesTheHeldGameAndEachIdStaysWithItsGame()
+    {
+        if (User.UserInstance == null) new User();
+        var manager = new UnityEngine.GameObject("Games").AddComponent<MultiplayerGameDataManager>();
+        manager.MpGameIdDictionary = new System.Collections.Generic.Dictionary<MultiplayerGameDataManager.MpListType, System.Collections.Generic.List<string>>();
+
+        // The other player moved: the copy the server answers for the held game replaces its data.
+        var held = Game("g1", 100);
+        manager.UpdateGamesList(held, MultiplayerGameDataManager.MpListType.OPEN_GAMES);
+        var copy = new JsonObject { ["id"] = "g1", ["tempid"] = "", ["go"] = false, ["bot"] = false, ["lp"] = 200, ["lu"] = 200, ["rn"] = 2, ["lpb"] = "p2" };
+        manager.HandleServerResponse(new JsonObject { ["c"] = "mpGame", ["a"] = "getGame", ["s"] = true, ["d"] = new JsonObject { ["mpGame"] = copy.ToJsonString() } }.ToJsonString(TwoPlayerTests.Relaxed));
+        Assert.Equal(200, held.LastPlayed);
+        Assert.Equal("p2", held.LastPlayedBy);
+
+        // Eleven results, newest first; a twelfth drops the oldest, and the first one then leaves.
+        var results = MultiplayerGameDataManager.MpListType.COMPLETED_GAMES;
+        for (int i = 0; i <= 11; i++) manager.UpdateGamesList(Game("r" + i, 100 - i), results);
+        manager.UpdateGamesList(Game("r0", 100), results, true);
+        var left = manager.MpGameDictionary[results].Select(g => g.GameId).ToList();
+        Assert.DoesNotContain("r0", left);
+        Assert.Contains("r9", left);
+        Assert.DoesNotContain("r10", left);
     }
 }
