@@ -193,6 +193,7 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 			if (responseJson.GetField ("s").b == true) {
 				JSONObject returnDataJson = responseJson.GetField ("d");
 				if (returnDataJson.ToString () == "null") {
+					IsSynced = true;
 					return;
 				}
 				string friendsArr = returnDataJson.GetField ("plArr").str;
@@ -287,9 +288,8 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
         //add players from server based on the average word score
         int averageWordScore = game.GetAverageWordScore();
         foreach (ProfileData player in allPlayers) {
-            // Because of the || the score test passes for any non-negative score. Only negative
-            // scores on either side exclude a player.
-            if (averageWordScore >= 0 && player.AvgWordScore >= 0 && (player.AvgWordScore <= averageWordScore + Runtime.BmScoreBucket || player.AvgWordScore >= averageWordScore - Runtime.BmScoreBucket)) {
+            // Only players whose score is within the bucket of the user's score are taken.
+            if (averageWordScore >= 0 && player.AvgWordScore >= 0 && (player.AvgWordScore <= averageWordScore + Runtime.BmScoreBucket && player.AvgWordScore >= averageWordScore - Runtime.BmScoreBucket)) {
                 opponents.Add(player);
                 if (opponents.Count >= maxServerPlayers) {
                     break;

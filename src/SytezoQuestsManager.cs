@@ -196,8 +196,8 @@ public class SytezoQuestsInitState
 		_clientId = PSUtil.GetPlatform();
 		_refId = User.UserInstance.SyncId;
 		_adId = PSUtil.getAdvertiserId();
-		// The value is the inverse of IsLimitTracking, so true means tracking is allowed.
-		_isLat = !PSUtil.IsLimitTracking();
+		// True when the player limits ad tracking.
+		_isLat = PSUtil.IsLimitTracking();
 		_isLatWithoutAdjust = _isLat;
 		_country = Util.getCountry();
 		_build = 0;

@@ -308,3 +308,26 @@ public class GamesListTests
         Assert.DoesNotContain("r10", left);
     }
 }
+
+// What the quest setup reports and how matchmaking ends a search the server answers empty.
+public class QuestAndMatchmakingTests
+{
+    [Fact]
+    public void TheQuestSetupReportsTrackingAsAllowedAndAnEmptySearchEndsTheSync()
+    {
+        if (User.UserInstance == null) new User();
+        var init = new SytezoQuestsInitState();
+        init.Initialize();
+        // Nothing here limits ad tracking.
+        Assert.False(init.GetJson().GetField("isLat").b);
+
+        if (WordOnAssetLoader.instance == null) new UnityEngine.GameObject("Assets").AddComponent<WordOnAssetLoader>();
+        if (ProfileManager.profileManager == null) new ProfileManager();
+        var matchmaking = new RandomPlayersDataManager();
+        matchmaking.Initialize();
+        matchmaking.IsSyncinProgress = true;
+        matchmaking.HandleServerResponse("{\"c\":\"game\",\"a\":\"RandomPlayers\",\"s\":true,\"d\":null}");
+        Assert.True(matchmaking.IsSyncComplete());
+        Assert.False(matchmaking.IsSyncInProgress());
+    }
+}
