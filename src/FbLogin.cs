@@ -87,8 +87,8 @@ public class FbLogin : TweenedScreen
         }
         else
         {
-            // Added on every enable but removed only in OnDestroy, so repeated enables stack extra
-            // handlers.
+            // Removed first, so repeated enables keep a single handler.
+            FirebaseDynamicLinks.onSuccessfullDynamicLinkReceived -= ShowInviteLoginFlow;
             FirebaseDynamicLinks.onSuccessfullDynamicLinkReceived += ShowInviteLoginFlow;
         }
         
@@ -196,14 +196,17 @@ public class FbLogin : TweenedScreen
 
         if (args[0] is string url)
         {
-            // Expects at least three fields: photo id, colour, name. Fewer throws; a non-string
-            // argument leaves the name empty in the message.
+            // Expects at least three fields: photo id, colour, name. Fewer, or a non-string
+            // argument, leave the name empty in the message.
             string[] urlParameters = url.Split(new string[] {Util.DynamicLinkParameterDelimiter}, StringSplitOptions.None);
-            senderPPId = urlParameters[0];
-            senderColor = urlParameters[1];
-            senderName = urlParameters[2];
+            if (urlParameters.Length > 2)
+            {
+                senderPPId = urlParameters[0];
+                senderColor = urlParameters[1];
+                senderName = urlParameters[2];
 
-            oppProfileImage.Setup(senderName, senderPPId, senderColor);
+                oppProfileImage.Setup(senderName, senderPPId, senderColor);
+            }
         }
 
         string message = Constants.INVITE_GAME_MESSAGE.Replace("%N%", senderName);

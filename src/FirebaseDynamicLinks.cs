@@ -205,8 +205,11 @@ public class FirebaseDynamicLinks : MonoBehaviour,IGameData
             if (saveDL)
             {
                 Debug.Log("Short link is: " + link.Url.OriginalString);
-                generatedDLs.Enqueue(new KeyValuePair<string, string>("CHALLENGE_DYNAMIC_LINK", link.Url.OriginalString));
-                deepLinksGenerated = true;
+                lock (generatedDLs)
+                {
+                    generatedDLs.Enqueue(new KeyValuePair<string, string>("CHALLENGE_DYNAMIC_LINK", link.Url.OriginalString));
+                    deepLinksGenerated = true;
+                }
             }
            
             var warnings = new List<string>(link.Warnings);
@@ -230,19 +233,22 @@ public class FirebaseDynamicLinks : MonoBehaviour,IGameData
 
         if (deepLinksGenerated)
         {
-            KeyValuePair<string, string> keyValuePair = generatedDLs.Dequeue();
-            if (!keyValuePair.Equals(default(KeyValuePair<string, string>)))
+            lock (generatedDLs)
             {
-                PlayerPrefs.SetString(keyValuePair.Key, keyValuePair.Value);
-                PlayerPrefs.Save();
-            }
-            else
-            {
-                deepLinksGenerated = false;
-            }
-            if (generatedDLs.Count == 0)
-            {
-                deepLinksGenerated = false;
+                KeyValuePair<string, string> keyValuePair = generatedDLs.Dequeue();
+                if (!keyValuePair.Equals(default(KeyValuePair<string, string>)))
+                {
+                    PlayerPrefs.SetString(keyValuePair.Key, keyValuePair.Value);
+                    PlayerPrefs.Save();
+                }
+                else
+                {
+                    deepLinksGenerated = false;
+                }
+                if (generatedDLs.Count == 0)
+                {
+                    deepLinksGenerated = false;
+                }
             }
            
         }

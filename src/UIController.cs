@@ -378,10 +378,15 @@ public class UIController : MonoBehaviour
         }
         FirebaseDynamicLinks.instance.AddReceivedLinkToList();
         string data = FirebaseDynamicLinks.instance.GetDataFromReceivedURL();
-        // The link data is expected as "refId:fbId:name"; with fewer than three parts the indexing
-        // below throws. Only the first ':' in a name is kept apart, since the split is not limited
+        // The link data is expected as "refId:fbId:name"; a link with fewer than three parts is
+        // dropped. Only the first ':' in a name is kept apart, since the split is not limited
         // to three parts, so a name holding ':' is cut short.
         var splitData = data.Split(new string[] { ":" }, System.StringSplitOptions.None);
+        if (splitData.Length < 3)
+        {
+            FirebaseDynamicLinks.instance.SetLinkReceived(false);
+            return;
+        }
         var opponentRefId = splitData[0];
         var opponentFbId = splitData[1];
         var opponentName = splitData[2];
