@@ -549,6 +549,7 @@ public class UIController : MonoBehaviour
             // after Start therefore raises Started, and every later unpause raises Resumed.
             if (lastAppResumeTime > 0)
             {
+                appVisible = true;
                 GameEvents.RaiseOnApplicationResumed();
             }
             else
