@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Facebook.Unity;
 using Xunit;
 
 // Facebook sign-in through the start's scene, the Facebook stand-in reading its settings file
@@ -99,6 +102,43 @@ public class FacebookTests
             {
                 Assert.Contains("name \"Bob Ray\"", ann.Show("wait 40", "click FriendsButton", "wait 3"));
             }
+            // A friends request that fails keeps the playing friends Ann had.
+            var playing = PlayingFriends(annSave);
+            Assert.NotEqual("", playing);
+            Settings(server, "{\"error\":\"Network error\"}");
+            using (var ann = new GameSession(server, annSave))
+            {
+                ann.Show("wait 40");
+            }
+            Assert.Equal(playing, PlayingFriends(annSave));
         }
+    }
+
+    static string PlayingFriends(string save) =>
+        Regex.Match(File.ReadAllText(Path.Combine(save, "_friendsData_st.dat")), "\"playingFriendsRids\":\"([^\"]*)\"").Groups[1].Value;
+
+    sealed class FailedFetch : IGraphResult
+    {
+        public string Error => "Network error";
+        public bool Cancelled => false;
+        public string RawResult => "";
+    }
+
+    [Fact]
+    public void AProfileFetchThatFailsAfterLoginEndsTheLoginAsFailed()
+    {
+        int errors = 0;
+        Action failed = () => errors++;
+        FacebookWrappper.OnFbLoginError += failed;
+        try
+        {
+            typeof(FacebookWrappper).GetMethod("UserDetailCallback", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { new FailedFetch() });
+        }
+        finally
+        {
+            FacebookWrappper.OnFbLoginError -= failed;
+        }
+        Assert.Equal(1, errors);
     }
 }
