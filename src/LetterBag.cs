@@ -175,16 +175,17 @@ public class LetterBag
 
         HashSet<int> _hashSet = new HashSet<int>();
         // Indices are drawn without repeats. The loop stops when the quota is met or every index
-        // has been tried. An empty bucket adds no index and so keeps the count from ever matching.
+        // has been tried, so an empty bucket draws nothing.
         while (maxLetterToBeDrawn > 0)
         {
-            int randomletterIndex = PSUtil.getRandomIntInRange(0, allLettersInTheBucket.Count);
-            bool added = _hashSet.Add(randomletterIndex);
-            // The check comes before the letter is used, so the last untried index is never taken.
+            // The check comes before the next index is drawn, so the last untried index is still
+            // taken.
             if(_hashSet.Count == allLettersInTheBucket.Count)
             {
                 break;
             }
+            int randomletterIndex = PSUtil.getRandomIntInRange(0, allLettersInTheBucket.Count);
+            bool added = _hashSet.Add(randomletterIndex);
             if (!added)
             {
                 continue;
@@ -291,9 +292,9 @@ public class LetterBag
     private int GetLetterCountFromString(string letter, string rack)
     {
         int count = 0;
-        // Split with RemoveEmptyEntries undercounts when the letter sits at either end or repeats.
-        // With rack "AEA", splitting on "A" leaves only "E", giving 0.
-        string[] words = rack.Split(new string[] { letter }, System.StringSplitOptions.RemoveEmptyEntries);
+        // Empty pieces are kept, so a letter at either end or repeated still counts. With rack
+        // "AEA", splitting on "A" gives "", "E" and "", giving 2.
+        string[] words = rack.Split(new string[] { letter }, System.StringSplitOptions.None);
         count = words.Length - 1;
         return count;
     }

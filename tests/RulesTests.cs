@@ -105,6 +105,27 @@ public class RulesTests
     }
 
     [Fact]
+    public void FirstRackHoldsNoLetterThriceAndARackPassDrawsABucketsLastTile()
+    {
+        for (int draw = 0; draw < 200; draw++)
+        {
+            string rack = new LetterBag(1).MakeLetterQueue().Substring(0, 7);
+            Assert.All(rack, c => Assert.True(rack.Count(x => x == c) <= 2, rack));
+        }
+        // With one G left of the rare letters' bucket, the first rack pass after the first rack
+        // (three vowels, two common letters, two rare ones) takes it; later passes find the bucket
+        // spent.
+        for (int draw = 0; draw < 20; draw++)
+        {
+            var bag = new LetterBag(1);
+            foreach (var c in "HBCFMPVWYJKQXZ")
+                bag.LetterOccurenceMap[c.ToString()] = 0;
+            bag.LetterOccurenceMap["G"] = 1;
+            Assert.InRange(bag.MakeLetterQueue().IndexOf('G'), 0, 13);
+        }
+    }
+
+    [Fact]
     public void StateMachinePassesTheTurnToTheBotAndBackThenEndsTheGame()
     {
         var host = new GameObject("Managers");
