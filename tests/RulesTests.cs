@@ -149,6 +149,9 @@ public class RulesTests
 
         manager.ApplyTurn(game, StateMachineManager.Events.PassToPlayer);
         Assert.Equal(StateMachineManager.GameStates.PlayerTurnState, game.CurrentPlayer.GameStatus);
+        // No wait sequence was started, so no state is left listening for one to complete.
+        Assert.DoesNotContain(GameEvents.OnSequenceComplete?.GetInvocationList() ?? new System.Delegate[0],
+            d => d.Target is StateMachine.GameStates.GenericGameState);
 
         manager.ApplyTurn(game, StateMachineManager.Events.Won);
         Assert.Equal(StateMachineManager.GameStates.GameWonState, game.CurrentPlayer.GameStatus);

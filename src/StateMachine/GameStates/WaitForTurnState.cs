@@ -39,20 +39,20 @@ namespace StateMachine.GameStates
         }
 
         /// <summary>
-        /// Subscribes before any sequence starts so its completion is not missed. From round 1 on,
-        /// with a board and a non-instant bot type, input is disabled and the progress check waits
-        /// for OnSequenceComplete. Otherwise it runs at once. Bot games never run the progress
-        /// check.
+        /// Subscribes just before the wait sequence starts so its completion is not missed. From
+        /// round 1 on, with a board and a non-instant bot type, input is disabled and the progress
+        /// check waits for OnSequenceComplete. Otherwise it runs at once, with nothing subscribed.
+        /// Bot games never run the progress check.
         /// </summary>
         private void CommonEntryFunc(bool fromStorage = true)
         {
             bool runLogic = true;
-            GameEvents.OnSequenceComplete += OnSequenceComplete;
             if (game.CurrentPlayer.LastPlayedSet.PlayerRoundNo >= 1 && mainGameBoard != null)
             {
                 if (game.GetBotGameType != MultiPlayerGame.BotGameType.BOT_INSTANT)
                 {
                     runLogic = false;
+                    GameEvents.OnSequenceComplete += OnSequenceComplete;
                     GameEvents.RaiseOnToggleEventSystem(false);
                     ActionSequenceManager.instance.ExecuteSequence(WAIT_FOR_TURN_SEQUENCE);
                 }
