@@ -13,15 +13,15 @@ public class TileRackSlot : MonoBehaviour
 	public int Index => index;
 
 	/// <summary>
-	/// Index is set after ShowSlot, so the active set records the index the slot had before Init
-	/// (initially -1).
+	/// Index is set before ShowSlot, so the active set records the index the registry keys the
+	/// slot by.
 	/// </summary>
 	public void Init(int index, bool showSlot = false)
 	{
 		isEmpty = true;
 		_uiTile = null;
-		ShowSlot(showSlot);
 		this.index = index;
+		ShowSlot(showSlot);
 		TileRack.instance.RegisterTileRackSlot(this);
 	}
 

@@ -126,6 +126,17 @@ public class RulesTests
     }
 
     [Fact]
+    public void ASlotShownAsItIsSetUpIsRecalledByItsIndex()
+    {
+        var host = new GameObject("TileRack");
+        var rack = host.AddComponent<TileRack>();
+        new GameObject("Slot").AddComponent<TileRackSlot>().Init(0, true);
+        rack.Recall();
+        Assert.Empty(rack.ActiveTileRackSlots);
+        Object.DestroyImmediate(host);
+    }
+
+    [Fact]
     public void StateMachinePassesTheTurnToTheBotAndBackThenEndsTheGame()
     {
         var host = new GameObject("Managers");
