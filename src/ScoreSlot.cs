@@ -68,6 +68,7 @@ public class ScoreSlot : MonoBehaviour
 		enableScoreText.text = score.ToString();
 		disableScoreText.gameObject.SetActive(false);
 		scoreButton.gameObject.SetActive(true);
+		scoreButton.interactable = true;
 		// Starts at zero scale so the tween below grows the button in.
 		scoreButton.transform.localScale = Vector3.zero;
 
@@ -158,7 +159,7 @@ public class ScoreSlot : MonoBehaviour
 	/// <summary>
 	/// Adds steps to the caller's sequence, which owns playing it. A temporary Canvas with sorting
 	/// order 1 draws the slot above its neighbours while it flips; it is destroyed when the focus
-	/// fade completes.
+	/// fade completes, or when the sequence is killed before that.
 	/// </summary>
 	public void RotateScoreButtonAnimation(Sequence sequence, string score = "")
 	{
@@ -195,12 +196,13 @@ public class ScoreSlot : MonoBehaviour
 			Destroy(gameObject.GetComponent<Canvas>());
 		}));
 		// If the sequence is killed early the slot is forced to its final locked scale and
-		// rotation, and the focus ring is hidden.
+		// rotation, the focus ring is hidden and the temporary Canvas is removed.
 		sequence.OnKill(() =>
 		{
 			base.gameObject.transform.localScale = new Vector3(0.6640625f, 0.6640625f, 1f);
 			base.gameObject.transform.rotation = Quaternion.identity;
 			circularFocus.gameObject.SetActive(false);
+			Destroy(gameObject.GetComponent<Canvas>());
 		});
 	}
 }

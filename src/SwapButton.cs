@@ -77,12 +77,12 @@ public class SwapButton : MonoBehaviour
 			infoText.fontSize = 70;
 			coinImage.SetActive(false);
 			infoText.text = "FREE";
-			// Only the badge at index remainingFreeSwaps is drawn as used; badges before it are
-			// numbered from 1. With 3 allowed and 2 left, badges 1 and 2 are lit and the third is
-			// greyed.
+			// Badges from index remainingFreeSwaps on are drawn as used; badges before it are
+			// numbered from 1. With 3 allowed and 1 left, badge 1 is lit and the second and third
+			// are greyed.
 			for (int i = 0; i < maxFreeSwap; i++)
 			{
-				if (i == remainingFreeSwaps)
+				if (i >= remainingFreeSwaps)
 				{
 					freeSwapTexts[i].gameObject.SetActive(false);
 					freeSwapImages[i].sprite = WordOnAssetLoader.LoadSpriteAssetFromCurrentAtlas(DISBALED_SPRITE);

@@ -274,8 +274,9 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         EventSystem.current.RaycastAll(eventData, list);
 
 
-        // Results are checked in raycast order. Other tiles are skipped with continue, so a rack
-        // area or drag area found further down still decides where the tile goes.
+        // Results are checked in raycast order. Another tile over the rack area sends the tile to
+        // its rack slot; other tiles are skipped with continue, so a rack area or drag area found
+        // further down still decides where the tile goes.
         foreach (var result in list)
         {
             if (result.gameObject == this.gameObject) continue;
@@ -288,7 +289,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
                 {
                     // going next to tile
                     GoToRackSlot();
-
+                    break;
                 }
 
                
@@ -467,7 +468,8 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
     
     /// <summary>
     /// The tile is parented with worldPositionStays false, so the local reset below snaps it to the
-    /// slot. The same state updates are applied if the scale tween is killed before it finishes.
+    /// slot. The same state updates are applied if the scale tween is killed before it finishes;
+    /// the kill that follows a completed tween applies nothing more.
     /// </summary>
     private void OnGoToRackSlotComplete(TileRackSlot tileRackSlot)
     {
@@ -476,10 +478,12 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         ResetPosition();
         ResetRectTransform();
 
+        bool placed = false;
         transform.DOScale(Constants.VECTOR3_ONE,RACK_TO_RACK_SCALE_TIME)
 			.SetEase(Ease.Linear)
 			.OnComplete(()=>
 			{
+                placed = true;
                 tileRackSlot.SetUITile(this);
 				_tileRackSlot = tileRackSlot;
 				_uiSlot.SetTileEmptyState(true);
@@ -487,6 +491,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
                 GameboardFTUEScreen.RaiseOnTilePlaced();
 			}).OnKill(()=>
 			{
+				if (placed) return;
 				transform.localScale = Constants.VECTOR3_ONE;
                 tileRackSlot.SetUITile(this);
 				_tileRackSlot = tileRackSlot;

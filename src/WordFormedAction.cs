@@ -31,7 +31,7 @@ public class WordFormedAction : GameAction
          GameboardScreen gameboard = smm.MainGameBoard;
             MultiPlayerGame mpGame = smm.CurrentlyPlayedGame;
             MultiPlayerGame.LastPlayedSet playSet=
-                  mpGame.GetLastPlayedSet(MultiPlayerGame.PlayerType.OPPONENT);
+                  mpGame.GetLastPlayedSet(param1 == PLAYER ? MultiPlayerGame.PlayerType.PLAYER : MultiPlayerGame.PlayerType.OPPONENT);
 
             switch (param1)
            {
