@@ -28,7 +28,8 @@ namespace StateMachine.GameStates {
                 BotGameManager.instance != null) {
                 // When the move can be played already, generation is skipped and the stored
                 // SelectedMove is applied straight away. When a move exists but its time has not
-                // come, the coroutine stops.
+                // come, the coroutine stops, and so it does for a move generated here until its
+                // delay has passed.
                 if (this.game.CurrentPlayer.GameStatus == StateMachineManager.GameStates.BotTurnState && !this.CanPlayMove(this.game.GetBotGameType)) {
                     if (this.game.SelectedMove == null) {
                         //generate move for the bot
@@ -48,6 +49,10 @@ namespace StateMachine.GameStates {
                             // SelectedMove.
                             while (this.game.SelectedMove == null) {
                                 yield return null;
+                            }
+
+                            if (!this.CanPlayMove(this.game.GetBotGameType)) {
+                                yield break;
                             }
                         }
                     }
