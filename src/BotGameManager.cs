@@ -44,6 +44,11 @@ public class BotGameManager : MonoBehaviour
         GameEvents.DayChangeEvent += ResetBotLevel;
     }
 
+    void OnDestroy()
+    {
+        GameEvents.DayChangeEvent -= ResetBotLevel;
+    }
+
     private void ResetBotLevel()
     {
         if (Game.GameInstance == null)

@@ -1117,15 +1117,15 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             playerMetaData.Rack = playerMetaJson.GetField(RACK).str;
             playerMetaData.LetterBag = playerMetaJson.GetField(LETTER_BAG).str;
             var playerMovesString = playerMetaJson.GetField(PLAYER_MOVES).str;
-            playerMovesString.Replace("\\\"", "\"");
+            playerMovesString = playerMovesString.Replace("\\\"", "\"");
             playerMetaData.playerMoves = PSUtil.ConvertStringToIntStringDictionary(playerMovesString,
                 "[:]", "[*]");
             var playerScorerString = playerMetaJson.GetField(PLAYER_SCORES).str;
-            playerScorerString.Replace("\\\"", "\"");
+            playerScorerString = playerScorerString.Replace("\\\"", "\"");
             playerMetaData.playerScores = PSUtil.ConvertStringToIntStringDictionary(playerScorerString,
                 "[:]", "[*]");
             var rowRoundString = playerMetaJson.GetField(ROW_ROUND_MAPPING).str;
-            rowRoundString.Replace("\\\"", "\"");
+            rowRoundString = rowRoundString.Replace("\\\"", "\"");
             playerMetaData.rowToRoundMapping = PSUtil.ConvertStringToIntIntDictionary(rowRoundString,
                 "[:]", "[*]");
 
@@ -1277,7 +1277,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     private string EncodeGridValue(int rowId) {
         string s = "";
-        if (GridData.Count < rowId) {
+        if (GridData.Count <= rowId) {
             return s;
         }
 

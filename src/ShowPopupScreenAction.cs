@@ -47,6 +47,7 @@ public class ShowPopupScreenAction : GameAction
 			         if (smm == null || smm.CurrentlyPlayedGame==null)
 			         {
 										PSGameUtil.LoggerError("OpenPopupScreen", "Unable to execute because game is null");
+										if (show) break;
 			         }
 
 			        if(show)

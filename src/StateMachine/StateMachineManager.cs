@@ -154,6 +154,7 @@ namespace StateMachine {
         public void ApplyTurn(MultiPlayerGame game, Events events) {
             if (!(this.machine != null && game != null) || game.CurrentPlayer.GameStatus == GameStates.NotSet) {
                 PSGameUtil.LoggerError("SaveStateContent", "machine not started/passing empty game/game status not yet set");
+                return;
             }
             this.allStates[game.CurrentPlayer.GameStatus].TriggerState(events);
         }

@@ -107,7 +107,7 @@ namespace StateMachine.GameStates.CommonEngine.GameStates
         {
             get
             {
-                if (StateMachineManager.Instance.currentStateExtension.CurrentGameState == StateMachineManager.GameStates.GameWonState)
+                if (StateMachineManager.Instance.currentStateExtension.CurrentGameState == StateMachineManager.GameStates.GameLostState)
                 {
                     return true;
                 }
