@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Rules the game rests on that run without the scene: row scores and the bingo bonus, the letter
-// bag, the dictionary and the bot's move, turn passing.
+// bag, the dictionary and the bot's move, the board's rack and score slots, turn passing.
 public class RulesTests
 {
     static RulesTests()
@@ -126,7 +126,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void ASlotShownAsItIsSetUpIsRecalledByItsIndex()
+    public void ARackSlotShownAtSetUpIsRecalledAndALockedScoreSlotEnabledAgainCanBeTapped()
     {
         var host = new GameObject("TileRack");
         var rack = host.AddComponent<TileRack>();
@@ -134,6 +134,13 @@ public class RulesTests
         rack.Recall();
         Assert.Empty(rack.ActiveTileRackSlots);
         Object.DestroyImmediate(host);
+
+        var board = (GameObject)WordOnAssetLoader.LoadAsset(null, PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT,
+            "GameboardScreen", WordOnAssetLoader.SCREEN_BUNDLE);
+        var slot = board.GetComponentsInChildren<ScoreSlot>(true)[0];
+        slot.DisableScoreSlot("5");
+        slot.EnableScoreSlot(7, 0);
+        Assert.True(slot.GetComponentInChildren<UnityEngine.UI.Button>(true).interactable);
     }
 
     [Fact]
