@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Rules the game rests on that run without the scene: row scores and the bingo bonus, the letter
-// bag, the dictionary and the bot's move, turn passing.
+// bag, the dictionary and the bot's move, the board's rack and score slots, turn passing.
 public class RulesTests
 {
     static RulesTests()
@@ -105,6 +105,45 @@ public class RulesTests
     }
 
     [Fact]
+    public void FirstRackHoldsNoLetterThriceAndARackPassDrawsABucketsLastTile()
+    {
+        for (int draw = 0; draw < 200; draw++)
+        {
+            string rack = new LetterBag(1).MakeLetterQueue().Substring(0, 7);
+            Assert.All(rack, c => Assert.True(rack.Count(x => x == c) <= 2, rack));
+        }
+        // With one G left of the rare letters' bucket, the first rack pass after the first rack
+        // (three vowels, two common letters, two rare ones) takes it; later passes find the bucket
+        // spent.
+        for (int draw = 0; draw < 20; draw++)
+        {
+            var bag = new LetterBag(1);
+            foreach (var c in "HBCFMPVWYJKQXZ")
+                bag.LetterOccurenceMap[c.ToString()] = 0;
+            bag.LetterOccurenceMap["G"] = 1;
+            Assert.InRange(bag.MakeLetterQueue().IndexOf('G'), 0, 13);
+        }
+    }
+
+    [Fact]
+    public void ARackSlotShownAtSetUpIsRecalledAndALockedScoreSlotEnabledAgainCanBeTapped()
+    {
+        var host = new GameObject("TileRack");
+        var rack = host.AddComponent<TileRack>();
+        new GameObject("Slot").AddComponent<TileRackSlot>().Init(0, true);
+        rack.Recall();
+        Assert.Empty(rack.ActiveTileRackSlots);
+        Object.DestroyImmediate(host);
+
+        var board = (GameObject)WordOnAssetLoader.LoadAsset(null, PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT,
+            "GameboardScreen", WordOnAssetLoader.SCREEN_BUNDLE);
+        var slot = board.GetComponentsInChildren<ScoreSlot>(true)[0];
+        slot.DisableScoreSlot("5");
+        slot.EnableScoreSlot(7, 0);
+        Assert.True(slot.GetComponentInChildren<UnityEngine.UI.Button>(true).interactable);
+    }
+
+    [Fact]
     public void StateMachinePassesTheTurnToTheBotAndBackThenEndsTheGame()
     {
         var host = new GameObject("Managers");
@@ -128,6 +167,9 @@ public class RulesTests
 
         manager.ApplyTurn(game, StateMachineManager.Events.PassToPlayer);
         Assert.Equal(StateMachineManager.GameStates.PlayerTurnState, game.CurrentPlayer.GameStatus);
+        // No wait sequence was started, so no state is left listening for one to complete.
+        Assert.DoesNotContain(GameEvents.OnSequenceComplete?.GetInvocationList() ?? new System.Delegate[0],
+            d => d.Target is StateMachine.GameStates.GenericGameState);
 
         manager.ApplyTurn(game, StateMachineManager.Events.Won);
         Assert.Equal(StateMachineManager.GameStates.GameWonState, game.CurrentPlayer.GameStatus);
