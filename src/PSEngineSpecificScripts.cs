@@ -52,9 +52,9 @@ public class PSEngineSpecificScripts : MonoBehaviour
 
         // Added as a component rather than constructed, so it also runs Unity lifecycle methods on
         // this object.
-        var spinBatteryScript = gameObject.AddComponent<MultiplayerGameDataManager>();
-        spinBatteryScript.RegisterComponent(new FileDataReader().FileNameFixed("_mpGameInfo", PSBuildSettings.PSGameEngineTrackSuffix), PSGameUtil.LoadContentActionType.OnGameLoad, PSConstants.NetworkController.mpGame);
-        PSJobManager.AddDependency(spinBatteryScript, playerInfoScript, gameInfoScript);
+        var mpGameDataManagerScript = gameObject.AddComponent<MultiplayerGameDataManager>();
+        mpGameDataManagerScript.RegisterComponent(new FileDataReader().FileNameFixed("_mpGameInfo", PSBuildSettings.PSGameEngineTrackSuffix), PSGameUtil.LoadContentActionType.OnGameLoad, PSConstants.NetworkController.mpGame);
+        PSJobManager.AddDependency(mpGameDataManagerScript, playerInfoScript, gameInfoScript);
 
         var imageDataScript = new ImageDataSet();
         imageDataScript.RegisterComponent(new FileDataReader().FileNameFixed("_imageData", PSBuildSettings.PSGameEngineTrackSuffix), PSGameUtil.LoadContentActionType.OnGameLoad);
@@ -63,8 +63,8 @@ public class PSEngineSpecificScripts : MonoBehaviour
         // Starts not ready and waits on the multiplayer game manager through the dependency below.
         firebaseNotificationInitializerScript.isReady = false;
         var firebaseDBScript = gameObject.AddComponent<FirebaseDB>();
-        PSJobManager.AddDependency(firebaseNotificationInitializerScript, spinBatteryScript);
-        PSJobManager.AddDependency(firebaseDBScript, spinBatteryScript);
+        PSJobManager.AddDependency(firebaseNotificationInitializerScript, mpGameDataManagerScript);
+        PSJobManager.AddDependency(firebaseDBScript, mpGameDataManagerScript);
 
         var psQuestManager = new SytezoQuestsManager();
         psQuestManager.RegisterComponent(new FileDataReader().FileNameFixed("_quests", PSBuildSettings.PSGameEngineTrackSuffix), PSGameUtil.LoadContentActionType.OnGameLoad,PSConstants.NetworkController.NONE, PSConstants.ActionController.NONE);
