@@ -543,13 +543,13 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
 
         // Expiring games come first with the least time left, then the others with the most time
         // first.
-        List<MultiPlayerGame> internalPhysicsList = new List<MultiPlayerGame>(mpGamesExpiring);
-        internalPhysicsList.AddRange(mpGamesNotExpiring);
+        List<MultiPlayerGame> sortedMpGames = new List<MultiPlayerGame>(mpGamesExpiring);
+        sortedMpGames.AddRange(mpGamesNotExpiring);
 
-        int internalPhysicsListCount = internalPhysicsList.Count;
-        for (int i = 0; i < internalPhysicsListCount; i++)
+        int sortedMpGamesCount = sortedMpGames.Count;
+        for (int i = 0; i < sortedMpGamesCount; i++)
         {
-            var moveMpGameId = internalPhysicsList[i].GameId;
+            var moveMpGameId = sortedMpGames[i].GameId;
             // Every game in this list was added to the map in the first loop, so this lookup
             // always finds a panel.
             var movePanel = moveIdGameObjectMap[moveMpGameId];
@@ -626,10 +626,10 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
     public void RandomOpponentButtonClicked()
     {
         Track.TrackCounter("main", "footer", "game", "random");
-        string analytics1 = "random";
-        string analytics2 = "main";
-        string analytics3 = string.Empty;
-        MultiplayerGameDataManager.instance.CreateNewInstantGame(analytics1, analytics2, analytics3);
+        string gameLocation = "random";
+        string screenLocation = "main";
+        string gameType = string.Empty;
+        MultiplayerGameDataManager.instance.CreateNewInstantGame(gameLocation, screenLocation, gameType);
     }
 
     #endregion BUTTON CALLBACKS
