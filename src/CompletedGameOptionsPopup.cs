@@ -51,19 +51,19 @@ public class CompletedGameOptionsPopup : PopupScreen
     public void RematchButtonClicked()
     {
         Track.TrackCounter("game", mpGame.GameId, "rematch", "game_screen", "", "", mpGame.GetOpponentRefId(), "", "");
-        string analytics1 = "rematch";
-        string analytics2 = "main";
+        string gameLocation = "rematch";
+        string screenLocation = "main";
         // The friend type of the opponent is sent as the third analytics value of the new game.
-        string analytics3 = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(mpGame.GetOpponentRefId());
+        string gameType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(mpGame.GetOpponentRefId());
 
-        MultiPlayerGame.CreateNewGame(ProfileManager.profileManager.GetProfile(mpGame.GetOpponentRefId(), false), MultiPlayerGame.GameType.REMATCH, true, analytics1, analytics2, analytics3);
+        MultiPlayerGame.CreateNewGame(ProfileManager.profileManager.GetProfile(mpGame.GetOpponentRefId(), false), MultiPlayerGame.GameType.REMATCH, true, gameLocation, screenLocation, gameType);
     }
 
     public void DeleteButtonClicked()
     {
         // The game leaves the data list before the panel-destroyed event is raised, so listeners
         // never see a panel for a game that is still listed.
-        MultiplayerGameDataManager.instance.RemoveGameFromCompletedList((MultiPlayerGame)mpGame);
+        MultiplayerGameDataManager.instance.RemoveGameFromCompletedList(mpGame);
         GameEvents.RaiseOnGamePanelDestroyed(mpGame.GameId);
         // Closes this popup the same way as the hardware back button.
         HardwareBackButtonPressed();
