@@ -70,11 +70,11 @@ public class SettingsScreen : PopupScreen
 
         if (SoundController.instance.GetSoundsState())
         {
-            SoundController.instance.ChangeSoundState(0);
+            SoundController.instance.ChangeSoundState(SoundController.SOUND_OFF);
         }
         else
         {
-            SoundController.instance.ChangeSoundState(1);
+            SoundController.instance.ChangeSoundState(SoundController.SOUND_ON);
         }
 
         // The toggle and icon are set from the state read back after the change, not from the
