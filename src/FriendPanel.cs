@@ -33,9 +33,9 @@ public class FriendPanel : MonoBehaviour
         {
             string action = "fb_friend";
             string type = "friends";
-            string frstType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
+            string friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
             // _profileData may be null here when no cached profile was found.
-            MultiPlayerGame.CreateNewGame(_profileData, MultiPlayerGame.GameType.REAL, true, action, type, frstType);
+            MultiPlayerGame.CreateNewGame(_profileData, MultiPlayerGame.GameType.REAL, true, action, type, friendType);
         }
     }
 }
