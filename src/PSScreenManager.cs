@@ -279,8 +279,7 @@ public class PSScreenManager : MonoBehaviour
 
     private T ShowInternalScreen<T>(params object[] parameters) where T : ObsaRioEngine.BaseScreen
     {
-        T tempScreen = ShowInternalScreen(typeof(T), parameters) as T;
-        return tempScreen;
+        return ShowInternalScreen(typeof(T), parameters) as T;
     }
 
     public virtual ObsaRioEngine.BaseScreen ShowInternalScreen(System.Type baseScreenType, params object[] parameters)
@@ -294,7 +293,7 @@ public class PSScreenManager : MonoBehaviour
         // instantiated.
         if (prefabsInMemory.ContainsKey(baseScreenType))
         {
-            tempPrefab = (GameObject)(prefabsInMemory[baseScreenType]);
+            tempPrefab = prefabsInMemory[baseScreenType];
             inmemory = true;
         }
         else
@@ -304,7 +303,7 @@ public class PSScreenManager : MonoBehaviour
             {
                 if (screenTypesDictionary != null && screenTypesDictionary.Count > 0 && screenTypesDictionary.ContainsKey(baseScreenType.AssemblyQualifiedName))
                 {
-                    tempPrefab = (GameObject)(System.Object) WordOnAssetLoader.LoadAsset(tempPrefab, 
+                    tempPrefab = (GameObject) WordOnAssetLoader.LoadAsset(tempPrefab, 
                         PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, 
                         screenTypesDictionary[baseScreenType.AssemblyQualifiedName], ASSET_BUNDLE_NAME);
 
@@ -541,8 +540,7 @@ public class PSScreenManager : MonoBehaviour
 
     protected T ShowInternalPopup<T>(params object[] parameters) where T : ObsaRioEngine.PopupScreen
     {
-        T tempScreen = ShowInternalPopup(typeof(T), parameters) as T;
-        return tempScreen;
+        return ShowInternalPopup(typeof(T), parameters) as T;
     }
 
     public virtual ObsaRioEngine.BaseScreen ShowInternalPopup(System.Type baseScreenType, params object[] parameters)
@@ -556,7 +554,7 @@ public class PSScreenManager : MonoBehaviour
         {
             if (screenTypesDictionary != null && screenTypesDictionary.Count > 0 && screenTypesDictionary.ContainsKey(baseType.AssemblyQualifiedName))
             {
-                prefab = (GameObject) (System.Object) WordOnAssetLoader.LoadAsset(prefab, PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, screenTypesDictionary[baseType.AssemblyQualifiedName], ASSET_BUNDLE_NAME);
+                prefab = (GameObject) WordOnAssetLoader.LoadAsset(prefab, PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, screenTypesDictionary[baseType.AssemblyQualifiedName], ASSET_BUNDLE_NAME);
 
                 if (prefab == null) Debug.LogError("Prefab not in .." + ASSET_BUNDLE_NAME);
             }

@@ -76,8 +76,7 @@ public class ScreenManager : PSScreenManager
     public override BaseScreen ShowInternalPopup(Type baseScreenType, params object[] parameters)
     {
         ASSET_BUNDLE_NAME = isFtueRunning ? "ftuebundle" : "screenbundle";
-        var basePopup = base.ShowInternalPopup(baseScreenType, parameters);
-        return basePopup;
+        return base.ShowInternalPopup(baseScreenType, parameters);
     }
 
     private void CheckAndShowBannerAd(string unUsedAdIdVariable = "")
