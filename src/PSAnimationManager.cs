@@ -185,8 +185,7 @@ public class PSAnimationManager : MonoBehaviour
 
     public Tween AnimateAnchoredMove(RectTransform rt, Vector3 targetPos, float tweenTime = 0.5f)
     {
-        Tween tempTween = rt.DOAnchorPos(targetPos, tweenTime);
-        return tempTween;
+        return rt.DOAnchorPos(targetPos, tweenTime);
     }
     public Sequence AnimateSlideupPopupNew(GameObject panel, Image backgroundOverlay = null)
     {
