@@ -120,15 +120,15 @@ public class ScrollRecyclerController : MonoBehaviour
 			return;
 		elements[nextPlusElementID].gameObject.SetActive(false);
 
-		nextPlusElementID = (int)Mathf.Repeat((float)(nextPlusElementID + 1), (float)elements.Count);
-		nextElementID = (int)Mathf.Repeat((float)(nextElementID + 1), (float)elements.Count);
-		currentElementID = (int)Mathf.Repeat((float)(currentElementID + 1), (float)elements.Count);
-		previousElementID = (int)Mathf.Repeat((float)(previousElementID + 1), (float)elements.Count);
-		previousplusElementID = (int)Mathf.Repeat((float)(previousplusElementID + 1), (float)elements.Count);
+		nextPlusElementID = (int)Mathf.Repeat(nextPlusElementID + 1, elements.Count);
+		nextElementID = (int)Mathf.Repeat(nextElementID + 1, elements.Count);
+		currentElementID = (int)Mathf.Repeat(currentElementID + 1, elements.Count);
+		previousElementID = (int)Mathf.Repeat(previousElementID + 1, elements.Count);
+		previousplusElementID = (int)Mathf.Repeat(previousplusElementID + 1, elements.Count);
 
 		ArrangeElements();
 
-		currentID = (int)Mathf.Repeat((float)(currentID - 1), (float)listCount);
+		currentID = (int)Mathf.Repeat(currentID - 1, listCount);
 		UpdateData();
 	}
 
@@ -142,15 +142,15 @@ public class ScrollRecyclerController : MonoBehaviour
 			return;
 		elements[previousplusElementID].gameObject.SetActive(false);
 
-		nextPlusElementID = (int)Mathf.Repeat((float)(nextPlusElementID - 1), (float)elements.Count);
-		nextElementID = (int)Mathf.Repeat((float)(nextElementID - 1), (float)elements.Count);
-		currentElementID = (int)Mathf.Repeat((float)(currentElementID - 1), (float)elements.Count);
-		previousElementID = (int)Mathf.Repeat((float)(previousElementID - 1), (float)elements.Count);
-		previousplusElementID = (int)Mathf.Repeat((float)(previousplusElementID - 1), (float)elements.Count);
+		nextPlusElementID = (int)Mathf.Repeat(nextPlusElementID - 1, elements.Count);
+		nextElementID = (int)Mathf.Repeat(nextElementID - 1, elements.Count);
+		currentElementID = (int)Mathf.Repeat(currentElementID - 1, elements.Count);
+		previousElementID = (int)Mathf.Repeat(previousElementID - 1, elements.Count);
+		previousplusElementID = (int)Mathf.Repeat(previousplusElementID - 1, elements.Count);
 
 		ArrangeElements();
 
-		currentID = (int)Mathf.Repeat((float)(currentID + 1), (float)listCount);
+		currentID = (int)Mathf.Repeat(currentID + 1, listCount);
 
 		UpdateData();
 	}
@@ -187,8 +187,8 @@ public class ScrollRecyclerController : MonoBehaviour
 	/// </summary>
 	public void UpdateData()
 	{
-		nextID = (int)Mathf.Repeat((float)(currentID + 1), (float)listCount);
-		previousID = (int)Mathf.Repeat((float)(currentID - 1), (float)listCount);
+		nextID = (int)Mathf.Repeat(currentID + 1, listCount);
+		previousID = (int)Mathf.Repeat(currentID - 1, listCount);
 
 		elements[previousElementID].PostInitialize(previousID);
 		elements[currentElementID].Initialize(currentID);
