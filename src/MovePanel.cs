@@ -113,7 +113,7 @@ public abstract class MovePanel : MonoBehaviour
     {
         // Some prefabs have no round/result label, so this is optional.
         if(movePanelObjects.resultRoundText == null)
-            return;;
+            return;
         switch (movePanelType)
         {
             case MovePanelType.YourMovePanel:
