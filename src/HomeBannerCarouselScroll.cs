@@ -33,8 +33,7 @@ public class HomeBannerCarouselScroll : SRIA<HomeBannerCarouselParam, HomeBanner
     
     HomeBannerCarouselModel CreateNewModel(int index,HomeBannerCarouselType bannerType)
     {
-        var model = new HomeBannerCarouselModel { itemIndex = index , bannerCarouselType = bannerType};
-        return model;
+        return new HomeBannerCarouselModel { itemIndex = index , bannerCarouselType = bannerType};
     }
     
     protected override HomeBannerCarouselPrefabHolder CreateViewsHolder(int itemIndex)
