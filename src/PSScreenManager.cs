@@ -137,7 +137,7 @@ public class PSScreenManager : MonoBehaviour
             return;
         }
 
-        ObsaRioEngine.ScreenManagerDictionaryScriptableObject tempS = _instance.DictionaryScriptableObjectInternal;
+        _ = _instance.DictionaryScriptableObjectInternal;
     }
 
     public ObsaRioEngine.ScreenManagerDictionaryScriptableObject DictionaryScriptableObjectInternal
