@@ -105,9 +105,9 @@ public class PSAnimationManager : MonoBehaviour
 
             // The ratio can go just past 1 on the last frame, so the final position may overshoot
             // the end slightly.
-            var sol = PSUtil.Bezier(elapsedTime / myDuration, path[0], path[1], path[2]);
+            var position = PSUtil.Bezier(elapsedTime / myDuration, path[0], path[1], path[2]);
 
-            if(go != null) go.GetComponent<RectTransform>().position = sol;
+            if(go != null) go.GetComponent<RectTransform>().position = position;
 
             yield return new WaitForEndOfFrame();
         }
