@@ -72,7 +72,7 @@ public class BestMatchRecyclerElement : RecyclerElement
 
 		// Win share from 0 to 1. Example: 3 wins, 1 loss gives 0.75. With no games played the bar
 		// shows full, as on the profile screen.
-		winProgress.fillAmount = (_profileData.TotalWins + _profileData.TotalLosses) == 0 ? 1.0f : (float)_profileData.TotalWins / (float)(_profileData.TotalWins + _profileData.TotalLosses);
+		winProgress.fillAmount = (_profileData.TotalWins + _profileData.TotalLosses) == 0 ? 1.0f : (float)_profileData.TotalWins / (_profileData.TotalWins + _profileData.TotalLosses);
 	}
 
 	public void PlayButtonClicked()

@@ -193,8 +193,7 @@ public class ProfileScreen : TweenedScreen
         }
         else
         {
-            float fillAmount = (float)_profileData.TotalWins / (float)(_profileData.TotalWins + _profileData.TotalLosses);
-            winnLossProgressBar.fillAmount = fillAmount;
+            winnLossProgressBar.fillAmount = (float)_profileData.TotalWins / (_profileData.TotalWins + _profileData.TotalLosses);
         }
     }
 
