@@ -114,8 +114,7 @@ public abstract class RecyclerElement : MonoBehaviour, IBeginDragHandler, IDragH
 	{
 		Vector2 localPoint;
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, Input.mousePosition, null, out localPoint);
-		Vector2 normalizePoint = Rect.PointToNormalized(rect.rect, localPoint);
-		return normalizePoint;
+		return Rect.PointToNormalized(rect.rect, localPoint);
 	}
 
 	 public void OnPointerClick(PointerEventData eventData)
