@@ -105,9 +105,9 @@ public class PSAnimationManager : MonoBehaviour
 
             // The ratio can go just past 1 on the last frame, so the final position may overshoot
             // the end slightly.
-            var sol = PSUtil.Bezier(elapsedTime / myDuration, path[0], path[1], path[2]);
+            var position = PSUtil.Bezier(elapsedTime / myDuration, path[0], path[1], path[2]);
 
-            if(go != null) go.GetComponent<RectTransform>().position = sol;
+            if(go != null) go.GetComponent<RectTransform>().position = position;
 
             yield return new WaitForEndOfFrame();
         }
@@ -185,8 +185,7 @@ public class PSAnimationManager : MonoBehaviour
 
     public Tween AnimateAnchoredMove(RectTransform rt, Vector3 targetPos, float tweenTime = 0.5f)
     {
-        Tween tempTween = rt.DOAnchorPos(targetPos, tweenTime);
-        return tempTween;
+        return rt.DOAnchorPos(targetPos, tweenTime);
     }
     public Sequence AnimateSlideupPopupNew(GameObject panel, Image backgroundOverlay = null)
     {
