@@ -8,14 +8,14 @@ public class ImageDownloader : MonoBehaviour
 {
     public static ImageDownloader instance;
 
-    private ImageQueue obj;
+    private ImageQueue imageQueue;
 
     private const int MAX_ACTIVE_COROUTINE_ALLOWED = 2;
 
     public void Awake()
     {
         instance = this;
-        obj = new ImageQueue(MAX_ACTIVE_COROUTINE_ALLOWED);
+        imageQueue = new ImageQueue(MAX_ACTIVE_COROUTINE_ALLOWED);
         User.onSuccessfullLoginResponse += SaveUserProfileImageInSpriteMap;
     }
 
@@ -26,8 +26,7 @@ public class ImageDownloader : MonoBehaviour
             return;
         }
 
-        IEnumerator loadImageIEnumerator = null;
-        loadImageIEnumerator = LoadImageOnObject(profileImage, pd);
+        IEnumerator loadImageIEnumerator = LoadImageOnObject(profileImage, pd);
         ImageRunner(loadImageIEnumerator);
     }
 
@@ -166,30 +165,30 @@ public class ImageDownloader : MonoBehaviour
         {
             return;
         }
-        if (obj.currActive < obj.maxActive)
+        if (imageQueue.currActive < imageQueue.maxActive)
         {
             StartCoroutine(RunCoroutine(coroutine));
         }
         else
         {
-            obj.queue.Enqueue(coroutine);
+            imageQueue.queue.Enqueue(coroutine);
         }
     }
 
 
     private IEnumerator RunCoroutine(IEnumerator coroutine)
     {
-        obj.currActive++;
+        imageQueue.currActive++;
 
         while (coroutine.MoveNext())
         {
             yield return coroutine.Current;
         }
-        obj.currActive--;
+        imageQueue.currActive--;
 
-        if (obj.queue.Count > 0)
+        if (imageQueue.queue.Count > 0)
         {
-            IEnumerator nextCoroutine = obj.queue.Dequeue();
+            IEnumerator nextCoroutine = imageQueue.queue.Dequeue();
             if (nextCoroutine != null)
             {
                 ImageRunner(nextCoroutine);
