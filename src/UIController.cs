@@ -339,8 +339,7 @@ public class UIController : MonoBehaviour
             Toaster.instance.CancelInvoke("HideToaster");
             Toaster.instance.DestroyPanel();
         }
-        Transform parentTransform = toasterCanvas;
-        GameObject toaster = Instantiate(ToasterPrefabGetter, parentTransform);
+        GameObject toaster = Instantiate(ToasterPrefabGetter, toasterCanvas);
         toaster.SetActive(true);
         toaster.GetComponent<Toaster>().ShowToaster(message, type);
     }
@@ -458,9 +457,9 @@ public class UIController : MonoBehaviour
         {
             if (Application.platform == RuntimePlatform.Android)
             {
-                StartCoroutine(CheckInternetIos(abc =>
+                StartCoroutine(CheckInternetIos(isConnected =>
                 {
-                    if (abc)
+                    if (isConnected)
                     {
                         internetAvailable = true;
                     }
@@ -472,9 +471,9 @@ public class UIController : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                StartCoroutine(CheckInternetIos(abc =>
+                StartCoroutine(CheckInternetIos(isConnected =>
                 {
-                    if (abc)
+                    if (isConnected)
                     {
                         internetAvailable = true;
                     }
@@ -601,9 +600,9 @@ public class UIController : MonoBehaviour
                 {
                     profileData = new ProfileData(mpGame.GetOpponentRefId(), mpGame.GetOpponentFbId(), mpGame.GetOpponentName(), -1);
                 }
-                var buff = new System.Text.StringBuilder("%OPPONENT% played their move.");
-                buff.Replace("%OPPONENT%", Util.GetFirstName(profileData.Name));
-                GameEvents.RaiseOnInGameNotifTrigger(InGameNotifType.Move, buff.ToString(), () => GameEvents.RaiseOnMultiplayerGameClicked(mpGame), profileData);
+                var notifText = new System.Text.StringBuilder("%OPPONENT% played their move.");
+                notifText.Replace("%OPPONENT%", Util.GetFirstName(profileData.Name));
+                GameEvents.RaiseOnInGameNotifTrigger(InGameNotifType.Move, notifText.ToString(), () => GameEvents.RaiseOnMultiplayerGameClicked(mpGame), profileData);
             }
         }
     }
