@@ -159,7 +159,7 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 			isSyncinProgress = true;
 			long currentTimestamp = PSUtil.GetCurrentTimestamp ();
             //if sync is forcible or players refreshed app after 1 hour
-			if (forceSync == true || currentTimestamp - lastBestMatchSync > 3600) {
+			if (forceSync == true || currentTimestamp - lastBestMatchSync > SECONDS_IN_HOUR) {
 				isSyncinProgress = true;
 				JSONObject req = new JSONObject ();
 
@@ -235,7 +235,7 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 		HashSet<string> opponentRefids = new HashSet<string>();
 		List<ProfileData> opForceSelectList = new List<ProfileData>();
 
-		int twoLetterForceSelectOpNum = 0;
+		int forceSelectCount = 0;
 
         //share of bots in the list shrinks as the player plays more turns
         float botRatio = 0.7f;
@@ -252,14 +252,14 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
         // it leaves room for 27. The count includes friends already added.
         int maxServerPlayers = (int)((1f - botRatio) * 30f);
 
-		for (int i = 0; i < FriendsDataManager.fbPlayingFriends.Count && twoLetterForceSelectOpNum < 3; i++) {
+		for (int i = 0; i < FriendsDataManager.fbPlayingFriends.Count && forceSelectCount < 3; i++) {
 			ProfileData pd = profileManager.GetProfile (FriendsDataManager.fbPlayingFriends [i], false);
 			if (pd != null) {
 				// Only friends whose profile synced in the last seven days are used, and at most
 				// three of them.
-				if (pd.LastSync > PSUtil.GetCurrentTimestamp () - 60 * 60 * 24 * 7) {
+				if (pd.LastSync > PSUtil.GetCurrentTimestamp () - SECONDS_IN_WEEK) {
 					opForceSelectList.Add (pd);
-					twoLetterForceSelectOpNum++;
+					forceSelectCount++;
 				}
 			}
 		}
@@ -303,18 +303,18 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
         // Select remaining random bots from listOfBots
 		HashSet<int> botsUsedFromBotList = new HashSet<int> ();
         if (remainingPlayersCount > 0) {
-			int rbgnum = 0;
+			int botsAdded = 0;
             int botsUsedIndex = 0;
 			// botsUsedIndex is -1 once RandomIntExcept has no index left, which ends the loop with
 			// fewer than 30 opponents. Index 0 and generic "%BOT%" entries are rerolled.
-			while (rbgnum < remainingPlayersCount && botsUsedIndex != -1) {
+			while (botsAdded < remainingPlayersCount && botsUsedIndex != -1) {
 				List<int> selectedIndexes = new List<int> ();
-				Stat rbObj = listOfBots.stats[botsUsedIndex];
-				while (botsUsedIndex != -1 && (botsUsedIndex == listOfBots.stats.Count || rbObj.refId == "%BOT%" || botsUsedFromBotList.Contains(botsUsedIndex))) {
+				Stat botStat = listOfBots.stats[botsUsedIndex];
+				while (botsUsedIndex != -1 && (botsUsedIndex == listOfBots.stats.Count || botStat.refId == "%BOT%" || botsUsedFromBotList.Contains(botsUsedIndex))) {
 					botsUsedIndex = Util.RandomIntExcept (listOfBots.stats.Count, selectedIndexes);
 					selectedIndexes.Add (botsUsedIndex);
 					if (botsUsedIndex != -1) {
-						rbObj = listOfBots.stats[botsUsedIndex];
+						botStat = listOfBots.stats[botsUsedIndex];
 					}
 				}
 				if (botsUsedIndex == -1) {
@@ -322,9 +322,9 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 					break;
 				}
 
-				ProfileData botPD = profileManager.GetProfile (rbObj.refId, false);
+				ProfileData botPD = profileManager.GetProfile (botStat.refId, false);
 				opponents.Add (botPD);
-				rbgnum++;
+				botsAdded++;
 				botsUsedFromBotList.Add (botsUsedIndex);
 			}
         }
@@ -337,9 +337,7 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 
     public List<ProfileData> GetRandomPlayersFromServer()
     {
-		var allPlayers = this.bestMatchList.Values.ToList<ProfileData>();
-
-	    return allPlayers;
+		return this.bestMatchList.Values.ToList<ProfileData>();
 
 	}
 
