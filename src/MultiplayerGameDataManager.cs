@@ -432,10 +432,10 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		{
 			openGame = MpGameDictionary[MpListType.OPEN_GAMES];
 		}
-		List<MultiPlayerGame> thierMove = new List<MultiPlayerGame>();
+		List<MultiPlayerGame> yourMoveGames = new List<MultiPlayerGame>();
 		if(MpGameDictionary.ContainsKey(MpListType.YOUR_MOVE))
 		{
-			thierMove = MpGameDictionary[MpListType.YOUR_MOVE];
+			yourMoveGames = MpGameDictionary[MpListType.YOUR_MOVE];
 		}
 		JSONObject jsonActionData = new JSONObject(data);
 		// On a failed response nothing changes, and the sync flags stay as they were.
@@ -451,20 +451,20 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		var actionString = jsonActionData.GetField("a").str;
 		Enum.TryParse<PSConstants.ActionController>(actionString, false, out actionEnum) ;
 		
-		var data_d = jsonActionData.GetField("d");
+		var responseData = jsonActionData.GetField("d");
 		switch (actionEnum)
 		{
 			case PSConstants.ActionController.openGames:
 			case PSConstants.ActionController.completedGames:
 			{
-				var jsonGame = data_d.GetField("mpGames");
+				var jsonGame = responseData.GetField("mpGames");
 				if(jsonGame.str != "null")
 				{
 					// The game payload arrives as an escaped JSON string. Backslashes are removed
 					// before it is parsed again.
 					string mpGameStr = jsonGame.str.Replace("\\", "");
-					data_d = new JSONObject(mpGameStr);
-					foreach(var jsonVal in data_d.list)
+					responseData = new JSONObject(mpGameStr);
+					foreach(var jsonVal in responseData.list)
 					{
 						string tempId = jsonVal.GetField("tempid").str;
 						string fetchedId = jsonVal.GetField("id").str;
@@ -501,7 +501,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			break;
 			case PSConstants.ActionController.fetchGame:
 			{
-				jsonActionData = data_d.GetField(PSConstants.NetworkController.mpGame.ToString());
+				jsonActionData = responseData.GetField(PSConstants.NetworkController.mpGame.ToString());
 				string mpGameStr = jsonActionData.str.Replace("\\", "");
 				jsonActionData = new JSONObject(mpGameStr);
 				MultiPlayerGame game = new MultiPlayerGame();
@@ -516,7 +516,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			case PSConstants.ActionController.completeGame:
 			{
 
-				jsonActionData = data_d.GetField(PSConstants.NetworkController.mpGame.ToString());
+				jsonActionData = responseData.GetField(PSConstants.NetworkController.mpGame.ToString());
 				string mpGameStr = jsonActionData.str.Replace("\\", "");
 				jsonActionData = new JSONObject(mpGameStr);
 				string tempId = jsonActionData.GetField("tempid").str;
@@ -525,7 +525,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 				// OPEN_GAMES. A start game not found there gets no update.
 				if(actionEnum == PSConstants.ActionController.start)
 				{
-					foreach(var game in thierMove.ToList())
+					foreach(var game in yourMoveGames.ToList())
 					{
 						if(game.GameId == fetchedId || game.GameId == tempId)
 						{
@@ -736,14 +736,14 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		{
 			lastGameUpdateFetched = st;
 		}
-		MultiPlayerGame gameobject = GetMpgameFromOpenGamesList(gameid);
-		if(gameobject != null)
+		MultiPlayerGame mpGame = GetMpgameFromOpenGamesList(gameid);
+		if(mpGame != null)
 		{
 			// Fetches only if the remote move is at least as new as the local one. Older marks are
 			// ignored. An unknown id is fetched as a new game.
-			if(lp >= gameobject.LastPlayed)
+			if(lp >= mpGame.LastPlayed)
 			{
-				FetchGame(gameobject);
+				FetchGame(mpGame);
 			}
 		}
 		else
@@ -863,7 +863,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		List<string> gameIdList = MpGameIdDictionary[_toUpdate];
 		list.Sort(MultiPlayerGame.CompareToIncreasing);
 		gameIdList = list.ConvertAll(game => game.GameId);
-		MultiPlayerGame tmpGame = list[0];
+		MultiPlayerGame oldestGame = list[0];
 		if(_toUpdate == MpListType.WON_GAMES || _toUpdate == MpListType.LOST_GAMES)
 		{
 			List<MultiPlayerGame> listOpenGame = MpGameDictionary[MpListType.OPEN_GAMES];
@@ -871,7 +871,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			int index = 0;
 			for(int i=0;i<listOpenGame.Count;i++)
 			{
-				if(listOpenGame[i].GameId == tmpGame.GameId)
+				if(listOpenGame[i].GameId == oldestGame.GameId)
 				{
 					// Drops at most one game per call, oldest first by
 					// MultiPlayerGame.CompareToIncreasing, taking from COMPLETED_GAMES before
@@ -883,18 +883,18 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			}
 			listOpenGame.RemoveAt(index);
 			
-			listOpenId.Remove(tmpGame.GameId);
+			listOpenId.Remove(oldestGame.GameId);
 			MpGameDictionary[MpListType.OPEN_GAMES] = listOpenGame;
 			MpGameIdDictionary[MpListType.OPEN_GAMES] = listOpenId;
 		}
 		list.RemoveAt(0);
-		gameIdList.Remove(tmpGame.GameId);
+		gameIdList.Remove(oldestGame.GameId);
 
 		MpGameDictionary[_toUpdate] = list;
 		MpGameIdDictionary[_toUpdate] = gameIdList;
 		// The UI panel for the evicted game is torn down by id, so it must go after the lists no
 		// longer hold it.
-		GameEvents.RaiseOnGamePanelDestroyed(tmpGame.GameId);
+		GameEvents.RaiseOnGamePanelDestroyed(oldestGame.GameId);
 			
 	}
 
