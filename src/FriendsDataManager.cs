@@ -65,14 +65,12 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
   private void AddRefidsForProfileSync()
   {
     HashSet<string> refIdsForProfileSync = new HashSet<string>();
-    String refid;
     foreach (string friendRefId in fbPlayingFriends) {
-      refid = (String)friendRefId;
-      if (Util.IsStringEmptyOrPresentInHashSet(refid, refIdsForProfileSync))
+      if (Util.IsStringEmptyOrPresentInHashSet(friendRefId, refIdsForProfileSync))
       {
         continue;
       }
-      refIdsForProfileSync.Add(refid);
+      refIdsForProfileSync.Add(friendRefId);
     }
     
     if(ProfileManager.profileManager != null) {
@@ -221,13 +219,13 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
         // gives two friends. Entries with fewer than three fields are skipped.
         string[] friendsList = friends.Split(';');
         List<PlayerInfo> serverPsFriendsInfoList = new List<PlayerInfo>();
-        foreach (string i in friendsList)
+        foreach (string friendEntry in friendsList)
         {
-          string[] charSetValues = i.Split(',');
-          if(charSetValues.Length > 2) {
-            string fbId = charSetValues[0];
-            string refId = charSetValues[1];
-            string friendName = charSetValues[2];
+          string[] friendFields = friendEntry.Split(',');
+          if(friendFields.Length > 2) {
+            string fbId = friendFields[0];
+            string refId = friendFields[1];
+            string friendName = friendFields[2];
             PlayerInfo info = new PlayerInfo(fbId, friendName, refId);
             serverPsFriendsInfoList.Add(info);
             // The first info seen for a refId is kept. Later duplicates do not overwrite it.
@@ -237,7 +235,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
             }
             if (!psFriends.Contains(refId))
             {
-              psFriends.Add(charSetValues[1]);
+              psFriends.Add(friendFields[1]);
             }
           }
         }
@@ -306,14 +304,14 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
       JSONObject fbFriendResponse = new JSONObject(result.RawResult);
       // If the page has no data, neither the next page nor the server sync is requested.
       if(fbFriendResponse.GetField(DATA_FIELD_FB).list.Count > 0) {
-          JSONObject paginghJsonObj = fbFriendResponse.GetField(PAGING_FIELD_FB);
+          JSONObject pagingJsonObj = fbFriendResponse.GetField(PAGING_FIELD_FB);
           foreach(JSONObject friendJsonObj in fbFriendResponse.GetField(DATA_FIELD_FB).list) {
             PlayerInfo info = new PlayerInfo(friendJsonObj.GetField(ID_FIELD_FB).str, friendJsonObj.GetField(NAME_FIELD_FB).str,"");
             fbPlayingFriendsInfo.Add(info);
           }
 
-          if((paginghJsonObj != null) && paginghJsonObj.HasField(NEXT_FIELD_FB)) {
-            string afterToken = paginghJsonObj.GetField(CURSORS_FIELD_FB).GetField(AFTER_FIELD_FB).str;
+          if((pagingJsonObj != null) && pagingJsonObj.HasField(NEXT_FIELD_FB)) {
+            string afterToken = pagingJsonObj.GetField(CURSORS_FIELD_FB).GetField(AFTER_FIELD_FB).str;
             Facebook.Unity.FB.API(FB_FRIENDS_QUERY_PART1 + User.UserInstance.FbAccessToken + "&" + FB_FRIENDS_QUERY_PART2 + afterToken, HttpMethod.GET, this.FriendListCallback);
           }else {
             SyncPSFriends(true);
