@@ -13,7 +13,7 @@ public class FirebaseDynamicLinks : MonoBehaviour,IGameData
     private const float TIME_TO_INVOKE_INIT_METHOD = 0.5f;
 
 
-    #region Constantss
+    #region Constants
     private const string FIELD_DYNAMIC_LINK = "dynamicLinks";
 
     #endregion
@@ -66,9 +66,9 @@ public class FirebaseDynamicLinks : MonoBehaviour,IGameData
         }
         
         Debug.Log("Link received is:" + url);
-        string[] sptdURL = url.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+        string[] urlParts = url.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
         linkReceived = true;
-        RaiseOnSuccessfullDynamicLinkReceived( sptdURL[1] );
+        RaiseOnSuccessfullDynamicLinkReceived( urlParts[1] );
 
     }
 
@@ -78,8 +78,8 @@ public class FirebaseDynamicLinks : MonoBehaviour,IGameData
     /// <returns></returns>
     public string GetDataFromReceivedURL()
     {
-        string[] sptdURL = receivedURL.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
-        return sptdURL[1];
+        string[] urlParts = receivedURL.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+        return urlParts[1];
     }
 
     private void ExecuteUpdateTasks()
