@@ -118,7 +118,7 @@ public class FirebaseDB : MonoBehaviour,PSJobManager.IManager
 
         // Starts at startTime on the ts child, so only messages with ts at or after it are
         // delivered.
-        chatReference.OrderByChild("ts").StartAt(((double)startTime))
+        chatReference.OrderByChild("ts").StartAt(startTime)
             .ChildAdded += childAdded;
     }
 
