@@ -23,7 +23,7 @@ public class FirebaseCrashlyticsManager
             Crashlytics.LogException(e);
     }
 
-    public static void SetCustomKey(object keyCurrentScreenIndex, string toString)
+    public static void SetCustomKey(object key, string value)
     {
        
     }
