@@ -192,7 +192,6 @@ public class FbLogin : TweenedScreen
         string senderName = string.Empty;
         string senderColor = string.Empty;
         string senderPPId = string.Empty;
-        string friendChallengeId = "";
 
         if (args[0] is string url)
         {
