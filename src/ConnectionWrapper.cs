@@ -251,7 +251,7 @@ public PSConstants.NetworkController GetConnectionType(PSGameManager.IGameData c
 		PSConstants.ActionController actionController;
 		Enum.TryParse(jObj.GetField("a").str, true, out actionController);
 		
-		return new ControllerMapping(controller,actionController);;
+		return new ControllerMapping(controller,actionController);
 	}
 
 	public bool IsHTTPResponseSuccessful (long statusCode)
