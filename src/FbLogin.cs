@@ -125,8 +125,8 @@ public class FbLogin : TweenedScreen
     
     private void SetupButtonSection()
     {
-        // Platform 1 adds the extra sign-in button, so padding and spacing are reduced to fit it.
-        if (PSUtil.Platform == 1)
+        // iOS adds the extra sign-in button, so padding and spacing are reduced to fit it.
+        if (PSUtil.Platform == PSConstants.CLIENT_IOS)
         {
             appleLoginButton.SetActive(true);
             layoutGroup.padding.bottom = 70;
