@@ -268,7 +268,7 @@ public class UIController : MonoBehaviour
                 FTUEManager.Instance.SetFTUEPlayed("FTUE_Action_Sequence_3");
                 // The 100 intro coins are granted only together with the first run of sequence 3,
                 // so they are given at most once per FTUE record.
-                Economy.Instance.AddCoins(100);
+                Economy.Instance.AddCoins(Economy.INITIAL_COIN_GRANT);
                 CoinsCounter.RaiseOnRefreshEconomy();
             }
         }
@@ -453,7 +453,7 @@ public class UIController : MonoBehaviour
         // A new connectivity probe starts at most once every 60 timestamp units unless forced. The
         // probe runs in a coroutine, so this call reports the result of an earlier check, not this
         // one.
-        if (force || (now - lastInternetChecked > 60))
+        if (force || (now - lastInternetChecked > PSConstants.SECONDS_IN_MINUTES))
         {
             if (Application.platform == RuntimePlatform.Android)
             {
