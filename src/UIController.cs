@@ -437,14 +437,14 @@ public class UIController : MonoBehaviour
         }
     }
 
-    void CheckAndShowBottomNavBar(BaseScreen baseScreenType, params object[] args)
+    void CheckAndShowBottomNavBar(BaseScreen baseScreen, params object[] args)
     {
         if (bottomNavBar == null)
         {
             bottomNavBar = Instantiate(BottomNavBarPrefabGetter);
             bottomNavBar.transform.SetParent(bottomNavBarParent, false);
         }
-        bottomNavBar.GetComponent<BottomNavBar>().Init(new object[] { baseScreenType, args });
+        bottomNavBar.GetComponent<BottomNavBar>().Init(new object[] { baseScreen, args });
     }
 
     public bool CheckForInternet(bool force = false)
@@ -580,7 +580,7 @@ public class UIController : MonoBehaviour
     {
         if (args[0] is MultiplayerGameDataManager.MpListType)
         {
-            MultiplayerGameDataManager.MpListType switchType = (MultiplayerGameDataManager.MpListType)args[0];
+            MultiplayerGameDataManager.MpListType listType = (MultiplayerGameDataManager.MpListType)args[0];
             MultiPlayerGame mpGame = (MultiPlayerGame)args[1];
             // No move alert is shown for the game whose board is currently open.
             if (PSScreenManager.IsTopTweenedScreenOfType(typeof(GameboardScreen)) &&
@@ -590,7 +590,7 @@ public class UIController : MonoBehaviour
             }
             // An alert is shown only when the game is now the user's turn and the opponent made
             // the last move.
-            if ((switchType == MultiplayerGameDataManager.MpListType.YOUR_MOVE) && (mpGame.LastPlayedBy == mpGame.GetOpponentRefId()))
+            if ((listType == MultiplayerGameDataManager.MpListType.YOUR_MOVE) && (mpGame.LastPlayedBy == mpGame.GetOpponentRefId()))
             {
                 ProfileData profileData = ProfileManager.profileManager.GetProfile(mpGame.GetOpponentRefId(), false);
                 // When the profile is unknown, the name comes from the game itself and a
