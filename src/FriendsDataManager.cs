@@ -209,9 +209,9 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
     if (action == ACTION_SYNC)
     {
       JSONObject jdata = resJson.GetField(DATA);
-      string controller = jdata.GetField(PS_FRIENDS_CONTROLLER).str;
-      controller = controller.Replace(@"\", "");
-      resJson = new JSONObject(controller);
+      string friendsJson = jdata.GetField(PS_FRIENDS_CONTROLLER).str;
+      friendsJson = friendsJson.Replace(@"\", "");
+      resJson = new JSONObject(friendsJson);
       string friends = resJson.GetField(FRIENDS).str;
       if (friends != "")
       {
