@@ -268,7 +268,7 @@ public class UIController : MonoBehaviour
                 FTUEManager.Instance.SetFTUEPlayed("FTUE_Action_Sequence_3");
                 // The 100 intro coins are granted only together with the first run of sequence 3,
                 // so they are given at most once per FTUE record.
-                Economy.Instance.AddCoins(100);
+                Economy.Instance.AddCoins(Economy.INITIAL_COIN_GRANT);
                 CoinsCounter.RaiseOnRefreshEconomy();
             }
         }
@@ -339,8 +339,7 @@ public class UIController : MonoBehaviour
             Toaster.instance.CancelInvoke("HideToaster");
             Toaster.instance.DestroyPanel();
         }
-        Transform parentTransform = toasterCanvas;
-        GameObject toaster = Instantiate(ToasterPrefabGetter, parentTransform);
+        GameObject toaster = Instantiate(ToasterPrefabGetter, toasterCanvas);
         toaster.SetActive(true);
         toaster.GetComponent<Toaster>().ShowToaster(message, type);
     }
@@ -438,14 +437,14 @@ public class UIController : MonoBehaviour
         }
     }
 
-    void CheckAndShowBottomNavBar(BaseScreen baseScreenType, params object[] args)
+    void CheckAndShowBottomNavBar(BaseScreen baseScreen, params object[] args)
     {
         if (bottomNavBar == null)
         {
             bottomNavBar = Instantiate(BottomNavBarPrefabGetter);
             bottomNavBar.transform.SetParent(bottomNavBarParent, false);
         }
-        bottomNavBar.GetComponent<BottomNavBar>().Init(new object[] { baseScreenType, args });
+        bottomNavBar.GetComponent<BottomNavBar>().Init(new object[] { baseScreen, args });
     }
 
     public bool CheckForInternet(bool force = false)
@@ -454,13 +453,13 @@ public class UIController : MonoBehaviour
         // A new connectivity probe starts at most once every 60 timestamp units unless forced. The
         // probe runs in a coroutine, so this call reports the result of an earlier check, not this
         // one.
-        if (force || (now - lastInternetChecked > 60))
+        if (force || (now - lastInternetChecked > PSConstants.SECONDS_IN_MINUTES))
         {
             if (Application.platform == RuntimePlatform.Android)
             {
-                StartCoroutine(CheckInternetIos(abc =>
+                StartCoroutine(CheckInternetIos(isConnected =>
                 {
-                    if (abc)
+                    if (isConnected)
                     {
                         internetAvailable = true;
                     }
@@ -472,9 +471,9 @@ public class UIController : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                StartCoroutine(CheckInternetIos(abc =>
+                StartCoroutine(CheckInternetIos(isConnected =>
                 {
-                    if (abc)
+                    if (isConnected)
                     {
                         internetAvailable = true;
                     }
@@ -581,7 +580,7 @@ public class UIController : MonoBehaviour
     {
         if (args[0] is MultiplayerGameDataManager.MpListType)
         {
-            MultiplayerGameDataManager.MpListType switchType = (MultiplayerGameDataManager.MpListType)args[0];
+            MultiplayerGameDataManager.MpListType listType = (MultiplayerGameDataManager.MpListType)args[0];
             MultiPlayerGame mpGame = (MultiPlayerGame)args[1];
             // No move alert is shown for the game whose board is currently open.
             if (PSScreenManager.IsTopTweenedScreenOfType(typeof(GameboardScreen)) &&
@@ -591,7 +590,7 @@ public class UIController : MonoBehaviour
             }
             // An alert is shown only when the game is now the user's turn and the opponent made
             // the last move.
-            if ((switchType == MultiplayerGameDataManager.MpListType.YOUR_MOVE) && (mpGame.LastPlayedBy == mpGame.GetOpponentRefId()))
+            if ((listType == MultiplayerGameDataManager.MpListType.YOUR_MOVE) && (mpGame.LastPlayedBy == mpGame.GetOpponentRefId()))
             {
                 ProfileData profileData = ProfileManager.profileManager.GetProfile(mpGame.GetOpponentRefId(), false);
                 // When the profile is unknown, the name comes from the game itself and a
@@ -601,9 +600,9 @@ public class UIController : MonoBehaviour
                 {
                     profileData = new ProfileData(mpGame.GetOpponentRefId(), mpGame.GetOpponentFbId(), mpGame.GetOpponentName(), -1);
                 }
-                var buff = new System.Text.StringBuilder("%OPPONENT% played their move.");
-                buff.Replace("%OPPONENT%", Util.GetFirstName(profileData.Name));
-                GameEvents.RaiseOnInGameNotifTrigger(InGameNotifType.Move, buff.ToString(), () => GameEvents.RaiseOnMultiplayerGameClicked(mpGame), profileData);
+                var notifText = new System.Text.StringBuilder("%OPPONENT% played their move.");
+                notifText.Replace("%OPPONENT%", Util.GetFirstName(profileData.Name));
+                GameEvents.RaiseOnInGameNotifTrigger(InGameNotifType.Move, notifText.ToString(), () => GameEvents.RaiseOnMultiplayerGameClicked(mpGame), profileData);
             }
         }
     }
