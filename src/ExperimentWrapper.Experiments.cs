@@ -169,7 +169,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
         foreach (KeyValuePair<string, Experiment> entry in _experimentsMap)
         {
             string name = entry.Key;
-            Experiment exp = (Experiment)entry.Value;
+            Experiment exp = entry.Value;
             if (exp == null) continue;
             int chosenVariant = exp.getChosenVariant();
             int version = exp.Version;
@@ -389,16 +389,16 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
             if (!status) {
                 return;
             }
-            var data2 = obj.GetField("d");
+            var responseData = obj.GetField("d");
             // A reply whose refid differs from the current user belongs to an earlier login and is
             // dropped.
-            if (data2.GetField("refid").str != User.UserInstance.SyncId) {
+            if (responseData.GetField("refid").str != User.UserInstance.SyncId) {
                 Debug.Log("Response received for an old request, rejecting");
                 return;
             }
-            _lastUpdate = System.Convert.ToInt32(data2.GetField("lastUpdate").str);
+            _lastUpdate = System.Convert.ToInt32(responseData.GetField("lastUpdate").str);
             _userExpUpdate = PSUtil.GetCurrentTimestamp();
-            var userExp = data2.GetField("userExp").str.Replace("\\", "");
+            var userExp = responseData.GetField("userExp").str.Replace("\\", "");
             var userExpObj = new JSONObject(userExp, -2, false, false);
             var refid = userExpObj.GetField("RefId").str;
             JSONObject allocatedExps = new JSONObject();
@@ -406,35 +406,35 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
 
 
             for (var i = 0; i < userExpList.Count; i++) {
-                var obj3 = userExpList[i];
-                if (!obj3.HasField("expName") || !obj3.HasField("version"))
+                var userAllocation = userExpList[i];
+                if (!userAllocation.HasField("expName") || !userAllocation.HasField("version"))
                     continue;
                 // Server allocations are keyed name_version, e.g. "layout_experiment_2", so a
                 // version bump is treated as new.
-                var key3 = obj3.GetField("expName").str + "_" + obj3.GetField("version").str;
-                allocatedExps.AddField(key3, System.Convert.ToInt32(obj3.GetField("chosenVariant").str));
+                var userAllocationKey = userAllocation.GetField("expName").str + "_" + userAllocation.GetField("version").str;
+                allocatedExps.AddField(userAllocationKey, System.Convert.ToInt32(userAllocation.GetField("chosenVariant").str));
             }
 
-            var gameExpList = DecodeGameExpData(data2.GetField("exp").str);
+            var gameExpList = DecodeGameExpData(responseData.GetField("exp").str);
             var allocNeeded = false;
             var namesArr = new List<string>();
             for (var i = 0; i < gameExpList.Count; i++) {
-                var obj2 = gameExpList[i];
+                var gameExpObj = gameExpList[i];
                 Experiment exp = new Experiment();
-                exp.initWithExp(obj2);
+                exp.initWithExp(gameExpObj);
                 var name = exp.ExpName;
                 var version = exp.Version;
                 var gaDim = exp.GaDim;
                 namesArr.Add(name);
                 var allocateFresh = false;
-                var key2 = name + "_" + System.Convert.ToString(version);
+                var expKey = name + "_" + System.Convert.ToString(version);
                 var existingExpObj = ExperimentWrapper.GetExperiment(name);
                 int variant;
                 // Precedence: server allocation, then a local allocation of the same version, then
                 // a locally held negative-version experiment kept as is, else a fresh random
                 // allocation.
-                if (allocatedExps.HasField(key2)) {
-                    variant = exp.assignVariant((int)allocatedExps.GetField(key2).i);
+                if (allocatedExps.HasField(expKey)) {
+                    variant = exp.assignVariant((int)allocatedExps.GetField(expKey).i);
                 } else if (existingExpObj != null && existingExpObj.Version == version) {
                     variant = exp.assignVariant(existingExpObj.getChosenVariant());
                     allocateFresh = true;
@@ -458,8 +458,8 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
                         var prevVersion = _experimentsMap[name].Version;
                         if (prevVersion == version)
                             userKeyAltered = false;
-                        if (!allocatedExps.HasField(key2)) {
-                            Debug.Log("not found key " + key2);
+                        if (!allocatedExps.HasField(expKey)) {
+                            Debug.Log("not found key " + expKey);
                             userKeyAltered = true;
                         }
                     }
@@ -468,15 +468,15 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
                 allocNeeded = allocNeeded || userKeyAltered;
                 _experimentsMap[name] = exp;
             }
-            var namesArr2 = new List<string>();
-            var namesArr3 = new List<string>();
+            var keptNames = new List<string>();
+            var heldNames = new List<string>();
             foreach (KeyValuePair<string, Experiment> entry in _experimentsMap) {
-                namesArr2.Add(entry.Key);
-                namesArr3.Add(entry.Key);
+                keptNames.Add(entry.Key);
+                heldNames.Add(entry.Key);
             }
-            foreach (var item in namesArr3) {
+            foreach (var item in heldNames) {
                 if (!namesArr.Contains(item)) {
-                    namesArr2.Remove(item);
+                    keptNames.Remove(item);
                 }
             }
 
