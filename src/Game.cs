@@ -637,7 +637,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 	/// this handler.
 	/// </summary>
 	void RequestServerSync (PSGameManager.IGameData manager, bool forceSync = false) {
-		if ((object)manager == (object)this && !forceSync) {
+		if (manager == this && !forceSync) {
 			PSGameUtil.RequestedSyncToServer (this);
 		}
 	}
@@ -701,10 +701,10 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 					// The game data arrives as an escaped JSON string, so the backslashes are
 					// removed before it is parsed.
 					gameData = new JSONObject(game.str.Replace("\\",""));
-					bool syncAtHead = Convert.ToBoolean(info.GetField("syncAhead").str);
+					bool syncAhead = Convert.ToBoolean(info.GetField("syncAhead").str);
 					SetGameData (gameData);
 					// Bot stats are downloaded only when the server reports syncAhead as true.
-					if(syncAtHead){
+					if(syncAhead){
 						DownloadBotStats();
 					}
 					// Set after the data is applied, so listeners of sync completion see the
@@ -993,7 +993,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
   /// </summary>
   public float GetAverageWordScoreFloat(){
     if(TotalTurnCount>0){
-			return (float)Math.Round((float)((float)totalWordsScore/(float)TotalTurnCount), 2);
+			return (float)Math.Round((float)totalWordsScore/TotalTurnCount, 2);
     }
     return 0;
   }
@@ -1037,9 +1037,9 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 		int botDifficulty = Experiments.BotDifficulty;
 		// Index 1 of the level-change table is the default. Index 0 is used only when the bot
 		// difficulty experiment is 0.
-		int BOT_LEVEL_CHANGE = Runtime.Bot_level_change[1];
+		int botLevelChange = Runtime.Bot_level_change[1];
 		if(botDifficulty==0){
-			BOT_LEVEL_CHANGE = Runtime.Bot_level_change[0];
+			botLevelChange = Runtime.Bot_level_change[0];
 		}
 
 		//really used to set back to zero in case there was transition from loss to win and win to loss
@@ -1051,14 +1051,14 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 		CurWinStreak = won ? CurWinStreak + 1 : CurWinStreak - 1;
 		CurWinStreakAtLevel = won ? CurWinStreakAtLevel + 1 : CurWinStreakAtLevel - 1;
 		// The per-level counter moves the level one step once it reaches plus or minus
-		// BOT_LEVEL_CHANGE, then starts over. With a value of 3, three straight wins raise level 2
+		// botLevelChange, then starts over. With a value of 3, three straight wins raise level 2
 		// to 3. PlayerLevel stays within 1..5.
-		if(CurWinStreakAtLevel == BOT_LEVEL_CHANGE){
+		if(CurWinStreakAtLevel == botLevelChange){
 			CurWinStreakAtLevel = 0;
 			if(PlayerLevel < 5){
 				PlayerLevel ++;
 			}
-		}else if(CurWinStreakAtLevel == (BOT_LEVEL_CHANGE * -1)){
+		}else if(CurWinStreakAtLevel == (botLevelChange * -1)){
 			CurWinStreakAtLevel = 0;
 			if(PlayerLevel > 1){
 				PlayerLevel--;
