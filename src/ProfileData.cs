@@ -217,8 +217,7 @@ public class ProfileData
     /// <returns>The content.</returns>
     public JSONObject SaveContent(bool localCopy)
     {
-        JSONObject profileDataObj = GetProfileData(localCopy);
-        return profileDataObj;
+        return GetProfileData(localCopy);
     }
 
     /// <summary>
@@ -254,7 +253,7 @@ public class ProfileData
             // with the default of 5 the window is 300 timestamp units, and a LastSync of 0 or less
             // always means offline.
             if (PSUtil.GetCurrentTimestamp() -
-                LastSync < (Runtime.OnlineInterval * 60))
+                LastSync < (Runtime.OnlineInterval * PSConstants.SECONDS_IN_MINUTES))
                 return true;
         }
         return false;

@@ -111,7 +111,6 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 
 		try {
 			JSONObject profileManagerJson = new JSONObject ();
-			List<string> profileCrc = new List<string> ();
 			foreach (KeyValuePair<string, ProfileData> unit in profileMap) {
 				profileManagerJson.AddField (unit.Key, unit.Value.SaveContent (true));
 			}
@@ -211,7 +210,7 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 		string ridsAppended = null;
 		int k = 0;
 		for (int i = 0; i < ridArr.Count; i++) {
-			string rid = (string)ridArr.ElementAt (i);
+			string rid = ridArr.ElementAt (i);
 			k++;
 			if (ridsAppended == null) {
 				ridsAppended = rid;
@@ -248,7 +247,6 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 			// If the action fails to parse, the default enum value matches neither case, but a
 			// save is still requested.
 			Enum.TryParse<ActionController> (actionStr, out action);
-			JSONObject returnJson = new JSONObject ();
 			JSONObject returnDataJson = responseJson.GetField ("d");
 			switch (action) {
 			case ActionController.getOnlineStatus:
@@ -435,7 +433,7 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
                 // Find max days won 
                 Stat multibot = Stat.GetMultiBotInfo(refId);
                 if (multibot == null) { continue; }
-                originalWinPercentage = System.Convert.ToInt32(multibot.winPercentage);
+                originalWinPercentage = multibot.winPercentage;
                 // Integer division rounds down. For 3 days at 60%, daysWon = 180/100 = 1 and
                 // losses = 2.
                 daysWon = daysPassed * originalWinPercentage / 100;

@@ -34,7 +34,7 @@ public class User : UserWrapper
 
     void RequestServerSync(PSGameManager.IGameData manager, bool forceSave = false)
     {
-        if (manager == (PSGameManager.IGameData)this && forceSave == false)
+        if (manager == this && forceSave == false)
         {
             PSGameUtil.RequestedSyncToServer(this);
         }
