@@ -233,11 +233,11 @@ public class Util : PSUtil
 		{
 			try
 			{
-				AndroidJavaClass UnityPlayer = new AndroidJavaClass(CLASS_NAME);
+				AndroidJavaClass utilClass = new AndroidJavaClass(CLASS_NAME);
 
-				if (UnityPlayer != null)
+				if (utilClass != null)
 				{
-					country = UnityPlayer.CallStatic<string>("GetCountry");
+					country = utilClass.CallStatic<string>("GetCountry");
 				}
 			}
 			catch (Exception ex)
@@ -265,14 +265,14 @@ public class Util : PSUtil
 		{
 			return versionCode;
 		}
-		if (PSUtil.Platform == 0)
+		if (PSUtil.Platform == PSConstants.CLIENT_ANDROID)
 		{
 			using (AndroidJavaClass clazz = new AndroidJavaClass("unityutilities.Util"))
 			{
 				versionCode = clazz.CallStatic<int>("GetVersionCode");
 			}
 		}
-		else if (PSUtil.Platform == 1)
+		else if (PSUtil.Platform == PSConstants.CLIENT_IOS)
 		{
 			// Uses the second dotted part of the version string. For example "1.45.2" gives 45. A
 			// version with no dot throws IndexOutOfRange.
@@ -377,9 +377,7 @@ public class Util : PSUtil
 
 	public static string GetIpAddress()
 	{
-		string IP = "";
-
-		return IP;
+		return "";
 	}
 	
 	public static string GetFirstName(string name)
@@ -468,8 +466,7 @@ public class Util : PSUtil
 	{
 		// Seconds elapsed since time, cast to int, so gaps over about 68 years overflow.
 		int timeDiff = (int)(GetCurrentTimestamp() - time);
-		TimeSpan ts = TimeSpan.FromSeconds(timeDiff);
-		return ts;
+		return TimeSpan.FromSeconds(timeDiff);
 	}
 
 	/// <summary>
@@ -526,7 +523,7 @@ public class Util : PSUtil
 
 		Debug.LogError("The url and message to share is: " + message + " " + url);
 
-		if (PSUtil.Platform == 0)
+		if (PSUtil.Platform == PSConstants.CLIENT_ANDROID)
 		{
 			string str = message + " " + url;
 
@@ -566,10 +563,10 @@ public class Util : PSUtil
 		string versionCode = UnityEngine.Application.version.Split('.')[1];
 		string deviceName = SystemInfo.deviceName + "," + SystemInfo.deviceModel;
 		string HcIssueTitle = "Feedback";
-		StringBuilder pubParams1 = new StringBuilder();
+		StringBuilder pubParams = new StringBuilder();
 		// The parts are joined with ':' between pairs and '^' between key and value.
-		pubParams1.Append("connect_type^").Append(PlayerPrefs.GetString("user_state"));
-		pubParams1.Append(":").Append("coins^").Append(Economy.instance.TotalCoins.ToString());
+		pubParams.Append("connect_type^").Append(PlayerPrefs.GetString("user_state"));
+		pubParams.Append(":").Append("coins^").Append(Economy.instance.TotalCoins.ToString());
 
 		//Profile Data
 		if (User.UserInstance != null && Game.GameInstance != null)
@@ -593,7 +590,7 @@ public class Util : PSUtil
 			finalData.AddField("ce", Game.GameInstance.Email);
 			finalData.AddField("issue", HcIssueTitle);
 			finalData.AddField("t", "");
-			finalData.AddField("p", pubParams1.ToString());
+			finalData.AddField("p", pubParams.ToString());
 			using (AndroidJavaClass flutterBrige = new AndroidJavaClass("in.obsario.common.flutter.FlutterBridge"))
 			{
 				// The two true flags differ from the quest call, which passes false for the first
