@@ -284,9 +284,9 @@ public class PSGameManager : MonoBehaviour
 
         var fileNames = registeredManager.FileNames;
 
-        for (var fileNuM = 0; fileNuM < fileNames.Count; fileNuM++)
+        for (var fileNum = 0; fileNum < fileNames.Count; fileNum++)
         {                        
-            SavePlayerContent(fileNames[fileNuM], fileNuM);
+            SavePlayerContent(fileNames[fileNum], fileNum);
         }
     }
 
@@ -347,13 +347,13 @@ public class PSGameManager : MonoBehaviour
 
         var connectionType = myConnection.GetConnectionType(manager.GameData);
         var controllerMapping = myConnection.GetControllerMapping(manager.GameData);
-        var buzyStatus = myConnection.GetConnectionStatus(manager.GameData);
+        var busyStatus = myConnection.GetConnectionStatus(manager.GameData);
 
         if (forceSave)
-            buzyStatus = false;
+            busyStatus = false;
 
         //return if buzy status is true. It will be set to false, when the response was received
-        if (myConnection != null && !buzyStatus && connectionType != PSConstants.NetworkController.NONE)
+        if (myConnection != null && !busyStatus && connectionType != PSConstants.NetworkController.NONE)
         {
             myConnection.SetConnectionStatus(manager.GameData, true);
             manager.GameData.SyncToServer(forceSave);
