@@ -21,16 +21,16 @@ public class Stat
     {
         get
         {
-            BotStats Bss = WordOnAssetLoader.instance.BotStatsScriptableObject;
+            BotStats botStats = WordOnAssetLoader.instance.BotStatsScriptableObject;
             
             // Builds the refId-to-index map lazily on first use and keeps it for the app's
             // lifetime. If stats is empty, it retries on every access. A duplicate refId makes
             // Dictionary.Add throw.
             if ( _refidIndexMap.Keys.Count == 0)
             {
-                for (int i = 0; i < Bss.stats.Count; ++i)
+                for (int i = 0; i < botStats.stats.Count; ++i)
                 {
-                    _refidIndexMap.Add (Bss.stats [i].refId, i);
+                    _refidIndexMap.Add (botStats.stats [i].refId, i);
                 }
             }
 
@@ -43,8 +43,8 @@ public class Stat
     /// </summary>
     public static Stat GetMultiBotInfo(string refId)
     {
-        BotStats Bss = WordOnAssetLoader.instance.BotStatsScriptableObject;
-        return refidIndexMap.ContainsKey(refId)? Bss.stats[refidIndexMap[refId]]: null;
+        BotStats botStats = WordOnAssetLoader.instance.BotStatsScriptableObject;
+        return refidIndexMap.ContainsKey(refId)? botStats.stats[refidIndexMap[refId]]: null;
     }
     
 }

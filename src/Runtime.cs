@@ -134,13 +134,13 @@ public class Runtime : RuntimeWrapper
     {
         get
         {
-            string botDifficultyTune1 = GetRuntimeString("bot_difficulty_control");
-            if (botDifficultyTune1 != "")
+            string botDifficultyTuneControl = GetRuntimeString("bot_difficulty_control");
+            if (botDifficultyTuneControl != "")
             {
                 // The format is levels separated by ':' and each level's three values separated by
                 // '#', e.g. "60#100#10:70#120#20". The order of the segments sets the level
                 // through its enum value counted from 0, so the enum values must line up.
-                string[] botLevelTune = botDifficultyTune1.Split(':');
+                string[] botLevelTune = botDifficultyTuneControl.Split(':');
                 int index = 0;
                 foreach (string botLevel in botLevelTune)
                 {
@@ -240,7 +240,7 @@ public class Runtime : RuntimeWrapper
                     var split = val.Split('#');
                     // The result of TryParse is ignored; an unknown name leaves botGameType at the
                     // enum default, and the weight is then stored under that type.
-                    var type = Enum.TryParse(split[0], out MultiPlayerGame.BotGameType botGameType);
+                    Enum.TryParse(split[0], out MultiPlayerGame.BotGameType botGameType);
                     var prob = int.Parse(split[1]);
                     if (botProbability.ContainsKey(botGameType))
                     {

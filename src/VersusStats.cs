@@ -22,14 +22,12 @@ public class VersusStats {
     /// </summary>
     public int PlayerAverageGameScore { get
         {
-            int playerAvgGameScore = (Mathf.FloorToInt(playerTotalGameScore/totalGames));
-            return playerAvgGameScore;
+            return Mathf.FloorToInt(playerTotalGameScore/totalGames);
         } }
     public int OpponentAverageGameScore
     { get
         {
-            int oppoAvgScore = (Mathf.FloorToInt(opponentTotalGameScore / totalGames));
-            return oppoAvgScore;
+            return Mathf.FloorToInt(opponentTotalGameScore / totalGames);
         }
     }
     #endregion
