@@ -241,12 +241,12 @@ public class Experiment {
         if (!isAllowed) {
             return 0;
         }
-        float temp = 0;
+        float cumulativeProb = 0;
         int i;
         float rand = (float)PSUtil.randomObj.NextDouble();
         for (i = 0; i < variants.Count; i++) {
-            temp += variants[i].Prob;
-            if (rand < temp) {
+            cumulativeProb += variants[i].Prob;
+            if (rand < cumulativeProb) {
                 break;
             }
         }
@@ -261,31 +261,31 @@ public class Experiment {
         string variantName;
         // Variants 1 to 8 get "varN" labels for tracking; others become "default".
         switch (this.chosenVariant) {
-            case 0:
+            case PSConstants.EXP_VAR_CONTROL:
                 variantName = "control";
                 break;
-            case 1:
+            case PSConstants.EXP_VAR_1:
                 variantName = "var1";
                 break;
-            case 2:
+            case PSConstants.EXP_VAR_2:
                 variantName = "var2";
                 break;
-            case 3:
+            case PSConstants.EXP_VAR_3:
                 variantName = "var3";
                 break;
-            case 4:
+            case PSConstants.EXP_VAR_4:
                 variantName = "var4";
                 break;
-            case 5:
+            case PSConstants.EXP_VAR_5:
                 variantName = "var5";
                 break;
-            case 6:
+            case PSConstants.EXP_VAR_6:
                 variantName = "var6";
                 break;
-            case 7:
+            case PSConstants.EXP_VAR_7:
                 variantName = "var7";
                 break;
-            case 8:
+            case PSConstants.EXP_VAR_8:
                 variantName = "var8";
                 break;
             default:

@@ -84,7 +84,6 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
         if ((User.UserInstance.SyncId == "") || (User.UserInstance.SyncId == null))
             return;
 
-        var curTime = PSUtil.GetCurrentTimestamp();
         var passedThreshold = PSUtil.passesBasicSyncChecks(_lastUserExperimentsSync,
             ExperimentSyncInterval);
 
@@ -176,31 +175,31 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
             string expVariant = "control";
             switch (chosenVariant)
             {
-                case 0:
+                case PSConstants.EXP_VAR_CONTROL:
                     expVariant = "control";
                     break;
-                case 1:
+                case PSConstants.EXP_VAR_1:
                     expVariant = "var1";
                     break;
-                case 2:
+                case PSConstants.EXP_VAR_2:
                     expVariant = "var2";
                     break;
-                case 3:
+                case PSConstants.EXP_VAR_3:
                     expVariant = "var3";
                     break;
-                case 4:
+                case PSConstants.EXP_VAR_4:
                     expVariant = "var4";
                     break;
-                case 5:
+                case PSConstants.EXP_VAR_5:
                     expVariant = "var5";
                     break;
-                case 6:
+                case PSConstants.EXP_VAR_6:
                     expVariant = "var6";
                     break;
-                case 7:
+                case PSConstants.EXP_VAR_7:
                     expVariant = "var7";
                     break;
-                case 8:
+                case PSConstants.EXP_VAR_8:
                     expVariant = "var8";
                     break;
                 // Variants above 8 or negative are reported under "default".
