@@ -21,12 +21,12 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 
     //should make profile request interval high enough to cover
     //for a game session
-    const int PROFILE_SYNC_INTERVAL = 12 * 60 * 60;
+    const int PROFILE_SYNC_INTERVAL = 12 * SECONDS_IN_HOUR;
     /// <summary>
     /// Ten minutes between bulk syncs. The per-profile interval above is twelve hours, so a profile
     /// fetched once stays fresh for a whole session.
     /// </summary>
-    const int PROFILE_REQUEST_INTERVAL = 10 * 60;
+    const int PROFILE_REQUEST_INTERVAL = 10 * SECONDS_IN_MINUTES;
 
     //JSON Constants for Request - Response
     public const string RID = "rid";
@@ -250,16 +250,16 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 			JSONObject returnDataJson = responseJson.GetField ("d");
 			switch (action) {
 			case ActionController.getOnlineStatus:
-				string friendsArr = returnDataJson.GetField ("games").str;
-				if (string.IsNullOrEmpty (friendsArr)) {
+				string profilesData = returnDataJson.GetField ("games").str;
+				if (string.IsNullOrEmpty (profilesData)) {
 					return;
 				}	
 				// The server sends profiles as escaped JSON strings joined by ';'. Backslashes are
 				// stripped before each one is parsed.
-				List<string> refIdRepo = friendsArr.Split (';').ToList ();
-				foreach(string refIdJson in refIdRepo){
+				List<string> profileJsonList = profilesData.Split (';').ToList ();
+				foreach(string profileJsonString in profileJsonList){
 					ProfileData profileData = new ProfileData("", "", "",-1);
-					JSONObject itemJson = new JSONObject(refIdJson.Replace("\\", ""));
+					JSONObject itemJson = new JSONObject(profileJsonString.Replace("\\", ""));
 					profileData.SetProfileData(itemJson);
 					AddProfileToMap (profileData);
 				}
