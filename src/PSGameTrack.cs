@@ -620,9 +620,9 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
     {
         // Fields are taken by position into k..g and s. Missing trailing fields stay empty, extra
         // fields are ignored, and an empty first field drops the request.
-        string[] tempa = trackData.Split(new string[] { "[*]" }, System.StringSplitOptions.None);
+        string[] fields = trackData.Split(new string[] { "[*]" }, System.StringSplitOptions.None);
 
-        if (string.IsNullOrEmpty(tempa[0]))
+        if (string.IsNullOrEmpty(fields[0]))
         {
             return;
         }
@@ -634,30 +634,30 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
         string g = "";
         string s = "";
 
-        k = tempa[0];
-        if (tempa.Length > 1)
+        k = fields[0];
+        if (fields.Length > 1)
         {
-            p = tempa[1];
+            p = fields[1];
         }
-        if (tempa.Length > 2)
+        if (fields.Length > 2)
         {
-            c = tempa[2];
+            c = fields[2];
         }
-        if (tempa.Length > 3)
+        if (fields.Length > 3)
         {
-            o = tempa[3];
+            o = fields[3];
         }
-        if (tempa.Length > 4)
+        if (fields.Length > 4)
         {
-            f = tempa[4];
+            f = fields[4];
         }
-        if (tempa.Length > 5)
+        if (fields.Length > 5)
         {
-            g = tempa[5];
+            g = fields[5];
         }
-        if (tempa.Length > 6)
+        if (fields.Length > 6)
         {
-            s = tempa[6];
+            s = fields[6];
         }
 
         TrackCounter(k, p, c, o, f, g, s);
@@ -708,8 +708,7 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
 
     public JSONObject SaveContent(int index)
     {
-        JSONObject output = GetTrackingObj();
-        return output;
+        return GetTrackingObj();
     }
 
     public void RestoreContent(JSONObject obj, int index)
@@ -831,8 +830,7 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
 
     public JSONObject ResetContent()
     {
-        JSONObject output = new JSONObject();
-        return output;
+        return new JSONObject();
     }
 
     public void RegisterComponent(List<string> fileNames, PSGameUtil.LoadContentActionType type, PSConstants.NetworkController controller,
