@@ -650,8 +650,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 	}
 
 	public JSONObject ResetContent () {
-		JSONObject contentInfo = new JSONObject();
-		return contentInfo;
+		return new JSONObject();
 	}
 
 	/// <summary>

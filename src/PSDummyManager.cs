@@ -20,9 +20,7 @@ public class PSDummyManager : MonoBehaviour, PSGameManager.IGameData
 
     public JSONObject ResetContent()
     {
-        var jObj = new JSONObject();       
-                
-        return jObj;
+        return new JSONObject();
     }
 
     public void SyncToServer(bool forceSync = false)

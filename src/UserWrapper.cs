@@ -911,8 +911,7 @@ public abstract class UserWrapper : PSGameManager.IGameData , PSGameManager.IReg
 
     public JSONObject ResetContent()
     {
-        JSONObject json = new JSONObject();
-        return json;
+        return new JSONObject();
     }
 
     public void PreSave()
@@ -1045,9 +1044,8 @@ public abstract class UserWrapper : PSGameManager.IGameData , PSGameManager.IReg
                 }
                 break;
             case PSConstants.ActionController.privacy:
-                JSONObject privacyJson = obj;
-                Library.PrivacyPolicy.PrivacyVersionChecked = privacyJson.GetField("v").str;
-                Library.PrivacyPolicy.ApplicablePrivacyLaw = privacyJson.GetField("p").str;
+                Library.PrivacyPolicy.PrivacyVersionChecked = obj.GetField("v").str;
+                Library.PrivacyPolicy.ApplicablePrivacyLaw = obj.GetField("p").str;
                 break;
         }
         PSGameUtil.RequestSaveContent(this,false);

@@ -216,8 +216,7 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
     /// </summary>
     public JSONObject ResetContent()
     {
-        JSONObject obj = new JSONObject();
-        return obj;
+        return new JSONObject();
     }
     #endregion PSGameComponentMethod
 
