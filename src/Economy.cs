@@ -181,22 +181,19 @@ public class Economy
 
    public void RecieveDataFromServer(JSONObject obj)
    {
-      int serverCoins = 0;
-      int serverCSHD = 0;
-
       if (obj.HasField(COINS))
       {
-         int val = (int)obj.GetField(COINS).i;
-         if (val == (Coins + CoinsIncrement - CoinsDecrement + CoinsIncrementTemp - CoinsDecrementTemp))
+         int serverCoins = (int)obj.GetField(COINS).i;
+         if (serverCoins == (Coins + CoinsIncrement - CoinsDecrement + CoinsIncrementTemp - CoinsDecrementTemp))
          {
-            Coins = val;
+            Coins = serverCoins;
             ResetCoinIncrementDecrement();
             CoinsDecrementTemp = 0;
             CoinsIncrementTemp = 0;
          }
          else
          {
-            Coins = val;
+            Coins = serverCoins;
             ResetCoinIncrementDecrement();
             CoinsDecrement = CoinsDecrementTemp;
             CoinsIncrement = CoinsIncrementTemp;

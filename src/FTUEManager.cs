@@ -24,11 +24,11 @@ public class FTUEManager {
     }
   }
 
-  private Game gameManger;
+  private Game gameManager;
   public FTUEManager()
   {
     FtueSeen = new Dictionary<string, bool>();
-    gameManger = Game.GameInstance;
+    gameManager = Game.GameInstance;
   }
 
   /// <summary>
@@ -37,7 +37,7 @@ public class FTUEManager {
   /// </summary>
   public void SetFTUEPlayed(string ftueName)
   {
-    if(gameManger == null) {
+    if(gameManager == null) {
       PSGameUtil.LoggerError("SetFTUEPlayed", "No game instance");
     } else {
       if(FtueSeen.ContainsKey(ftueName)) {
@@ -45,7 +45,7 @@ public class FTUEManager {
       } else {
         FtueSeen.Add(ftueName, true);
       }
-      PSEngineEvents.RaiseSyncToServer(gameManger, true);
+      PSEngineEvents.RaiseSyncToServer(gameManager, true);
     }
   }
 
