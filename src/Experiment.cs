@@ -55,16 +55,16 @@ public class Variant {
 
     public static List<string> Serialise(List<Variant> variants) {
         List<string> variantsSerialised = new List<string>();
-        foreach (Variant var in variants) {
-            variantsSerialised.Add(var.Encode());
+        foreach (Variant variant in variants) {
+            variantsSerialised.Add(variant.Encode());
         }
         return variantsSerialised;
     }
 
     public static List<Variant> Deserialise(List<string> variantList) {
         List<Variant> variants = new List<Variant>();
-        foreach (string var in variantList) {
-            variants.Add(Variant.Decode(var));
+        foreach (string encodedVariant in variantList) {
+            variants.Add(Variant.Decode(encodedVariant));
         }
         return variants;
     }

@@ -289,10 +289,10 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
             var variant = expElem[5].Substring(1, expElem[5].Length - 2).Split(',');
             var varArr = new JSONObject[variant.Length];
             for (var j = 0; j < variant.Length; j++) {
-                JSONObject var = new JSONObject();
-                var.AddField("name", j);
-                var.AddField("prob", (float)System.Convert.ToDouble(variant[j], System.Globalization.CultureInfo.InvariantCulture));
-                varArr[j] = var;
+                JSONObject variantObj = new JSONObject();
+                variantObj.AddField("name", j);
+                variantObj.AddField("prob", (float)System.Convert.ToDouble(variant[j], System.Globalization.CultureInfo.InvariantCulture));
+                varArr[j] = variantObj;
             }
             obj.AddField("variant", new JSONObject(varArr));
             list.Add(obj);
