@@ -591,11 +591,11 @@ public class Util : PSUtil
 			finalData.AddField("issue", HcIssueTitle);
 			finalData.AddField("t", "");
 			finalData.AddField("p", pubParams.ToString());
-			using (AndroidJavaClass flutterBrige = new AndroidJavaClass("in.obsario.common.flutter.FlutterBridge"))
+			using (AndroidJavaClass flutterBridge = new AndroidJavaClass("in.obsario.common.flutter.FlutterBridge"))
 			{
 				// The two true flags differ from the quest call, which passes false for the first
 				// one.
-				flutterBrige.CallStatic("sendDataToFlutterModule", finalData.Print(false), true, true);
+				flutterBridge.CallStatic("sendDataToFlutterModule", finalData.Print(false), true, true);
 			}
 		}
 	}
