@@ -21,12 +21,12 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 
     //should make profile request interval high enough to cover
     //for a game session
-    const int PROFILE_SYNC_INTERVAL = 12 * 60 * 60;
+    const int PROFILE_SYNC_INTERVAL = 12 * SECONDS_IN_HOUR;
     /// <summary>
     /// Ten minutes between bulk syncs. The per-profile interval above is twelve hours, so a profile
     /// fetched once stays fresh for a whole session.
     /// </summary>
-    const int PROFILE_REQUEST_INTERVAL = 10 * 60;
+    const int PROFILE_REQUEST_INTERVAL = 10 * SECONDS_IN_MINUTES;
 
     //JSON Constants for Request - Response
     public const string RID = "rid";
@@ -111,7 +111,6 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 
 		try {
 			JSONObject profileManagerJson = new JSONObject ();
-			List<string> profileCrc = new List<string> ();
 			foreach (KeyValuePair<string, ProfileData> unit in profileMap) {
 				profileManagerJson.AddField (unit.Key, unit.Value.SaveContent (true));
 			}
@@ -211,7 +210,7 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 		string ridsAppended = null;
 		int k = 0;
 		for (int i = 0; i < ridArr.Count; i++) {
-			string rid = (string)ridArr.ElementAt (i);
+			string rid = ridArr.ElementAt (i);
 			k++;
 			if (ridsAppended == null) {
 				ridsAppended = rid;
@@ -248,20 +247,19 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 			// If the action fails to parse, the default enum value matches neither case, but a
 			// save is still requested.
 			Enum.TryParse<ActionController> (actionStr, out action);
-			JSONObject returnJson = new JSONObject ();
 			JSONObject returnDataJson = responseJson.GetField ("d");
 			switch (action) {
 			case ActionController.getOnlineStatus:
-				string friendsArr = returnDataJson.GetField ("games").str;
-				if (string.IsNullOrEmpty (friendsArr)) {
+				string profilesData = returnDataJson.GetField ("games").str;
+				if (string.IsNullOrEmpty (profilesData)) {
 					return;
 				}	
 				// The server sends profiles as escaped JSON strings joined by ';'. Backslashes are
 				// stripped before each one is parsed.
-				List<string> refIdRepo = friendsArr.Split (';').ToList ();
-				foreach(string refIdJson in refIdRepo){
+				List<string> profileJsonList = profilesData.Split (';').ToList ();
+				foreach(string profileJsonString in profileJsonList){
 					ProfileData profileData = new ProfileData("", "", "",-1);
-					JSONObject itemJson = new JSONObject(refIdJson.Replace("\\", ""));
+					JSONObject itemJson = new JSONObject(profileJsonString.Replace("\\", ""));
 					profileData.SetProfileData(itemJson);
 					AddProfileToMap (profileData);
 				}
@@ -435,7 +433,7 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
                 // Find max days won 
                 Stat multibot = Stat.GetMultiBotInfo(refId);
                 if (multibot == null) { continue; }
-                originalWinPercentage = System.Convert.ToInt32(multibot.winPercentage);
+                originalWinPercentage = multibot.winPercentage;
                 // Integer division rounds down. For 3 days at 60%, daysWon = 180/100 = 1 and
                 // losses = 2.
                 daysWon = daysPassed * originalWinPercentage / 100;
