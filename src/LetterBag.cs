@@ -80,15 +80,15 @@ public class LetterBag
     {
         while(rack.Length > 0)
         {
-            int _count = 0;
+            int count = 0;
             for(int i = 0; i < rack.Length; i++)
             {
                 if(rack[0] == rack[i])
                 {
-                    _count += 1;
+                    count += 1;
                 }
             }
-            Debug.Log(rack[0] + " : "+_count);
+            Debug.Log(rack[0] + " : "+count);
             // Removing every copy of the counted letter shrinks the rack, which is what ends the
             // loop.
             rack = rack.Replace(rack[0].ToString(), string.Empty);
@@ -173,28 +173,28 @@ public class LetterBag
 
         PSUtil.Shuffle(allLettersInTheBucket);
 
-        HashSet<int> _hashSet = new HashSet<int>();
+        HashSet<int> triedIndices = new HashSet<int>();
         // Indices are drawn without repeats. The loop stops when the quota is met or every index
         // has been tried, so an empty bucket draws nothing.
         while (maxLetterToBeDrawn > 0)
         {
             // The check comes before the next index is drawn, so the last untried index is still
             // taken.
-            if(_hashSet.Count == allLettersInTheBucket.Count)
+            if(triedIndices.Count == allLettersInTheBucket.Count)
             {
                 break;
             }
             int randomletterIndex = PSUtil.getRandomIntInRange(0, allLettersInTheBucket.Count);
-            bool added = _hashSet.Add(randomletterIndex);
+            bool added = triedIndices.Add(randomletterIndex);
             if (!added)
             {
                 continue;
             }
-            string letter1 = allLettersInTheBucket[randomletterIndex];
-            if (CanConsumeLetter(letter1))
+            string letter = allLettersInTheBucket[randomletterIndex];
+            if (CanConsumeLetter(letter))
             {
-                sb.Append(letter1);
-                ConsumeLetterFromBag(letter1);
+                sb.Append(letter);
+                ConsumeLetterFromBag(letter);
                 maxLetterToBeDrawn--;
             }
         }
@@ -215,16 +215,16 @@ public class LetterBag
             }
         }
 
-        bool isExtraVowelPresent = false;
+        bool hasSpecialLetter = false;
         // An even number in 0..100 gives 51 chances in 101 that the rack includes a J, Q, X or Z.
         int rand = PSUtil.getRandomIntInRange(0, 101);
-        isExtraVowelPresent = ((rand % 2) == 0);
+        hasSpecialLetter = ((rand % 2) == 0);
 
         // With a special letter the rack gets 2+1+4 letters, otherwise 2+5. Either way it has 7
         // when the vowel and special draws succeed.
-        int maxCharacterCount = isExtraVowelPresent ? 4 : 5;
+        int maxCharacterCount = hasSpecialLetter ? 4 : 5;
 
-        if (isExtraVowelPresent)
+        if (hasSpecialLetter)
         {
             string letter = specialLetters[PSUtil.getRandomIntInRange(0, specialLetters.Length)];
             if (CanConsumeLetter(letter))
