@@ -70,11 +70,11 @@ public static class WordListManager
         for (int i = 0; i < obj.words.Length; i++)
         {
             indexWordDictMap[i + 1] = obj.words[i];
-            scoreIndexDictMap[obj.words[i]] = (int)obj.scores[i];
-            wordIndexDictMap[obj.words[i]] = (int)i + 1;
+            scoreIndexDictMap[obj.words[i]] = obj.scores[i];
+            wordIndexDictMap[obj.words[i]] = i + 1;
 
             // Good words are 4 to 6 letters long, score above 110 and are not explicit.
-            if (obj.words[i].Length > 3 && obj.words[i].Length < 7 && obj.scores[i] > 110
+            if (obj.words[i].Length > 3 && obj.words[i].Length < 7 && obj.scores[i] > MIN_COMMON_WORD_SCORE
                 && !explicitWords.Contains(obj.words[i]))
             {
                 goodWords.Add(obj.words[i]);
