@@ -1010,7 +1010,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         CheckAndAddDataInGridMap(ScoreMultiplier.DW, 2);
         CheckAndAddDataInGridMap(ScoreMultiplier.DW, 3);
         CheckAndAddDataInGridMap(ScoreMultiplier.TW, 4);
-        if (rowScoreMultiplierMap.Count != 5) {
+        if (rowScoreMultiplierMap.Count != MAX_NO_OF_ROUNDS) {
             Debug.LogError("Something wrong with logic.. Please check where it is broken");
         }
 
@@ -1731,7 +1731,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
         // Rows the bot has already filled are skipped. Word lengths from 3 up to the row's slot
         // count are tried.
-        for (int i = 0; i < 5; i++) {
+        for (int i = 0; i < MAX_NO_OF_ROUNDS; i++) {
             if (OpponentPlayer.playerMoves.ContainsKey(i)) {
                 continue;
             }
@@ -1933,7 +1933,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     public bool isBingoGame(PlayerMetaData player) {
         // A bingo needs a move in all 5 rows, each word's length equal to that row's slot count (3
         // to 7 letters).
-        if (player.playerMoves.Count == 5) {
+        if (player.playerMoves.Count == MAX_NO_OF_ROUNDS) {
             bool bingo = true;
             foreach (KeyValuePair<int, string> kvp in player.playerMoves) {
                 if (kvp.Value.Length != gridRowSlotsMap[kvp.Key]) {

@@ -53,7 +53,7 @@ public class MultiplierInfoPopup : PopupScreen
     {
         // RoundNo is zero-based, so it is shown as RoundNo+1 out of a fixed 5 rounds.
         currentRoundNoText.text = (mpGame.RoundNo + 1).ToString();
-        totalNoOfRoundsText.text = 5.ToString();
+        totalNoOfRoundsText.text = MultiPlayerGame.MAX_NO_OF_ROUNDS.ToString();
     }
 
     // #########################################################################

@@ -55,7 +55,7 @@ public class RoundInfoPopup : PopupScreen
     {
         // RoundNo is zero-based. Round 0 is shown as "1" out of a fixed 5.
         currentRoundNoText.text = (mpGame.RoundNo + 1).ToString();
-        totalNoOfRoundsText.text = 5.ToString();
+        totalNoOfRoundsText.text = MultiPlayerGame.MAX_NO_OF_ROUNDS.ToString();
     }
 
     // #########################################################################

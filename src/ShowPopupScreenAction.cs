@@ -68,7 +68,7 @@ public class ShowPopupScreenAction : GameAction
 		        case ROUND_INFO_SCREEN:
 			         if (show)
 			         {
-				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
+				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || MultiPlayerGame.MAX_NO_OF_ROUNDS <= smm.CurrentlyPlayedGame.RoundNo)
 				        {
 				          return;
 				        }
@@ -88,7 +88,7 @@ public class ShowPopupScreenAction : GameAction
 		        case MULTIPLIER_INFO_SCREEN:
 			        if (show)
 			         {
-				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
+				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || MultiPlayerGame.MAX_NO_OF_ROUNDS <= smm.CurrentlyPlayedGame.RoundNo)
 				        {
 				          return;
 				        }
