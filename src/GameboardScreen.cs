@@ -243,9 +243,9 @@ public class GameboardScreen : TweenedScreen {
             int roundNo = associatedGame.RoundNo + 1;
             // RoundNo 5 means all five rounds are done. The header stays at "ROUND 5 OF 5" instead
             // of showing 6.
-            if (associatedGame.RoundNo == 5)
+            if (associatedGame.RoundNo == MultiPlayerGame.MAX_NO_OF_ROUNDS)
             {
-                roundNo = 5;
+                roundNo = MultiPlayerGame.MAX_NO_OF_ROUNDS;
             }
 
             StringBuilder roundInfo = new StringBuilder();
@@ -302,7 +302,7 @@ public class GameboardScreen : TweenedScreen {
             string currentRack = associatedGame.CurrentPlayer.Rack;
             // This uses the same one-based round as the header, clamped so a finished game keeps
             // using round 5 letter scores.
-            int roundNo = associatedGame.RoundNo < 5 ? associatedGame.RoundNo + 1 : associatedGame.RoundNo;
+            int roundNo = associatedGame.RoundNo < MultiPlayerGame.MAX_NO_OF_ROUNDS ? associatedGame.RoundNo + 1 : associatedGame.RoundNo;
             // The score map must be rebuilt for this round before the tiles below read their
             // letter values from it.
             associatedGame.LBag.MakeLetterScoreMap(roundNo);
@@ -949,27 +949,27 @@ public class GameboardScreen : TweenedScreen {
 
         if (playSet != null)
         {
-            string score1 = string.Empty;
+            string rowScore = string.Empty;
             if (type == MultiPlayerGame.PlayerType.OPPONENT)
             {
                 // Scores are read back as strings from the player's score map for the row just
                 // played. That row must already have an entry.
-                score1 = associatedGame.OpponentPlayer.playerScores[playSet.LastRowPlayed];
+                rowScore = associatedGame.OpponentPlayer.playerScores[playSet.LastRowPlayed];
             }
             else
             {
-                score1 = associatedGame.CurrentPlayer.playerScores[playSet.LastRowPlayed];
+                rowScore = associatedGame.CurrentPlayer.playerScores[playSet.LastRowPlayed];
             }
 
             if (type == MultiPlayerGame.PlayerType.PLAYER)
             {
                 // Only the player's word is drawn here. Opponent words are drawn by the opponent
                 // animation and by grid generation.
-                PlayWordOnGrid(playSet.LastWordPlayed.ToUpper(), playSet.LastRowPlayed, score1, associatedGame.RoundNo, type == MultiPlayerGame.PlayerType.OPPONENT);
+                PlayWordOnGrid(playSet.LastWordPlayed.ToUpper(), playSet.LastRowPlayed, rowScore, associatedGame.RoundNo, type == MultiPlayerGame.PlayerType.OPPONENT);
             }
             if (type != MultiPlayerGame.PlayerType.OPPONENT)
             {
-                SendMoveTracking(playSet, score1);
+                SendMoveTracking(playSet, rowScore);
             }
             PSGameUtil.LoggerError("PlayOutLastWord", playSet.LastWordPlayed + " row No" + playSet.LastRowPlayed);
         }
@@ -990,9 +990,9 @@ public class GameboardScreen : TweenedScreen {
     /// </summary>
     public void PlayWordOnGrid(string wordPlayed, int rowIndex, string score, int roundNo, bool isOpponent = false)
     {
-        GridRow[] _gridRows = isOpponent == true ? oppGridRows : userGridRows;
-        roundNo = !isOpponent && roundNo < 5 ? roundNo + 1 : roundNo;
-        _gridRows[rowIndex].PlayWord(wordPlayed, score, _boardTilePrefab, roundNo);
+        GridRow[] gridRows = isOpponent == true ? oppGridRows : userGridRows;
+        roundNo = !isOpponent && roundNo < MultiPlayerGame.MAX_NO_OF_ROUNDS ? roundNo + 1 : roundNo;
+        gridRows[rowIndex].PlayWord(wordPlayed, score, _boardTilePrefab, roundNo);
     }
 
     /// <summary>
@@ -1003,7 +1003,7 @@ public class GameboardScreen : TweenedScreen {
         // The round check reads the opponent's last played set even when returning the player's
         // rack. Past round 5, nothing is returned to the bag.
         int currentRoundNo = associatedGame.GetLastPlayedSet(MultiPlayerGame.PlayerType.OPPONENT).PlayerRoundNo;
-        if (currentRoundNo > 5)
+        if (currentRoundNo > MultiPlayerGame.MAX_NO_OF_ROUNDS)
         {
             return;
         }
@@ -1241,7 +1241,7 @@ public class GameboardScreen : TweenedScreen {
         oldLetterBag += charString;
 
         // The swapped-in tiles show their letter values for this round, as InitUITiles does.
-        associatedGame.LBag.MakeLetterScoreMap(associatedGame.RoundNo < 5 ? associatedGame.RoundNo + 1 : associatedGame.RoundNo);
+        associatedGame.LBag.MakeLetterScoreMap(associatedGame.RoundNo < MultiPlayerGame.MAX_NO_OF_ROUNDS ? associatedGame.RoundNo + 1 : associatedGame.RoundNo);
         for (int i = 0; i < listCount; i++)
         {
             uiTilesWithAChar[i].ReInitTileChar(newLetters[i].ToString(), associatedGame.LBag.LetterScoreMap[newLetters[i].ToString()]);
@@ -1265,8 +1265,7 @@ public class GameboardScreen : TweenedScreen {
         SwapButton.RaiseOnSwapButtonShown(associatedGame);
         #endregion
 
-        string inp = (charString + "," + newLetters);
-        Track.TrackCounter("game", associatedGame.GameId, "swap", inp, trackVariable, (associatedGame.RoundNo + 1).ToString(), associatedGame.GetOpponentRefId());
+        Track.TrackCounter("game", associatedGame.GameId, "swap", charString + "," + newLetters, trackVariable, (associatedGame.RoundNo + 1).ToString(), associatedGame.GetOpponentRefId());
     }
 
     public void OpenDebugMenu()
