@@ -75,7 +75,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private StateMachineManager stateManager;
-    private Game gameCollection;
+    private Game gameInstance;
 
     public bool IsSyncInProgress = false;
     public MultiplayerGameDataManager mpGameDataManager;
@@ -365,7 +365,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     public MultiPlayerGame() {
         mpGameDataManager = MultiplayerGameDataManager.instance;
         stateManager = StateMachineManager.Instance;
-        gameCollection = Game.GameInstance;
+        gameInstance = Game.GameInstance;
         possibleMoves = new Dictionary<int, List<string>>();
     }
 
@@ -750,11 +750,11 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return false;
         }
 
-        int p1 = CurrentPlayer.LastPlayedSet.PlayerRoundNo;
-        int p2 = OpponentPlayer.LastPlayedSet.PlayerRoundNo;
+        int playerRoundNo = CurrentPlayer.LastPlayedSet.PlayerRoundNo;
+        int opponentRoundNo = OpponentPlayer.LastPlayedSet.PlayerRoundNo;
         // Players may be at most one round apart. For example, rounds 3 and 1 give a difference of
         // 2, and the move is blocked.
-        int diff = Math.Abs(p1 - p2);
+        int diff = Math.Abs(playerRoundNo - opponentRoundNo);
         if (diff > 1) {
             return false;
         }
@@ -789,7 +789,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         if (continueGame) {
             stateManager.MainGameBoard = null;
             stateManager.CurrentlyPlayedGame = this;
-            gameCollection.UpdateGameCreated();
+            gameInstance.UpdateGameCreated();
         }
 
         mpGameDataManager.UpdateAssociatedLists(this);
@@ -1276,17 +1276,17 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private string EncodeGridValue(int rowId) {
-        string s = "";
+        string encodedRow = "";
         if (GridData.Count <= rowId) {
-            return s;
+            return encodedRow;
         }
 
         for (int i = 0; i < GridData[rowId].Count; i++) {
             int val = (int) GridData[rowId][i];
-            s += val.ToString();
+            encodedRow += val.ToString();
         }
 
-        return s;
+        return encodedRow;
     }
 
     private Dictionary<int, List<ScoreMultiplier>> DecodeGridData(string gridData) {
@@ -1384,12 +1384,12 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     #endregion
 
-    public void SaveLetterBag(string lb, PlayerType type = PlayerType.PLAYER) {
+    public void SaveLetterBag(string letterBag, PlayerType type = PlayerType.PLAYER) {
         if (type == PlayerType.OPPONENT) {
-            _opponentPlayer.LetterBag = lb;
+            _opponentPlayer.LetterBag = letterBag;
         }
         else {
-            _currentPlayer.LetterBag = lb;
+            _currentPlayer.LetterBag = letterBag;
         }
     }
 
@@ -1658,26 +1658,26 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             // Only the first 21 letters of the bot's bag are treated as available. Each letter of
             // the bot's last word removes one occurrence from that pool.
             var available = OpponentPlayer.LetterBag.Substring(0, 21);
-            var b = OpponentPlayer.LastPlayedSet.LastWordPlayed;
+            var lastWord = OpponentPlayer.LastPlayedSet.LastWordPlayed;
 
             // If no letter of the last word is found, the result stays empty rather than the full
             // pool.
-            for (int i = 0; i < b.Length; i++) {
-                var c = b[i];
+            for (int i = 0; i < lastWord.Length; i++) {
+                var c = lastWord[i];
                 c = char.ToUpper(c);
-                var ind = available.IndexOf(c);
-                if (ind == -1) {
+                var index = available.IndexOf(c);
+                if (index == -1) {
                     continue;
                 }
 
-                if (ind == 0) {
-                    remaining = available.Substring(ind + 1);
+                if (index == 0) {
+                    remaining = available.Substring(index + 1);
                 }
-                else if (ind == available.Length - 1) {
-                    remaining = available.Substring(0, ind);
+                else if (index == available.Length - 1) {
+                    remaining = available.Substring(0, index);
                 }
                 else {
-                    remaining = available.Substring(0, ind) + available.Substring(ind + 1);
+                    remaining = available.Substring(0, index) + available.Substring(index + 1);
                 }
 
                 available = remaining;
