@@ -31,8 +31,6 @@ public class ScrollGameBoardAction : GameAction
 
       GameboardScreen gameboard = smm.MainGameBoard;
 
-      bool isValue1 = param1 == OPPONENT;
-
 			switch (param1)
       {
          case OPPONENT:
