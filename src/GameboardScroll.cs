@@ -8,12 +8,12 @@ using UnityEngine.EventSystems; // Required when using Event data.
 public class GameboardScroll : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 {
     bool positiveDirection = false;
-    float xDir = 0;
+    float dragStartX = 0;
 
     public void OnBeginDrag(PointerEventData eventData)
     {
         Vector3 worldPosition = Camera.main.ScreenToWorldPoint(eventData.position);
-        xDir = worldPosition.x;
+        dragStartX = worldPosition.x;
     }
 
     public void OnEndDrag(PointerEventData eventData)
@@ -21,7 +21,7 @@ public class GameboardScroll : MonoBehaviour, IBeginDragHandler, IEndDragHandler
         Vector3 endPosition = Camera.main.ScreenToWorldPoint(eventData.position);
         // A drag with no horizontal movement gives zero and so counts as negative, not as "no
         // scroll".
-        float diff = endPosition.x - xDir;
+        float diff = endPosition.x - dragStartX;
         if (diff > 0)
             positiveDirection = true;
         else
