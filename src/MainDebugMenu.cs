@@ -34,7 +34,7 @@ public class MainDebugMenu:MonoBehaviour {
         _scrollPosition = Vector2.zero;
         _startPos = Vector2.zero; 
         
-        _screenSpace= new Rect(_startPos.x,_startPos.y,(float)_screenWidth,(float)_screenHeight);
+        _screenSpace= new Rect(_startPos.x,_startPos.y,_screenWidth,_screenHeight);
         // Debug starts hidden even though RenderMain is true, so the first corner touch closes
         // RenderMain and shows nothing.
         DisableAllDebug = true;
