@@ -154,10 +154,10 @@ public class ActionSequenceManager : MonoBehaviour
         GameActionSequenceScriptableObject resultSequence = null;
         if (gameActionsExecutor != null)
         {
-            GameActionExecutor g = gameActionsExecutor.GetComponent<GameActionExecutor>();
-            if (g != null && g.seqList != null && g.seqList.Count > 0)
+            GameActionExecutor executor = gameActionsExecutor.GetComponent<GameActionExecutor>();
+            if (executor != null && executor.seqList != null && executor.seqList.Count > 0)
             {
-                foreach (GameActionSequenceScriptableObject sequence in g.seqList)
+                foreach (GameActionSequenceScriptableObject sequence in executor.seqList)
                 {
                     if (sequence.sequenceName == inSeqName)
                     {
