@@ -14,12 +14,12 @@ public class BotGameManager : MonoBehaviour
     public class BWRequest
     {
         public MultiPlayerGame mp;
-        public RunWorkerCompletedEventHandler r;
+        public RunWorkerCompletedEventHandler onCompleted;
 
-        public BWRequest(MultiPlayerGame mp, RunWorkerCompletedEventHandler r)
+        public BWRequest(MultiPlayerGame mp, RunWorkerCompletedEventHandler onCompleted)
         {
             this.mp = mp;
-            this.r = r;
+            this.onCompleted = onCompleted;
         }
     }
 
@@ -102,7 +102,7 @@ public class BotGameManager : MonoBehaviour
         }
     }
 
-    public void ComputeMovesForGame(MultiPlayerGame mpGame, RunWorkerCompletedEventHandler r = null)
+    public void ComputeMovesForGame(MultiPlayerGame mpGame, RunWorkerCompletedEventHandler onCompleted = null)
     {
         // A game already queued, already computed and waiting, or reporting generated moves is not
         // queued again. The queue is still pumped in case the worker is idle.
@@ -115,17 +115,17 @@ public class BotGameManager : MonoBehaviour
 
         // With no caller handler, the default handler moves the result into gamesToPerform. For a
         // bot game, it is combined with the caller's handler.
-        if (r == null)
+        if (onCompleted == null)
         {
-            r = RunSchedulerForBotMove;
+            onCompleted = RunSchedulerForBotMove;
         }
         //we use add on just to ensure that ours wont get thrown out
         else if (mpGame.Bot)
         {
-            r += RunSchedulerForBotMove;
+            onCompleted += RunSchedulerForBotMove;
         }
 
-        gamesToSchedule.Add(new BWRequest(mpGame, r));
+        gamesToSchedule.Add(new BWRequest(mpGame, onCompleted));
         TriggerBotMoveForGames();
     }
 
@@ -141,7 +141,7 @@ public class BotGameManager : MonoBehaviour
     void TriggerBotMove(BWRequest bwr)
     {
         MultiPlayerGame mp = bwr.mp;
-        RunWorkerCompletedEventHandler r = bwr.r;
+        RunWorkerCompletedEventHandler onCompleted = bwr.onCompleted;
         if (CheckIfGameMoveScheduled(mp.GameId) || CheckIfGameMoveComputationInProgress(mp.GameId))
         {
             TriggerBotMoveForGames();
@@ -162,9 +162,9 @@ public class BotGameManager : MonoBehaviour
         }
 
         bw.DoWork += mp.GenerateBotMoves;
-        bw.RunWorkerCompleted += r;
+        bw.RunWorkerCompleted += onCompleted;
         prevBwMpGame = mp;
-        prevBwCompEvent = r;
+        prevBwCompEvent = onCompleted;
         Debug.LogWarning("background worker started for game " + bwr.mp.GameId);
         bw.RunWorkerAsync();
     }
