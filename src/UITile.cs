@@ -164,7 +164,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
     /// </summary>
     private void CheckAndEnableRackSlot(List<RaycastResult> list,Vector2 curPos)
     {
-        List<TileRackSlot> tr = new List<TileRackSlot>();
+        List<TileRackSlot> filledSlots = new List<TileRackSlot>();
 
         int count = TileRack.instance.TileRackParent.childCount;
         for (int i = 0; i < count; i++)
@@ -174,19 +174,19 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             if (t.UiTile != null && !t.IsEmpty)
             {
 
-                tr.Add(t);
+                filledSlots.Add(t);
             }
         }
 
         int siblingIndex = -1;
 
-        int indexOne = -1;
-        int indexTwo = -1;
+        int indexBefore = -1;
+        int indexAfter = -1;
         int listCount = list.Count;
 
 
         // With no occupied slots, the new slot always goes to the front.
-        if (tr.Count == 0)
+        if (filledSlots.Count == 0)
         {
             siblingIndex = 0;
         }
@@ -204,38 +204,38 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
 
                     int currentSiblingIndex = t.transform.GetSiblingIndex();
 
-                    // Over a slot at sibling 3, indexOne is 2 and indexTwo is 4, so the new slot
-                    // takes index 3.
-                    indexOne = currentSiblingIndex - 1;
-                    indexTwo = currentSiblingIndex + 1;
+                    // Over a slot at sibling 3, indexBefore is 2 and indexAfter is 4, so the new
+                    // slot takes index 3.
+                    indexBefore = currentSiblingIndex - 1;
+                    indexAfter = currentSiblingIndex + 1;
 
-                    if (indexOne < 0)
+                    if (indexBefore < 0)
                     {
-                        indexOne = 0;
+                        indexBefore = 0;
                     }
-                    if (indexTwo > tr[tr.Count - 1].transform.GetSiblingIndex())
+                    if (indexAfter > filledSlots[filledSlots.Count - 1].transform.GetSiblingIndex())
                     {
-                        indexTwo = tr[tr.Count - 1].transform.GetSiblingIndex();
+                        indexAfter = filledSlots[filledSlots.Count - 1].transform.GetSiblingIndex();
                     }
 
 
                     // The two indexes are equal only after clamping, as when a single tile sits at
                     // index 0. The pointer's side of the last tile then decides between before and
                     // after.
-                    if (indexTwo == indexOne)
+                    if (indexAfter == indexBefore)
                     {
-                        if (tr[tr.Count - 1].transform.position.x < curPos.x)
+                        if (filledSlots[filledSlots.Count - 1].transform.position.x < curPos.x)
                         {
-                            siblingIndex = indexTwo + 1;
+                            siblingIndex = indexAfter + 1;
                         }
                         else
                         {
-                            siblingIndex = indexOne;
+                            siblingIndex = indexBefore;
                         }
                     }
                     else
                     {
-                        siblingIndex = indexOne + 1;
+                        siblingIndex = indexBefore + 1;
                     }
 
                     break;
@@ -246,11 +246,11 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             // right of it. Otherwise it goes to the front.
             if (siblingIndex == -1)
             {
-                if (tr[tr.Count - 1].transform.position.x < curPos.x)
+                if (filledSlots[filledSlots.Count - 1].transform.position.x < curPos.x)
                 {
-                    siblingIndex = tr[tr.Count - 1].transform.GetSiblingIndex() + 1;
+                    siblingIndex = filledSlots[filledSlots.Count - 1].transform.GetSiblingIndex() + 1;
                 }
-                else if (tr[0].transform.position.x > curPos.x)
+                else if (filledSlots[0].transform.position.x > curPos.x)
                 {
                     siblingIndex = 0;
                 }
@@ -262,9 +262,9 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             
         }
         TileRack.instance.EnableOtherSlot();
-        TileRackSlot t1 = TileRack.instance.GetEmptySlot();
-        t1.transform.SetSiblingIndex(siblingIndex);
-        SetCurrentTileRack(this,t1);
+        TileRackSlot emptySlot = TileRack.instance.GetEmptySlot();
+        emptySlot.transform.SetSiblingIndex(siblingIndex);
+        SetCurrentTileRack(this,emptySlot);
 
     }
     
@@ -690,27 +690,27 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         int tileRackSlotSiblingIndex = closestTileRackSlot.transform.GetSiblingIndex();
         int tileRackSlotCount = TileRack.instance.GetActiveTileRackSlots().Count;
         
-        int indexOne = tileRackSlotSiblingIndex - 1;
-        int indexTwo = tileRackSlotSiblingIndex + 1;
+        int indexBefore = tileRackSlotSiblingIndex - 1;
+        int indexAfter = tileRackSlotSiblingIndex + 1;
         
         int siblingIndex = -1;
         
-        if (indexOne < 0)
+        if (indexBefore < 0)
         {
-            indexOne = tileRackSlotSiblingIndex;
+            indexBefore = tileRackSlotSiblingIndex;
         }
-        else if(indexTwo > tileRackSlotCount)
+        else if(indexAfter > tileRackSlotCount)
         {
-            indexTwo = tileRackSlotCount - 1;
+            indexAfter = tileRackSlotCount - 1;
         }
         
         if (closestTileRackSlot.transform.position.x > curPos.x)
         {
-            siblingIndex = indexOne;
+            siblingIndex = indexBefore;
         }
         else
         {
-            siblingIndex = indexTwo;
+            siblingIndex = indexAfter;
         }
 
         return siblingIndex;
