@@ -142,13 +142,13 @@ namespace StateMachine.GameStates {
                 long time = 0;
                 switch (gameType) {
                     case MultiPlayerGame.BotGameType.BOT_INSTANT:
-                        time = PSUtil.getRandomIntInRange(60 * min, 60 * max);
+                        time = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_MINUTES * min, PSConstants.SECONDS_IN_MINUTES * max);
                         break;
                     case MultiPlayerGame.BotGameType.BOT_SHORT:
-                        time = PSUtil.getRandomIntInRange(60 * min, 60 * max);
+                        time = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_MINUTES * min, PSConstants.SECONDS_IN_MINUTES * max);
                         break;
                     case MultiPlayerGame.BotGameType.BOT_LONG:
-                        time = PSUtil.getRandomIntInRange(3600 * min, 3600 * max);
+                        time = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_HOUR * min, PSConstants.SECONDS_IN_HOUR * max);
                         break;
                 }
 
