@@ -626,7 +626,6 @@ public class GameboardScreen : TweenedScreen {
         // These are the tiles still sitting in the drag area, which means they were not used in
         // the word. They fade out while the word tiles fly to the row.
         List<UITile> inactiveUiTiles = GetTilesInDragArea();
-        GridRow[] _userGridRows = userGridRows;
         #endregion
 
 
@@ -661,7 +660,7 @@ public class GameboardScreen : TweenedScreen {
 
             // Tile i of the word lands on board slot i of the chosen row. The row must have at
             // least as many slots as the word has letters.
-            Transform boardTransform = _userGridRows[rowIndex].BoardSlots[i].transform;
+            Transform boardTransform = userGridRows[rowIndex].BoardSlots[i].transform;
 
             #region Move Up
 
@@ -738,7 +737,7 @@ public class GameboardScreen : TweenedScreen {
 
         #region Rotate Score Button
 
-        _userGridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(wordFormedSequence);
+        userGridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(wordFormedSequence);
         #endregion
 
         #region On Word Animation complete
