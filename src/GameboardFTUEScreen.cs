@@ -548,10 +548,10 @@ public class GameboardFTUEScreen : TweenedScreen
 
     private void ExitFromWaitForNextAction()
     {
-        ActionSequenceManager ASM = ActionSequenceManager.instance;
-        if (ASM.CurrentlyActiveGameAction is WaitForNextGameAction)
+        ActionSequenceManager actionSequenceManager = ActionSequenceManager.instance;
+        if (actionSequenceManager.CurrentlyActiveGameAction is WaitForNextGameAction)
         {
-            WaitForNextGameAction action = ASM.CurrentlyActiveGameAction as WaitForNextGameAction;
+            WaitForNextGameAction action = actionSequenceManager.CurrentlyActiveGameAction as WaitForNextGameAction;
             action.CompleteAction();
         }
     }
@@ -672,15 +672,14 @@ public class GameboardFTUEScreen : TweenedScreen
     }
 
     /// <summary>
-    /// rowIndex must be a valid row; the default -1 throws when indexing gridRows.
+    /// rowIndex must be a valid row; the default -1 throws when indexing userGridRows.
     /// </summary>
     public void PlayWordFormedAnimation(int rowIndex = -1)
     { 
         List<TileRackSlot> activeSlots = new List<TileRackSlot>(TileRack.instance.GetActiveTileRackSlots());
         List<UITile> inactiveUiTiles = GetTilesInDragArea();
 
-        GridRow[] gridRows = userGridRows;
-        Sequence TileSequence = DOTween.Sequence();
+        Sequence wordFormedSequence = DOTween.Sequence();
 
         ResetGrid(usedRows, true);
 
@@ -696,29 +695,29 @@ public class GameboardFTUEScreen : TweenedScreen
         for (int i = 0; i < activeSlots.Count; i++)
         {
             var uiTile = activeSlots[i].UiTile;
-            TileSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + (i * (WORD_FORMED_MOVE_Y_TIMER / count)),
-                        uiTile.transform.DOMoveY((gridRows[rowIndex].BoardSlots[i].transform.position.y
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + (i * (WORD_FORMED_MOVE_Y_TIMER / count)),
+                        uiTile.transform.DOMoveY((userGridRows[rowIndex].BoardSlots[i].transform.position.y
                             + WORD_FORMED_MOVE_Y_OFFSET), WORD_FORMED_MOVE_Y_TIMER));
 
-            TileSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + 0.2f + (i * (WORD_FORMED_MOVE_TIMER / count)),
-                   uiTile.transform.DOMoveX(gridRows[rowIndex].BoardSlots[i].transform.position.x, WORD_FORMED_MOVE_TIMER)
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + 0.2f + (i * (WORD_FORMED_MOVE_TIMER / count)),
+                   uiTile.transform.DOMoveX(userGridRows[rowIndex].BoardSlots[i].transform.position.x, WORD_FORMED_MOVE_TIMER)
                    .SetEase(Ease.OutQuad)
                    .OnComplete(() => uiTile.TilePartile.SetActive(true)));
 
-            TileSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + 0.2f + (i * (WORD_FORMED_MOVE_TIMER / count)),
-                    uiTile.transform.DOMoveY(gridRows[rowIndex].BoardSlots[i].transform.position.y, WORD_FORMED_MOVE_TIMER)
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + 0.2f + (i * (WORD_FORMED_MOVE_TIMER / count)),
+                    uiTile.transform.DOMoveY(userGridRows[rowIndex].BoardSlots[i].transform.position.y, WORD_FORMED_MOVE_TIMER)
                     .SetEase(Ease.InQuad));
 
             // Join attaches the scale to the last inserted tween, so each tile shrinks while
             // dropping into its slot.
-            TileSequence.Join(uiTile.transform.DOScale(WORD_FORMED_SCALE, WORD_FORMED_SCALE_TIMER).SetEase(Ease.OutBounce));
+            wordFormedSequence.Join(uiTile.transform.DOScale(WORD_FORMED_SCALE, WORD_FORMED_SCALE_TIMER).SetEase(Ease.OutBounce));
 
-            uiTile.ShowAndFadeShine(TileSequence, WORD_FORMED_TILE_FADE_DELAY + (WORD_FORMED_FADE_SHINE_DELAY_1 * count + (i + 1) * (WORD_FORMED_FADE_SHINE_DELAY_2 / count)));
+            uiTile.ShowAndFadeShine(wordFormedSequence, WORD_FORMED_TILE_FADE_DELAY + (WORD_FORMED_FADE_SHINE_DELAY_1 * count + (i + 1) * (WORD_FORMED_FADE_SHINE_DELAY_2 / count)));
 
-            TileSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + (WORD_FORMED_CIRCULAR_FOCUS_DELAY_2 * count + i * (WORD_FORMED_CIRCULAR_FOCUS_DELAY_1 / count)),
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + (WORD_FORMED_CIRCULAR_FOCUS_DELAY_2 * count + i * (WORD_FORMED_CIRCULAR_FOCUS_DELAY_1 / count)),
                 uiTile.CircularFocus.transform.DOScale(WORD_FORMED_CIRCULAR_SCALE, WORD_FORMED_CIRCULAR_FOCUS_TIMER));
 
-            TileSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + (WORD_FORMED_CIRCULAR_FOCUS_DELAY_3 * count + i * (WORD_FORMED_CIRCULAR_FOCUS_DELAY_1 / count)),
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + (WORD_FORMED_CIRCULAR_FOCUS_DELAY_3 * count + i * (WORD_FORMED_CIRCULAR_FOCUS_DELAY_1 / count)),
                 uiTile.CircularFocus.DOFade(0f, WORD_FORMED_CIRCULAR_FOCUS_TIMER)
                 .OnComplete(() =>
                 {
@@ -730,11 +729,11 @@ public class GameboardFTUEScreen : TweenedScreen
                 }));
         }
 
-        gridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(TileSequence, wordScoresRow[wordToBePlayedInThisTurn][rowIndex].ToString());
+        userGridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(wordFormedSequence, wordScoresRow[wordToBePlayedInThisTurn][rowIndex].ToString());
 
         // Completing or killing the sequence advances the tutorial, so the step waits for the
         // animation.
-        TileSequence.OnKill(() =>
+        wordFormedSequence.OnKill(() =>
         {
             for (int index = 0; index < inactiveUiTiles.Count; index++)
             {
