@@ -281,16 +281,16 @@ public class GameOverScreen : PopupScreen
          "","",
          "", "");
 
-      string trackinLabel = "rematch";
+      string trackingLabel = "rematch";
       string source = "game_over";
-      string opponent_type = FriendsDataManager.FriendsDataManagerInstance
+      string opponentType = FriendsDataManager.FriendsDataManagerInstance
          .TypeOfFriend(_multiPlayerGame.GetOpponentRefId());
 
       //Send Rematch request to Server
       MultiPlayerGame.CreateNewGame(profileData, 
                                     MultiPlayerGame.GameType.REMATCH, 
-                                    true, trackinLabel, 
-                                    source, opponent_type);
+                                    true, trackingLabel, 
+                                    source, opponentType);
       // The popup hides right after the request is sent, without waiting for a reply.
       CheckHide();
    }
