@@ -177,20 +177,20 @@ public class GameboardMoreGamesPopup : PopupScreen
     private void CreateMpGamePanel(params object[] args)
     {
         MovePanelType movePanelType = MultiPlayerGame.GetMovePanelTypeFromMpGame(args);
-        GameObject prefabToUser = null;
+        GameObject prefabToUse = null;
 
         // A MatchOfTheDay always uses the MOTD prefab. A game uses the accept/decline prefab only
         // when its panel type calls for it.
         if (args[0] is MatchOfTheDay)
         {
-            prefabToUser = MoreGamesMotdPrefabGetter;
+            prefabToUse = MoreGamesMotdPrefabGetter;
         }
         else if (args[0] is MultiPlayerGame)
         {
-            prefabToUser = movePanelType == MovePanelType.AcceptDeclinePanel
+            prefabToUse = movePanelType == MovePanelType.AcceptDeclinePanel
                 ? MoreGamesAcceptDeclinePrefabGetter: MoreGamesYourPanelPrefabGetter;
         }
-        GameObject clone = Instantiate(prefabToUser, scrollContent, false);
+        GameObject clone = Instantiate(prefabToUse, scrollContent, false);
         MovePanel movePanel = clone.GetComponent<MovePanel>();
         movePanel.Init(args);
     }
