@@ -256,11 +256,11 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     private List<ScoreMultiplier> scoreMultipliersToApply;
 
-    public static bool IsGameCompleted(PlayerMetaData m1, PlayerMetaData m2) {
+    public static bool IsGameCompleted(PlayerMetaData player, PlayerMetaData opponent) {
         // The game counts as completed only when both players are at the same round number and
         // that number equals MAX_NO_OF_ROUNDS.
-        if (m1.LastPlayedSet.PlayerRoundNo == m2.LastPlayedSet.PlayerRoundNo
-            && m1.LastPlayedSet.PlayerRoundNo == MAX_NO_OF_ROUNDS) {
+        if (player.LastPlayedSet.PlayerRoundNo == opponent.LastPlayedSet.PlayerRoundNo
+            && player.LastPlayedSet.PlayerRoundNo == MAX_NO_OF_ROUNDS) {
             return true;
         }
 
@@ -409,8 +409,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     public JSONObject SaveContent(int index = -1) {
-        JSONObject mpJObj = GetMultiPlayerGameObject(true);
-        return mpJObj;
+        return GetMultiPlayerGameObject(true);
     }
 
     public JSONObject GetMultiPlayerGameObject(bool localCopy = false, bool AsOpponent = false, bool tofetch = false) {
@@ -418,10 +417,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         // When playing as opponent, the JSON is written from the other side's point of view. The
         // current player is stored under the opponent keys and the opponent under the player keys,
         // so the server record keeps its original creator as the player.
-        bool singlePlayer = _isPlayingAsOpponent && !AsOpponent && !Bot;
+        bool swapSides = _isPlayingAsOpponent && !AsOpponent && !Bot;
         try {
             mpJObj.AddField(GAME_ID, GameId);
-            if (singlePlayer) {
+            if (swapSides) {
                 mpJObj.AddField(OPPONENT_PLAYER_ID, _currentPlayer.PlayerId);
                 // With tofetch set, the field carrying the local player's counterpart id is left
                 // out.
@@ -518,12 +517,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             }
 
             LastPlayedBy = obj.GetField(LAST_PLAYED_BY).str;
-            var pm = obj.GetField(PLAYER_META);
-            var opm = obj.GetField(OPPONENT_PLAYER_META);
             // A server response carries the player metas as nested objects, while a local copy
             // stores them as stringified JSON that must be destringified first.
-            var playerJson = !localCopy ? pm : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(PLAYER_META).str), -2, false, false);
-            var opponentJson = !localCopy ? opm : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(OPPONENT_PLAYER_META).str), -2, false, false);
+            var playerJson = !localCopy ? obj.GetField(PLAYER_META) : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(PLAYER_META).str), -2, false, false);
+            var opponentJson = !localCopy ? obj.GetField(OPPONENT_PLAYER_META) : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(OPPONENT_PLAYER_META).str), -2, false, false);
             var playerRefId = playerJson.GetField(PLAYER_ID).str;
             // The side is decided by comparing the stored player id with the local user's sync id.
             // If they differ, this device is the opponent and the two metas are swapped below.
@@ -579,9 +576,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         if (localCopy && Bot && CurrentPlayer != null && stateManager != null &&
             stateManager.AllStates.ContainsKey(CurrentPlayer.GameStatus)) {
             var state = stateManager.AllStates[CurrentPlayer.GameStatus];
-            var waitForPlayer = state as BotTurnState;
-            if (waitForPlayer != null) {
-                waitForPlayer.CheckForBotMoves(this);
+            var botTurn = state as BotTurnState;
+            if (botTurn != null) {
+                botTurn.CheckForBotMoves(this);
             }
         }
     }
@@ -813,20 +810,20 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return;
         }
 
-        var playerMeta = type == PlayerType.PLAYER ? CurrentPlayer.LastPlayedSet : OpponentPlayer.LastPlayedSet;
-        if (playerMeta != null) {
-            playerMeta.LastWordPlayed = wordPlayed;
-            playerMeta.LastRowPlayed = rowNo;
-            if (playerMeta.PlayerRoundNo >= 0
-                && playerMeta.PlayerRoundNo < MAX_NO_OF_ROUNDS) {
+        var playedSet = type == PlayerType.PLAYER ? CurrentPlayer.LastPlayedSet : OpponentPlayer.LastPlayedSet;
+        if (playedSet != null) {
+            playedSet.LastWordPlayed = wordPlayed;
+            playedSet.LastRowPlayed = rowNo;
+            if (playedSet.PlayerRoundNo >= 0
+                && playedSet.PlayerRoundNo < MAX_NO_OF_ROUNDS) {
                 // The flag for the round being completed is cleared before the counter moves on.
                 // CheckForReflection later reads index PlayerRoundNo - 1 to find that same round.
-                playerMeta.ReflectedOnUi[playerMeta.PlayerRoundNo] = false;
+                playedSet.ReflectedOnUi[playedSet.PlayerRoundNo] = false;
             }
 
             // The round counter advances even for an empty word. Timeouts, resigns and skips all
             // use the empty word, so each of them consumes a round.
-            playerMeta.PlayerRoundNo++;
+            playedSet.PlayerRoundNo++;
 
             // Only a real word from the local player resets the timeout streak. Empty-word syncs
             // from timeouts, skips or resigns leave the counter as it is.
@@ -836,14 +833,14 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         if (type == PlayerType.OPPONENT) {
-            OpponentPlayer.LastPlayedSet = playerMeta;
+            OpponentPlayer.LastPlayedSet = playedSet;
             LastPlayedBy = OpponentPlayer.PlayerId;
             if (Bot && ProfileManager.profileManager != null) {
                 ProfileManager.profileManager.UpdateBotOnlineStatus(OpponentPlayer.PlayerId);
             }
         }
         else {
-            CurrentPlayer.LastPlayedSet = playerMeta;
+            CurrentPlayer.LastPlayedSet = playedSet;
             LastPlayedBy = User.UserInstance.SyncId;
         }
         // Timeouts and the expiry count from the last move.
@@ -872,14 +869,14 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return true;
         }
 
-        var playerMeta = (type == PlayerType.OPPONENT) ? OpponentPlayer.LastPlayedSet : CurrentPlayer.LastPlayedSet;
+        var playedSet = (type == PlayerType.OPPONENT) ? OpponentPlayer.LastPlayedSet : CurrentPlayer.LastPlayedSet;
         var roundNo = (type == PlayerType.OPPONENT)
             ? CurrentPlayer.LastPlayedSet.PlayerRoundNo
             : OpponentPlayer.LastPlayedSet.PlayerRoundNo;
         // The player who accepted the game moves second in each round, so its turn waits for the
         // opponent's next round. A round without a word (a skip or a timeout) counts as one with.
-        if (playerMeta.ReflectedOnUi.Count > roundNo && roundNo > 0) {
-            return playerMeta.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
+        if (playedSet.ReflectedOnUi.Count > roundNo && roundNo > 0) {
+            return playedSet.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
         }
 
         return true;
@@ -951,8 +948,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     public void InitGridAndLetterBag() {
         // The letter bag is sized from the shared round number plus one.
-        int noOfSlots = RoundNo + 1;
-        LBag = new LetterBag(noOfSlots);
+        int currentRound = RoundNo + 1;
+        LBag = new LetterBag(currentRound);
 
         // Both players receive the same letter queue, and only when neither has a bag yet.
         if (string.IsNullOrEmpty(_currentPlayer.LetterBag) && string.IsNullOrEmpty(_opponentPlayer.LetterBag)) {
@@ -1018,7 +1015,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         keys.Sort();
         StringBuilder sb = new StringBuilder();
         // Iterating the sorted map emits the rows in ascending index order, each terminated by
-        // ';'. EncodeGrid relies on that order, because it keys rows by their position in the
+        // ';'. ParseGrid relies on that order, because it keys rows by their position in the
         // split string.
         foreach (KeyValuePair<int, List<int>> kvp in rowScoreMultiplierMap) {
             StringBuilder finalValue = new StringBuilder();
@@ -1042,7 +1039,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                 // appended after the slots built so far, so those two codes land at or near the
                 // end of the row string. Any other code may be inserted at any index below the
                 // current length.
-                if (index >= finalValue.Length || existingList[j] == 3 || existingList[j] == 4) {
+                if (index >= finalValue.Length || existingList[j] == (int) ScoreMultiplier.DW || existingList[j] == (int) ScoreMultiplier.TW) {
                     index = finalValue.Length;
                 }
 
@@ -1054,7 +1051,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         Debug.Log("Sb is : " + sb);
-        GridData = EncodeGrid(sb.ToString());
+        GridData = ParseGrid(sb.ToString());
     }
 
     private int GetSlotsForRow(int rowNumber) {
@@ -1062,11 +1059,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private int GetRowsForDL() {
-        int row = PSUtil.getRandomIntInRange(0, MAX_NO_OF_ROUNDS); //can dl on one row only once
-        return row;
+        return PSUtil.getRandomIntInRange(0, MAX_NO_OF_ROUNDS); //can dl on one row only once
     }
 
-    private Dictionary<int, List<ScoreMultiplier>> EncodeGrid(string gridData) {
+    private Dictionary<int, List<ScoreMultiplier>> ParseGrid(string gridData) {
         var gridMap = new Dictionary<int, List<ScoreMultiplier>>();
         string[] rows = gridData.Split(new string[] {";"}, StringSplitOptions.RemoveEmptyEntries);
 
@@ -1074,9 +1070,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             var row = rows[i];
             var localList = new List<ScoreMultiplier>();
             for (int j = 0; j < row.Length; j++) {
-                int.TryParse(row[j].ToString(), out int enumString);
-                var score = (ScoreMultiplier) enumString;
-                localList.Add(score);
+                int.TryParse(row[j].ToString(), out int code);
+                var multiplier = (ScoreMultiplier) code;
+                localList.Add(multiplier);
             }
 
             gridMap[i] = localList;
@@ -1092,7 +1088,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         rowScoreMultiplierMap[rowIndex] = existingList;
     }
 
-    private PlayerMetaData SetPlayerMetaFromJson(PlayerMetaData pmd, JSONObject playerMetaJson, PlayerType type,
+    private PlayerMetaData SetPlayerMetaFromJson(PlayerMetaData previousMeta, JSONObject playerMetaJson, PlayerType type,
         bool localCopy = false) {
         PlayerMetaData playerMetaData = new PlayerMetaData();
         try {
@@ -1120,9 +1116,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             playerMovesString = playerMovesString.Replace("\\\"", "\"");
             playerMetaData.playerMoves = PSUtil.ConvertStringToIntStringDictionary(playerMovesString,
                 "[:]", "[*]");
-            var playerScorerString = playerMetaJson.GetField(PLAYER_SCORES).str;
-            playerScorerString = playerScorerString.Replace("\\\"", "\"");
-            playerMetaData.playerScores = PSUtil.ConvertStringToIntStringDictionary(playerScorerString,
+            var playerScoresString = playerMetaJson.GetField(PLAYER_SCORES).str;
+            playerScoresString = playerScoresString.Replace("\\\"", "\"");
+            playerMetaData.playerScores = PSUtil.ConvertStringToIntStringDictionary(playerScoresString,
                 "[:]", "[*]");
             var rowRoundString = playerMetaJson.GetField(ROW_ROUND_MAPPING).str;
             rowRoundString = rowRoundString.Replace("\\\"", "\"");
@@ -1135,7 +1131,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             // The server's game status is taken only for local copies, for the opponent, or when
             // there is no previous meta. Otherwise the current player's status stays as held on
             // this device, because the state machine owns it.
-            if (localCopy || type == PlayerType.OPPONENT || pmd == null) {
+            if (localCopy || type == PlayerType.OPPONENT || previousMeta == null) {
                 playerMetaData.GameStatus = tempGameStatus;
                 GameCompletionType completionType;
                 string completionString = playerMetaJson.GetField(GAME_COMPLETION_STATUS).str;
@@ -1145,8 +1141,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                 playerMetaData.LastPlayedSet.ResignGame = completionType == GameCompletionType.LOSS_BY_RESIGN;
             }
             else {
-                playerMetaData.GameStatus = pmd.GameStatus;
-                playerMetaData.GameCompletionStatus = pmd.GameCompletionStatus;
+                playerMetaData.GameStatus = previousMeta.GameStatus;
+                playerMetaData.GameCompletionStatus = previousMeta.GameCompletionStatus;
             }
         }
         catch (Exception e) {
@@ -1206,20 +1202,20 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private JSONObject GetSelectedMoveJson(Move selectedMove) {
-        JSONObject moveJsonObje = new JSONObject();
+        JSONObject moveJson = new JSONObject();
         try {
             if (selectedMove != null) {
-                moveJsonObje.AddField(MOVE_WORD, selectedMove.WordSelected);
-                moveJsonObje.AddField(MOVE_ROW_NO, selectedMove.RowSelected.ToString());
-                moveJsonObje.AddField(MOVE_ROUND_NO, selectedMove.RoundPlayed.ToString());
-                moveJsonObje.AddField(MOVE_SCORE, selectedMove.CalculatedScore.ToString());
+                moveJson.AddField(MOVE_WORD, selectedMove.WordSelected);
+                moveJson.AddField(MOVE_ROW_NO, selectedMove.RowSelected.ToString());
+                moveJson.AddField(MOVE_ROUND_NO, selectedMove.RoundPlayed.ToString());
+                moveJson.AddField(MOVE_SCORE, selectedMove.CalculatedScore.ToString());
             }
         }
         catch (Exception e) {
             PSGameUtil.LoggerError("GetSelectedMoveJson", "Error in getting selected move");
         }
 
-        return moveJsonObje;
+        return moveJson;
     }
 
     private Move SetSelectedMoveMetaFromJson(JSONObject moveJson) {
