@@ -1595,8 +1595,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             if (setUIReflection) {
                 // Rounds already played are marked as not yet shown on the UI. The count is capped
                 // at MAX_NO_OF_ROUNDS so that indexing stays inside the 5-entry list.
-                int upper = _playerRoundNo > MAX_NO_OF_ROUNDS ? MAX_NO_OF_ROUNDS : _playerRoundNo;
-                for (int i = 0; i < upper; i++) {
+                int playedRounds = _playerRoundNo > MAX_NO_OF_ROUNDS ? MAX_NO_OF_ROUNDS : _playerRoundNo;
+                for (int i = 0; i < playedRounds; i++) {
                     _reflectedOnUI[i] = false;
                 }
             }
@@ -1771,11 +1771,11 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
             PSUtil.Shuffle(possibleMovesSet);
             var selectedMove = Util.RandomFromList(possibleMovesSet);
-            bool move_found = false;
+            bool moveFound = false;
             // The attempt counter is a field that is never reset here, so the 500-attempt budget
             // is shared across calls. Once it runs out, the random pick made before the loop is
             // returned unchecked.
-            while (!move_found && maxAttemptsToGenerate < MAX_ATTEMPTS) {
+            while (!moveFound && maxAttemptsToGenerate < MAX_ATTEMPTS) {
                 selectedMove = Util.RandomFromList(possibleMovesSet);
                 maxAttemptsToGenerate++;
                 if (playBingo) {
@@ -1783,13 +1783,13 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                     // accepted.
                     if (selectedMove.WordSelected.Length == gridRowSlotsMap[selectedMove.RowSelected]) {
                         if (AllowSelectedMove(selectedMove)) {
-                            move_found = true;
+                            moveFound = true;
                         }
                     }
                 }
                 else {
                     if (AllowSelectedMove(selectedMove)) {
-                        move_found = true;
+                        moveFound = true;
                     }
                 }
             }
@@ -1804,48 +1804,48 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     //Additional checks turn No to select a move
-    private bool AllowSelectedMove(Move m) {
-        var row = m.RowSelected;
-        var r = m.RoundPlayed;
-        var s = m.WordSelected;
-        var wordLen = s.Length;
+    private bool AllowSelectedMove(Move move) {
+        var row = move.RowSelected;
+        var round = move.RoundPlayed;
+        var word = move.WordSelected;
+        var wordLen = word.Length;
 
         // The round picks the allowed rows and word lengths. In round 1 or 2, rows up to the round
         // number are allowed and lengths up to one more than the slot count of row round-1. For
         // example, round 2 allows rows 0 to 2 and up to 5 letters. Round 3 allows rows 1 to 3 with
         // 4 to 6 letters. Rounds 4 and 5 allow any row with lengths from two below up to the slot
         // count of row round-1.
-        switch (r) {
+        switch (round) {
             case 1:
 
                 //only see intersections here
-                if (row <= r && wordLen <= (gridRowSlotsMap[r - 1] + 1)) {
+                if (row <= round && wordLen <= (gridRowSlotsMap[round - 1] + 1)) {
                     return true;
                 }
 
                 break;
             case 2:
-                if (row <= r && wordLen <= (gridRowSlotsMap[r - 1] + 1)) {
+                if (row <= round && wordLen <= (gridRowSlotsMap[round - 1] + 1)) {
                     return true;
                 }
 
                 break;
             case 3:
-                if (row >= 1 && row <= r
-                             && wordLen >= gridRowSlotsMap[r - 1] - 1
-                             && wordLen <= (gridRowSlotsMap[r - 1] + 1)) {
+                if (row >= 1 && row <= round
+                             && wordLen >= gridRowSlotsMap[round - 1] - 1
+                             && wordLen <= (gridRowSlotsMap[round - 1] + 1)) {
                     return true;
                 }
 
                 break;
             case 4:
-                if (wordLen >= (gridRowSlotsMap[r - 1] - 2) && wordLen <= (gridRowSlotsMap[r - 1])) {
+                if (wordLen >= (gridRowSlotsMap[round - 1] - 2) && wordLen <= (gridRowSlotsMap[round - 1])) {
                     return true;
                 }
 
                 break;
             case 5:
-                if (wordLen >= (gridRowSlotsMap[r - 1] - 2) && wordLen <= (gridRowSlotsMap[r - 1])) {
+                if (wordLen >= (gridRowSlotsMap[round - 1] - 2) && wordLen <= (gridRowSlotsMap[round - 1])) {
                     return true;
                 }
 
@@ -1951,9 +1951,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return -1;
         }
 
-        var v1 = obj1.lastPlayed;
-        var v2 = obj2.lastPlayed;
-        return v1.CompareTo(v2);
+        return obj1.lastPlayed.CompareTo(obj2.lastPlayed);
     }
 
     public static int CompareToDecreasing(MultiPlayerGame obj1, MultiPlayerGame obj2) {
@@ -2031,8 +2029,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         // this instance.
         if (OpponentPlayer != null && OpponentPlayer.LastPlayedSet != null &&
             OpponentPlayer.LastPlayedSet.PlayerRoundNo == 0) {
-            double opponentMove = PSUtil.GetRandomDouble();
-            if (opponentMove < bingoRange) {
+            double bingoRoll = PSUtil.GetRandomDouble();
+            if (bingoRoll < bingoRange) {
                 //to decide whether bot should opt for bingo in first row or not
                 playBingo = true;
             }
@@ -2114,15 +2112,15 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         else {
             var refId = GetOpponentRefId();
             var pd = ProfileManager.profileManager.GetProfile(refId);
-            var gamemode = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
+            var friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
             string friendsReferalType = refId;
             string oppStatus = pd == null || !pd.IsOnline() ? "0" : "1";
-            Track.TrackCounter("game", this.GameId, "start", "", "", gamemode, friendsReferalType, oppStatus);
+            Track.TrackCounter("game", this.GameId, "start", "", "", friendType, friendsReferalType, oppStatus);
         }
     }
 
     public void FireGameOverTracking() {
-        var finsihStatus = "";
+        var finishStatus = "";
         var wonOrLost = "";
         if (this._currentPlayer.GameStatus == StateMachineManager.GameStates.GameWonState) {
             wonOrLost = "won";
@@ -2135,18 +2133,18 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         // reports "resign", and a timeout reports "forfeit".
         if (this._currentPlayer.GameCompletionStatus == GameCompletionType.WON ||
             this._currentPlayer.GameCompletionStatus == GameCompletionType.LOST) {
-            finsihStatus = "finish";
+            finishStatus = "finish";
         }
         else if (this._currentPlayer.GameCompletionStatus == GameCompletionType.WON_BY_RESIGN ||
                  this._currentPlayer.GameCompletionStatus == GameCompletionType.LOSS_BY_RESIGN) {
-            finsihStatus = "resign";
+            finishStatus = "resign";
         }
         else if (this._currentPlayer.GameCompletionStatus == GameCompletionType.WON_BY_TIMEOUT ||
                  this._currentPlayer.GameCompletionStatus == GameCompletionType.LOSS_BY_TIMEOUT) {
-            finsihStatus = "forfeit";
+            finishStatus = "forfeit";
         }
 
         Track.TrackCounter("game", this.GameId, "end", FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(GetOpponentRefId()),
-            finsihStatus, wonOrLost, GetOpponentRefId(), "");
+            finishStatus, wonOrLost, GetOpponentRefId(), "");
     }
 }
