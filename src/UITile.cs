@@ -378,7 +378,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
 
     private UITile GetOverlappedUITile(List<RaycastResult> list)
     {
-        UITile t = null;
+        UITile overlappedTile = null;
         int count = list.Count;
 
         for (int i = 0; i < count; i++)
@@ -390,11 +390,11 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             if (g.CompareTag(TAG_UI_TILE))
             {
                 doShifting = true;
-                t = g.GetComponent<UITile>();
+                overlappedTile = g.GetComponent<UITile>();
             }
         }
 
-        return t;
+        return overlappedTile;
     }
 
 
@@ -416,36 +416,36 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         Debug.LogError("GOing to rack slot called for : "+ name + " : " + enableOtherSlot + ": "+targetRackSlot + ": "+ withAnimation);
         
         
-        TileRackSlot tr = null;
+        TileRackSlot rackSlot = null;
         
         if (enableOtherSlot)
         {
             TileRack.instance.EnableOtherSlot();
-            tr = TileRack.instance.GetEmptySlot();
+            rackSlot = TileRack.instance.GetEmptySlot();
         }
         else
         {
             if (targetRackSlot != null)
             {
-                tr = targetRackSlot;
+                rackSlot = targetRackSlot;
 
             }else if (_tileRackSlot != null)
             {
-                tr = _tileRackSlot;
+                rackSlot = _tileRackSlot;
             }
         }
         
         
-        if (tr != null)
+        if (rackSlot != null)
         {
             if (withAnimation)
             {
                
                 Debug.LogError("Setting moving tile rack with animation");
-                transform.DOMove(tr.transform.position, RACK_TO_RACK_TIME)
+                transform.DOMove(rackSlot.transform.position, RACK_TO_RACK_TIME)
                     .OnComplete(() =>
                     {
-                        OnGoToRackSlotComplete(tr);
+                        OnGoToRackSlotComplete(rackSlot);
                         onAnimationComplete?.Invoke();
                     });
             }
@@ -453,17 +453,17 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             {
                 
                 
-                transform.position = tr.transform.position;
-                OnGoToRackSlotComplete(tr);
+                transform.position = rackSlot.transform.position;
+                OnGoToRackSlotComplete(rackSlot);
 
             }
         }
     }
 
-    private void SetCurrentTileRack(UITile uitile , TileRackSlot tr)
+    private void SetCurrentTileRack(UITile uitile , TileRackSlot rackSlot)
     {
         Debug.Log("Insied Setting current  tile rack for :" + uitile.name);
-        uitile._tileRackSlot = tr;
+        uitile._tileRackSlot = rackSlot;
     }
     
     /// <summary>
@@ -731,11 +731,11 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             Vector3 directionToTarget = potential.transform.position - currentPosition;
 
             // Squared distance gives the same ordering as true distance without a square root.
-            float distanceFromPlayer = directionToTarget.sqrMagnitude;
+            float sqrDistance = directionToTarget.sqrMagnitude;
 
-            if (distanceFromPlayer < closestTileRackDistance)
+            if (sqrDistance < closestTileRackDistance)
             {
-                closestTileRackDistance = distanceFromPlayer;
+                closestTileRackDistance = sqrDistance;
                 closestTileRackSlot = potential;
             }
         }
