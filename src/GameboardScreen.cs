@@ -770,8 +770,6 @@ public class GameboardScreen : TweenedScreen {
         wordFormedAnimationInProgress = true;
         int rowIndex = associatedGame.OpponentPlayer.LastPlayedSet.LastRowPlayed;
 
-        GridRow[] _oppGridRows = oppGridRows;
-
         string wordPlayed = associatedGame.OpponentPlayer.LastPlayedSet.LastWordPlayed;
         Sequence wordFormedSequence = DOTween.Sequence();
 
@@ -787,7 +785,7 @@ public class GameboardScreen : TweenedScreen {
             uiTile.Init(null, wordPlayed[i].ToString(), null, associatedGame.LBag.LetterScoreMap[wordPlayed[i].ToString()]);
             uiTile.transform.position = opponentProfileImage.position;
 
-            Transform boardTransform = _oppGridRows[rowIndex].BoardSlots[i].transform;
+            Transform boardTransform = oppGridRows[rowIndex].BoardSlots[i].transform;
 
             // Opponent tiles have no lift or fade phase and start at time 0. Their moves are
             // staggered over 0.35s across the word.
@@ -832,7 +830,7 @@ public class GameboardScreen : TweenedScreen {
 
         // A skip or a timeout has no row: nothing is animated.
         if (rowIndex != -1)
-        _oppGridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(
+        oppGridRows[rowIndex].ScoreSlot.RotateScoreButtonAnimation(
             wordFormedSequence,
             associatedGame.OpponentPlayer.playerScores[associatedGame.OpponentPlayer.LastPlayedSet.LastRowPlayed]);
         #endregion
@@ -1191,7 +1189,7 @@ public class GameboardScreen : TweenedScreen {
     #region Game Menu Buttons Setup
     public void Swap()
     {
-        string trackVariable = "free_swap";
+        string swapType = "free_swap";
         // Swaps beyond the free allowance cost 35 coins. Without enough coins the store opens and
         // nothing is swapped.
         if (associatedGame.CurrentPlayer.NoofSwapsUsed >= MultiPlayerGame.MaxFreeSwapsAllowed)
@@ -1206,7 +1204,7 @@ public class GameboardScreen : TweenedScreen {
                 Economy.instance.SubtractCoins(35);
                 CoinsCounter.RaiseOnRefreshEconomy();
                 Track.TrackCounter("cash", "spend", "swap", "", Economy.Instance.TotalCoins.ToString());
-                trackVariable = "paid_swap";
+                swapType = "paid_swap";
             }
         }
 
@@ -1264,7 +1262,7 @@ public class GameboardScreen : TweenedScreen {
         SwapButton.RaiseOnSwapButtonShown(associatedGame);
         #endregion
 
-        Track.TrackCounter("game", associatedGame.GameId, "swap", charString + "," + newLetters, trackVariable, (associatedGame.RoundNo + 1).ToString(), associatedGame.GetOpponentRefId());
+        Track.TrackCounter("game", associatedGame.GameId, "swap", charString + "," + newLetters, swapType, (associatedGame.RoundNo + 1).ToString(), associatedGame.GetOpponentRefId());
     }
 
     public void OpenDebugMenu()
