@@ -387,8 +387,7 @@ public static class WordListManager
     public static bool CheckIfExplicitWord(string word)
     {
         word = word.ToLower();
-        bool result = explicitWords.Contains(word);
-        return result;
+        return explicitWords.Contains(word);
     }
 
     /// <summary>
