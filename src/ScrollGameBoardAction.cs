@@ -5,8 +5,6 @@ using StateMachine;
 
 public class ScrollGameBoardAction : GameAction
 {
-   private float durationInSecs;
-
    public const string OPPONENT = "Opponent";
 	 public const string PLAYER = "Player";
    public const string SHOW = "show";

@@ -5,8 +5,6 @@ using StateMachine;
 
 public class ShowPopupScreenAction : GameAction
 {
-   private float durationInSecs;
-
    public const string GAME_START_SCREEN = "GameStartScreen";
    public const string ROUND_INFO_SCREEN = "RoundInfoPopup";
    public const string MULTIPLIER_INFO_SCREEN = "MultiplierInfoPopup";

@@ -5,8 +5,6 @@ using StateMachine;
 
 public class ShowTweenedScreenAction : GameAction
 {
-   private float durationInSecs;
-
    public const string GAME_BOARD_SCREEN = "GameboardFTUEScreen";
 
    public const string SHOW = "show";
