@@ -7,9 +7,8 @@ public static class GameActionHelper
 	public static Type[] GetGameActionTypes()
 	{
 		Type[] types = Assembly.GetExecutingAssembly().GetTypes();
-		Type[] refs = (from type in types
+		return (from type in types
 									 where type.IsSubclassOf(typeof(GameAction))
 									 select type).ToArray();
-		return refs;
 	}
 }
