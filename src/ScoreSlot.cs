@@ -163,7 +163,7 @@ public class ScoreSlot : MonoBehaviour
 	/// </summary>
 	public void RotateScoreButtonAnimation(Sequence sequence, string score = "")
 	{
-		sequence.Append(base.gameObject.transform
+		sequence.Append(gameObject.transform
 			.DOScale(new Vector3(1f, 1f, 1.0f), 0.3f)
 			.OnStart(() =>
 			{
@@ -177,9 +177,9 @@ public class ScoreSlot : MonoBehaviour
 			}));
 		// Turning to -90 degrees on X hides the face edge-on, and the locked look set in OnStart
 		// shows as it turns back.
-		sequence.Append(base.gameObject.transform.DORotate(new Vector3(-90f, 0.0f, 0.0f), 0.2f));
-		sequence.Append(base.gameObject.transform.DORotate(new Vector3(0f, 0.0f, 0.0f), 0.2f));
-		sequence.Append(base.gameObject.transform.DOScale(new Vector3(0.6640625f, 0.6640625f, 1f), 0.3f));
+		sequence.Append(gameObject.transform.DORotate(new Vector3(-90f, 0.0f, 0.0f), 0.2f));
+		sequence.Append(gameObject.transform.DORotate(new Vector3(0f, 0.0f, 0.0f), 0.2f));
+		sequence.Append(gameObject.transform.DOScale(new Vector3(0.6640625f, 0.6640625f, 1f), 0.3f));
 
 		// Join runs the focus ring's growth alongside the shrink to 0.6640625 rather than after
 		// it.
@@ -199,8 +199,8 @@ public class ScoreSlot : MonoBehaviour
 		// rotation, the focus ring is hidden and the temporary Canvas is removed.
 		sequence.OnKill(() =>
 		{
-			base.gameObject.transform.localScale = new Vector3(0.6640625f, 0.6640625f, 1f);
-			base.gameObject.transform.rotation = Quaternion.identity;
+			gameObject.transform.localScale = new Vector3(0.6640625f, 0.6640625f, 1f);
+			gameObject.transform.rotation = Quaternion.identity;
 			circularFocus.gameObject.SetActive(false);
 			Destroy(gameObject.GetComponent<Canvas>());
 		});
