@@ -75,7 +75,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private StateMachineManager stateManager;
-    private Game gameCollection;
+    private Game gameInstance;
 
     public bool IsSyncInProgress = false;
     public MultiplayerGameDataManager mpGameDataManager;
@@ -256,11 +256,11 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     private List<ScoreMultiplier> scoreMultipliersToApply;
 
-    public static bool IsGameCompleted(PlayerMetaData m1, PlayerMetaData m2) {
+    public static bool IsGameCompleted(PlayerMetaData player, PlayerMetaData opponent) {
         // The game counts as completed only when both players are at the same round number and
         // that number equals MAX_NO_OF_ROUNDS.
-        if (m1.LastPlayedSet.PlayerRoundNo == m2.LastPlayedSet.PlayerRoundNo
-            && m1.LastPlayedSet.PlayerRoundNo == MAX_NO_OF_ROUNDS) {
+        if (player.LastPlayedSet.PlayerRoundNo == opponent.LastPlayedSet.PlayerRoundNo
+            && player.LastPlayedSet.PlayerRoundNo == MAX_NO_OF_ROUNDS) {
             return true;
         }
 
@@ -365,7 +365,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     public MultiPlayerGame() {
         mpGameDataManager = MultiplayerGameDataManager.instance;
         stateManager = StateMachineManager.Instance;
-        gameCollection = Game.GameInstance;
+        gameInstance = Game.GameInstance;
         possibleMoves = new Dictionary<int, List<string>>();
     }
 
@@ -409,8 +409,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     public JSONObject SaveContent(int index = -1) {
-        JSONObject mpJObj = GetMultiPlayerGameObject(true);
-        return mpJObj;
+        return GetMultiPlayerGameObject(true);
     }
 
     public JSONObject GetMultiPlayerGameObject(bool localCopy = false, bool AsOpponent = false, bool tofetch = false) {
@@ -418,10 +417,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         // When playing as opponent, the JSON is written from the other side's point of view. The
         // current player is stored under the opponent keys and the opponent under the player keys,
         // so the server record keeps its original creator as the player.
-        bool singlePlayer = _isPlayingAsOpponent && !AsOpponent && !Bot;
+        bool swapSides = _isPlayingAsOpponent && !AsOpponent && !Bot;
         try {
             mpJObj.AddField(GAME_ID, GameId);
-            if (singlePlayer) {
+            if (swapSides) {
                 mpJObj.AddField(OPPONENT_PLAYER_ID, _currentPlayer.PlayerId);
                 // With tofetch set, the field carrying the local player's counterpart id is left
                 // out.
@@ -518,12 +517,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             }
 
             LastPlayedBy = obj.GetField(LAST_PLAYED_BY).str;
-            var pm = obj.GetField(PLAYER_META);
-            var opm = obj.GetField(OPPONENT_PLAYER_META);
             // A server response carries the player metas as nested objects, while a local copy
             // stores them as stringified JSON that must be destringified first.
-            var playerJson = !localCopy ? pm : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(PLAYER_META).str), -2, false, false);
-            var opponentJson = !localCopy ? opm : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(OPPONENT_PLAYER_META).str), -2, false, false);
+            var playerJson = !localCopy ? obj.GetField(PLAYER_META) : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(PLAYER_META).str), -2, false, false);
+            var opponentJson = !localCopy ? obj.GetField(OPPONENT_PLAYER_META) : new JSONObject(PSUtil.DestringifyInnerJsonString(obj.GetField(OPPONENT_PLAYER_META).str), -2, false, false);
             var playerRefId = playerJson.GetField(PLAYER_ID).str;
             // The side is decided by comparing the stored player id with the local user's sync id.
             // If they differ, this device is the opponent and the two metas are swapped below.
@@ -579,9 +576,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         if (localCopy && Bot && CurrentPlayer != null && stateManager != null &&
             stateManager.AllStates.ContainsKey(CurrentPlayer.GameStatus)) {
             var state = stateManager.AllStates[CurrentPlayer.GameStatus];
-            var waitForPlayer = state as BotTurnState;
-            if (waitForPlayer != null) {
-                waitForPlayer.CheckForBotMoves(this);
+            var botTurn = state as BotTurnState;
+            if (botTurn != null) {
+                botTurn.CheckForBotMoves(this);
             }
         }
     }
@@ -750,11 +747,11 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return false;
         }
 
-        int p1 = CurrentPlayer.LastPlayedSet.PlayerRoundNo;
-        int p2 = OpponentPlayer.LastPlayedSet.PlayerRoundNo;
+        int playerRoundNo = CurrentPlayer.LastPlayedSet.PlayerRoundNo;
+        int opponentRoundNo = OpponentPlayer.LastPlayedSet.PlayerRoundNo;
         // Players may be at most one round apart. For example, rounds 3 and 1 give a difference of
         // 2, and the move is blocked.
-        int diff = Math.Abs(p1 - p2);
+        int diff = Math.Abs(playerRoundNo - opponentRoundNo);
         if (diff > 1) {
             return false;
         }
@@ -789,7 +786,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         if (continueGame) {
             stateManager.MainGameBoard = null;
             stateManager.CurrentlyPlayedGame = this;
-            gameCollection.UpdateGameCreated();
+            gameInstance.UpdateGameCreated();
         }
 
         mpGameDataManager.UpdateAssociatedLists(this);
@@ -813,20 +810,20 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return;
         }
 
-        var playerMeta = type == PlayerType.PLAYER ? CurrentPlayer.LastPlayedSet : OpponentPlayer.LastPlayedSet;
-        if (playerMeta != null) {
-            playerMeta.LastWordPlayed = wordPlayed;
-            playerMeta.LastRowPlayed = rowNo;
-            if (playerMeta.PlayerRoundNo >= 0
-                && playerMeta.PlayerRoundNo < MAX_NO_OF_ROUNDS) {
+        var playedSet = type == PlayerType.PLAYER ? CurrentPlayer.LastPlayedSet : OpponentPlayer.LastPlayedSet;
+        if (playedSet != null) {
+            playedSet.LastWordPlayed = wordPlayed;
+            playedSet.LastRowPlayed = rowNo;
+            if (playedSet.PlayerRoundNo >= 0
+                && playedSet.PlayerRoundNo < MAX_NO_OF_ROUNDS) {
                 // The flag for the round being completed is cleared before the counter moves on.
                 // CheckForReflection later reads index PlayerRoundNo - 1 to find that same round.
-                playerMeta.ReflectedOnUi[playerMeta.PlayerRoundNo] = false;
+                playedSet.ReflectedOnUi[playedSet.PlayerRoundNo] = false;
             }
 
             // The round counter advances even for an empty word. Timeouts, resigns and skips all
             // use the empty word, so each of them consumes a round.
-            playerMeta.PlayerRoundNo++;
+            playedSet.PlayerRoundNo++;
 
             // Only a real word from the local player resets the timeout streak. Empty-word syncs
             // from timeouts, skips or resigns leave the counter as it is.
@@ -836,14 +833,14 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         if (type == PlayerType.OPPONENT) {
-            OpponentPlayer.LastPlayedSet = playerMeta;
+            OpponentPlayer.LastPlayedSet = playedSet;
             LastPlayedBy = OpponentPlayer.PlayerId;
             if (Bot && ProfileManager.profileManager != null) {
                 ProfileManager.profileManager.UpdateBotOnlineStatus(OpponentPlayer.PlayerId);
             }
         }
         else {
-            CurrentPlayer.LastPlayedSet = playerMeta;
+            CurrentPlayer.LastPlayedSet = playedSet;
             LastPlayedBy = User.UserInstance.SyncId;
         }
         // Timeouts and the expiry count from the last move.
@@ -872,14 +869,14 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return true;
         }
 
-        var playerMeta = (type == PlayerType.OPPONENT) ? OpponentPlayer.LastPlayedSet : CurrentPlayer.LastPlayedSet;
+        var playedSet = (type == PlayerType.OPPONENT) ? OpponentPlayer.LastPlayedSet : CurrentPlayer.LastPlayedSet;
         var roundNo = (type == PlayerType.OPPONENT)
             ? CurrentPlayer.LastPlayedSet.PlayerRoundNo
             : OpponentPlayer.LastPlayedSet.PlayerRoundNo;
         // The player who accepted the game moves second in each round, so its turn waits for the
         // opponent's next round. A round without a word (a skip or a timeout) counts as one with.
-        if (playerMeta.ReflectedOnUi.Count > roundNo && roundNo > 0) {
-            return playerMeta.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
+        if (playedSet.ReflectedOnUi.Count > roundNo && roundNo > 0) {
+            return playedSet.ReflectedOnUi[_isPlayingAsOpponent ? roundNo : roundNo - 1];
         }
 
         return true;
@@ -951,8 +948,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     public void InitGridAndLetterBag() {
         // The letter bag is sized from the shared round number plus one.
-        int noOfSlots = RoundNo + 1;
-        LBag = new LetterBag(noOfSlots);
+        int currentRound = RoundNo + 1;
+        LBag = new LetterBag(currentRound);
 
         // Both players receive the same letter queue, and only when neither has a bag yet.
         if (string.IsNullOrEmpty(_currentPlayer.LetterBag) && string.IsNullOrEmpty(_opponentPlayer.LetterBag)) {
@@ -1010,7 +1007,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         CheckAndAddDataInGridMap(ScoreMultiplier.DW, 2);
         CheckAndAddDataInGridMap(ScoreMultiplier.DW, 3);
         CheckAndAddDataInGridMap(ScoreMultiplier.TW, 4);
-        if (rowScoreMultiplierMap.Count != 5) {
+        if (rowScoreMultiplierMap.Count != MAX_NO_OF_ROUNDS) {
             Debug.LogError("Something wrong with logic.. Please check where it is broken");
         }
 
@@ -1018,7 +1015,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         keys.Sort();
         StringBuilder sb = new StringBuilder();
         // Iterating the sorted map emits the rows in ascending index order, each terminated by
-        // ';'. EncodeGrid relies on that order, because it keys rows by their position in the
+        // ';'. ParseGrid relies on that order, because it keys rows by their position in the
         // split string.
         foreach (KeyValuePair<int, List<int>> kvp in rowScoreMultiplierMap) {
             StringBuilder finalValue = new StringBuilder();
@@ -1042,7 +1039,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                 // appended after the slots built so far, so those two codes land at or near the
                 // end of the row string. Any other code may be inserted at any index below the
                 // current length.
-                if (index >= finalValue.Length || existingList[j] == 3 || existingList[j] == 4) {
+                if (index >= finalValue.Length || existingList[j] == (int) ScoreMultiplier.DW || existingList[j] == (int) ScoreMultiplier.TW) {
                     index = finalValue.Length;
                 }
 
@@ -1054,7 +1051,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         Debug.Log("Sb is : " + sb);
-        GridData = EncodeGrid(sb.ToString());
+        GridData = ParseGrid(sb.ToString());
     }
 
     private int GetSlotsForRow(int rowNumber) {
@@ -1062,11 +1059,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private int GetRowsForDL() {
-        int row = PSUtil.getRandomIntInRange(0, MAX_NO_OF_ROUNDS); //can dl on one row only once
-        return row;
+        return PSUtil.getRandomIntInRange(0, MAX_NO_OF_ROUNDS); //can dl on one row only once
     }
 
-    private Dictionary<int, List<ScoreMultiplier>> EncodeGrid(string gridData) {
+    private Dictionary<int, List<ScoreMultiplier>> ParseGrid(string gridData) {
         var gridMap = new Dictionary<int, List<ScoreMultiplier>>();
         string[] rows = gridData.Split(new string[] {";"}, StringSplitOptions.RemoveEmptyEntries);
 
@@ -1074,9 +1070,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             var row = rows[i];
             var localList = new List<ScoreMultiplier>();
             for (int j = 0; j < row.Length; j++) {
-                int.TryParse(row[j].ToString(), out int enumString);
-                var score = (ScoreMultiplier) enumString;
-                localList.Add(score);
+                int.TryParse(row[j].ToString(), out int code);
+                var multiplier = (ScoreMultiplier) code;
+                localList.Add(multiplier);
             }
 
             gridMap[i] = localList;
@@ -1092,7 +1088,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         rowScoreMultiplierMap[rowIndex] = existingList;
     }
 
-    private PlayerMetaData SetPlayerMetaFromJson(PlayerMetaData pmd, JSONObject playerMetaJson, PlayerType type,
+    private PlayerMetaData SetPlayerMetaFromJson(PlayerMetaData previousMeta, JSONObject playerMetaJson, PlayerType type,
         bool localCopy = false) {
         PlayerMetaData playerMetaData = new PlayerMetaData();
         try {
@@ -1120,9 +1116,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             playerMovesString = playerMovesString.Replace("\\\"", "\"");
             playerMetaData.playerMoves = PSUtil.ConvertStringToIntStringDictionary(playerMovesString,
                 "[:]", "[*]");
-            var playerScorerString = playerMetaJson.GetField(PLAYER_SCORES).str;
-            playerScorerString = playerScorerString.Replace("\\\"", "\"");
-            playerMetaData.playerScores = PSUtil.ConvertStringToIntStringDictionary(playerScorerString,
+            var playerScoresString = playerMetaJson.GetField(PLAYER_SCORES).str;
+            playerScoresString = playerScoresString.Replace("\\\"", "\"");
+            playerMetaData.playerScores = PSUtil.ConvertStringToIntStringDictionary(playerScoresString,
                 "[:]", "[*]");
             var rowRoundString = playerMetaJson.GetField(ROW_ROUND_MAPPING).str;
             rowRoundString = rowRoundString.Replace("\\\"", "\"");
@@ -1135,7 +1131,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             // The server's game status is taken only for local copies, for the opponent, or when
             // there is no previous meta. Otherwise the current player's status stays as held on
             // this device, because the state machine owns it.
-            if (localCopy || type == PlayerType.OPPONENT || pmd == null) {
+            if (localCopy || type == PlayerType.OPPONENT || previousMeta == null) {
                 playerMetaData.GameStatus = tempGameStatus;
                 GameCompletionType completionType;
                 string completionString = playerMetaJson.GetField(GAME_COMPLETION_STATUS).str;
@@ -1145,8 +1141,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                 playerMetaData.LastPlayedSet.ResignGame = completionType == GameCompletionType.LOSS_BY_RESIGN;
             }
             else {
-                playerMetaData.GameStatus = pmd.GameStatus;
-                playerMetaData.GameCompletionStatus = pmd.GameCompletionStatus;
+                playerMetaData.GameStatus = previousMeta.GameStatus;
+                playerMetaData.GameCompletionStatus = previousMeta.GameCompletionStatus;
             }
         }
         catch (Exception e) {
@@ -1206,20 +1202,20 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private JSONObject GetSelectedMoveJson(Move selectedMove) {
-        JSONObject moveJsonObje = new JSONObject();
+        JSONObject moveJson = new JSONObject();
         try {
             if (selectedMove != null) {
-                moveJsonObje.AddField(MOVE_WORD, selectedMove.WordSelected);
-                moveJsonObje.AddField(MOVE_ROW_NO, selectedMove.RowSelected.ToString());
-                moveJsonObje.AddField(MOVE_ROUND_NO, selectedMove.RoundPlayed.ToString());
-                moveJsonObje.AddField(MOVE_SCORE, selectedMove.CalculatedScore.ToString());
+                moveJson.AddField(MOVE_WORD, selectedMove.WordSelected);
+                moveJson.AddField(MOVE_ROW_NO, selectedMove.RowSelected.ToString());
+                moveJson.AddField(MOVE_ROUND_NO, selectedMove.RoundPlayed.ToString());
+                moveJson.AddField(MOVE_SCORE, selectedMove.CalculatedScore.ToString());
             }
         }
         catch (Exception e) {
             PSGameUtil.LoggerError("GetSelectedMoveJson", "Error in getting selected move");
         }
 
-        return moveJsonObje;
+        return moveJson;
     }
 
     private Move SetSelectedMoveMetaFromJson(JSONObject moveJson) {
@@ -1276,17 +1272,17 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     private string EncodeGridValue(int rowId) {
-        string s = "";
+        string encodedRow = "";
         if (GridData.Count <= rowId) {
-            return s;
+            return encodedRow;
         }
 
         for (int i = 0; i < GridData[rowId].Count; i++) {
             int val = (int) GridData[rowId][i];
-            s += val.ToString();
+            encodedRow += val.ToString();
         }
 
-        return s;
+        return encodedRow;
     }
 
     private Dictionary<int, List<ScoreMultiplier>> DecodeGridData(string gridData) {
@@ -1384,12 +1380,12 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     #endregion
 
-    public void SaveLetterBag(string lb, PlayerType type = PlayerType.PLAYER) {
+    public void SaveLetterBag(string letterBag, PlayerType type = PlayerType.PLAYER) {
         if (type == PlayerType.OPPONENT) {
-            _opponentPlayer.LetterBag = lb;
+            _opponentPlayer.LetterBag = letterBag;
         }
         else {
-            _currentPlayer.LetterBag = lb;
+            _currentPlayer.LetterBag = letterBag;
         }
     }
 
@@ -1599,8 +1595,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             if (setUIReflection) {
                 // Rounds already played are marked as not yet shown on the UI. The count is capped
                 // at MAX_NO_OF_ROUNDS so that indexing stays inside the 5-entry list.
-                int upper = _playerRoundNo > MAX_NO_OF_ROUNDS ? MAX_NO_OF_ROUNDS : _playerRoundNo;
-                for (int i = 0; i < upper; i++) {
+                int playedRounds = _playerRoundNo > MAX_NO_OF_ROUNDS ? MAX_NO_OF_ROUNDS : _playerRoundNo;
+                for (int i = 0; i < playedRounds; i++) {
                     _reflectedOnUI[i] = false;
                 }
             }
@@ -1658,26 +1654,26 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             // Only the first 21 letters of the bot's bag are treated as available. Each letter of
             // the bot's last word removes one occurrence from that pool.
             var available = OpponentPlayer.LetterBag.Substring(0, 21);
-            var b = OpponentPlayer.LastPlayedSet.LastWordPlayed;
+            var lastWord = OpponentPlayer.LastPlayedSet.LastWordPlayed;
 
             // If no letter of the last word is found, the result stays empty rather than the full
             // pool.
-            for (int i = 0; i < b.Length; i++) {
-                var c = b[i];
+            for (int i = 0; i < lastWord.Length; i++) {
+                var c = lastWord[i];
                 c = char.ToUpper(c);
-                var ind = available.IndexOf(c);
-                if (ind == -1) {
+                var index = available.IndexOf(c);
+                if (index == -1) {
                     continue;
                 }
 
-                if (ind == 0) {
-                    remaining = available.Substring(ind + 1);
+                if (index == 0) {
+                    remaining = available.Substring(index + 1);
                 }
-                else if (ind == available.Length - 1) {
-                    remaining = available.Substring(0, ind);
+                else if (index == available.Length - 1) {
+                    remaining = available.Substring(0, index);
                 }
                 else {
-                    remaining = available.Substring(0, ind) + available.Substring(ind + 1);
+                    remaining = available.Substring(0, index) + available.Substring(index + 1);
                 }
 
                 available = remaining;
@@ -1731,7 +1727,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
         // Rows the bot has already filled are skipped. Word lengths from 3 up to the row's slot
         // count are tried.
-        for (int i = 0; i < 5; i++) {
+        for (int i = 0; i < MAX_NO_OF_ROUNDS; i++) {
             if (OpponentPlayer.playerMoves.ContainsKey(i)) {
                 continue;
             }
@@ -1775,11 +1771,11 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
             PSUtil.Shuffle(possibleMovesSet);
             var selectedMove = Util.RandomFromList(possibleMovesSet);
-            bool move_found = false;
+            bool moveFound = false;
             // The attempt counter is a field that is never reset here, so the 500-attempt budget
             // is shared across calls. Once it runs out, the random pick made before the loop is
             // returned unchecked.
-            while (!move_found && maxAttemptsToGenerate < MAX_ATTEMPTS) {
+            while (!moveFound && maxAttemptsToGenerate < MAX_ATTEMPTS) {
                 selectedMove = Util.RandomFromList(possibleMovesSet);
                 maxAttemptsToGenerate++;
                 if (playBingo) {
@@ -1787,13 +1783,13 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
                     // accepted.
                     if (selectedMove.WordSelected.Length == gridRowSlotsMap[selectedMove.RowSelected]) {
                         if (AllowSelectedMove(selectedMove)) {
-                            move_found = true;
+                            moveFound = true;
                         }
                     }
                 }
                 else {
                     if (AllowSelectedMove(selectedMove)) {
-                        move_found = true;
+                        moveFound = true;
                     }
                 }
             }
@@ -1808,48 +1804,48 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     //Additional checks turn No to select a move
-    private bool AllowSelectedMove(Move m) {
-        var row = m.RowSelected;
-        var r = m.RoundPlayed;
-        var s = m.WordSelected;
-        var wordLen = s.Length;
+    private bool AllowSelectedMove(Move move) {
+        var row = move.RowSelected;
+        var round = move.RoundPlayed;
+        var word = move.WordSelected;
+        var wordLen = word.Length;
 
         // The round picks the allowed rows and word lengths. In round 1 or 2, rows up to the round
         // number are allowed and lengths up to one more than the slot count of row round-1. For
         // example, round 2 allows rows 0 to 2 and up to 5 letters. Round 3 allows rows 1 to 3 with
         // 4 to 6 letters. Rounds 4 and 5 allow any row with lengths from two below up to the slot
         // count of row round-1.
-        switch (r) {
+        switch (round) {
             case 1:
 
                 //only see intersections here
-                if (row <= r && wordLen <= (gridRowSlotsMap[r - 1] + 1)) {
+                if (row <= round && wordLen <= (gridRowSlotsMap[round - 1] + 1)) {
                     return true;
                 }
 
                 break;
             case 2:
-                if (row <= r && wordLen <= (gridRowSlotsMap[r - 1] + 1)) {
+                if (row <= round && wordLen <= (gridRowSlotsMap[round - 1] + 1)) {
                     return true;
                 }
 
                 break;
             case 3:
-                if (row >= 1 && row <= r
-                             && wordLen >= gridRowSlotsMap[r - 1] - 1
-                             && wordLen <= (gridRowSlotsMap[r - 1] + 1)) {
+                if (row >= 1 && row <= round
+                             && wordLen >= gridRowSlotsMap[round - 1] - 1
+                             && wordLen <= (gridRowSlotsMap[round - 1] + 1)) {
                     return true;
                 }
 
                 break;
             case 4:
-                if (wordLen >= (gridRowSlotsMap[r - 1] - 2) && wordLen <= (gridRowSlotsMap[r - 1])) {
+                if (wordLen >= (gridRowSlotsMap[round - 1] - 2) && wordLen <= (gridRowSlotsMap[round - 1])) {
                     return true;
                 }
 
                 break;
             case 5:
-                if (wordLen >= (gridRowSlotsMap[r - 1] - 2) && wordLen <= (gridRowSlotsMap[r - 1])) {
+                if (wordLen >= (gridRowSlotsMap[round - 1] - 2) && wordLen <= (gridRowSlotsMap[round - 1])) {
                     return true;
                 }
 
@@ -1933,7 +1929,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     public bool isBingoGame(PlayerMetaData player) {
         // A bingo needs a move in all 5 rows, each word's length equal to that row's slot count (3
         // to 7 letters).
-        if (player.playerMoves.Count == 5) {
+        if (player.playerMoves.Count == MAX_NO_OF_ROUNDS) {
             bool bingo = true;
             foreach (KeyValuePair<int, string> kvp in player.playerMoves) {
                 if (kvp.Value.Length != gridRowSlotsMap[kvp.Key]) {
@@ -1955,9 +1951,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             return -1;
         }
 
-        var v1 = obj1.lastPlayed;
-        var v2 = obj2.lastPlayed;
-        return v1.CompareTo(v2);
+        return obj1.lastPlayed.CompareTo(obj2.lastPlayed);
     }
 
     public static int CompareToDecreasing(MultiPlayerGame obj1, MultiPlayerGame obj2) {
@@ -2035,8 +2029,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         // this instance.
         if (OpponentPlayer != null && OpponentPlayer.LastPlayedSet != null &&
             OpponentPlayer.LastPlayedSet.PlayerRoundNo == 0) {
-            double opponentMove = PSUtil.GetRandomDouble();
-            if (opponentMove < bingoRange) {
+            double bingoRoll = PSUtil.GetRandomDouble();
+            if (bingoRoll < bingoRange) {
                 //to decide whether bot should opt for bingo in first row or not
                 playBingo = true;
             }
@@ -2118,15 +2112,15 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         else {
             var refId = GetOpponentRefId();
             var pd = ProfileManager.profileManager.GetProfile(refId);
-            var gamemode = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
+            var friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
             string friendsReferalType = refId;
             string oppStatus = pd == null || !pd.IsOnline() ? "0" : "1";
-            Track.TrackCounter("game", this.GameId, "start", "", "", gamemode, friendsReferalType, oppStatus);
+            Track.TrackCounter("game", this.GameId, "start", "", "", friendType, friendsReferalType, oppStatus);
         }
     }
 
     public void FireGameOverTracking() {
-        var finsihStatus = "";
+        var finishStatus = "";
         var wonOrLost = "";
         if (this._currentPlayer.GameStatus == StateMachineManager.GameStates.GameWonState) {
             wonOrLost = "won";
@@ -2139,18 +2133,18 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         // reports "resign", and a timeout reports "forfeit".
         if (this._currentPlayer.GameCompletionStatus == GameCompletionType.WON ||
             this._currentPlayer.GameCompletionStatus == GameCompletionType.LOST) {
-            finsihStatus = "finish";
+            finishStatus = "finish";
         }
         else if (this._currentPlayer.GameCompletionStatus == GameCompletionType.WON_BY_RESIGN ||
                  this._currentPlayer.GameCompletionStatus == GameCompletionType.LOSS_BY_RESIGN) {
-            finsihStatus = "resign";
+            finishStatus = "resign";
         }
         else if (this._currentPlayer.GameCompletionStatus == GameCompletionType.WON_BY_TIMEOUT ||
                  this._currentPlayer.GameCompletionStatus == GameCompletionType.LOSS_BY_TIMEOUT) {
-            finsihStatus = "forfeit";
+            finishStatus = "forfeit";
         }
 
         Track.TrackCounter("game", this.GameId, "end", FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(GetOpponentRefId()),
-            finsihStatus, wonOrLost, GetOpponentRefId(), "");
+            finishStatus, wonOrLost, GetOpponentRefId(), "");
     }
 }

@@ -5,8 +5,6 @@ using StateMachine;
 
 public class ScrollGameBoardAction : GameAction
 {
-   private float durationInSecs;
-
    public const string OPPONENT = "Opponent";
 	 public const string PLAYER = "Player";
    public const string SHOW = "show";
@@ -30,8 +28,6 @@ public class ScrollGameBoardAction : GameAction
       }
 
       GameboardScreen gameboard = smm.MainGameBoard;
-
-      bool isValue1 = param1 == OPPONENT;
 
 			switch (param1)
       {

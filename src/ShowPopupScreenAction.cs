@@ -5,8 +5,6 @@ using StateMachine;
 
 public class ShowPopupScreenAction : GameAction
 {
-   private float durationInSecs;
-
    public const string GAME_START_SCREEN = "GameStartScreen";
    public const string ROUND_INFO_SCREEN = "RoundInfoPopup";
    public const string MULTIPLIER_INFO_SCREEN = "MultiplierInfoPopup";
@@ -68,7 +66,7 @@ public class ShowPopupScreenAction : GameAction
 		        case ROUND_INFO_SCREEN:
 			         if (show)
 			         {
-				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
+				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || MultiPlayerGame.MAX_NO_OF_ROUNDS <= smm.CurrentlyPlayedGame.RoundNo)
 				        {
 				          return;
 				        }
@@ -88,7 +86,7 @@ public class ShowPopupScreenAction : GameAction
 		        case MULTIPLIER_INFO_SCREEN:
 			        if (show)
 			         {
-				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || 5 <= smm.CurrentlyPlayedGame.RoundNo)
+				        if (smm.CurrentlyPlayedGame == null || smm.CurrentlyPlayedGame.GameOver || MultiPlayerGame.MAX_NO_OF_ROUNDS <= smm.CurrentlyPlayedGame.RoundNo)
 				        {
 				          return;
 				        }
