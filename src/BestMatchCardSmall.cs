@@ -59,9 +59,9 @@ public class BestMatchCardSmall : MonoBehaviour
 		{
 			string gameLocation = "best_match";
 			string screenLocation = "friends";
-			string gameType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(_profileData.RefId);
+			string friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(_profileData.RefId);
 
-			MultiPlayerGame.CreateNewGame (_profileData, MultiPlayerGame.GameType.REAL,true, gameLocation, screenLocation, gameType);
+			MultiPlayerGame.CreateNewGame (_profileData, MultiPlayerGame.GameType.REAL,true, gameLocation, screenLocation, friendType);
 		}
 	}
 }

@@ -82,8 +82,8 @@ public class BestMatchRecyclerElement : RecyclerElement
 		// Any top screen other than Home is reported as "create".
 		string screenLocation = (PSScreenManager.GetTopMostTweenedScreen() is HomeScreen) ? "main" : "create";
 
-		string gameType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(_profileData.RefId);
+		string friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(_profileData.RefId);
 
-		MultiPlayerGame.CreateNewGame (_profileData, MultiPlayerGame.GameType.REAL, true, gameLocation, screenLocation, gameType);
+		MultiPlayerGame.CreateNewGame (_profileData, MultiPlayerGame.GameType.REAL, true, gameLocation, screenLocation, friendType);
 	}
 }

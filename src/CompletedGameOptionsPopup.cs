@@ -54,9 +54,9 @@ public class CompletedGameOptionsPopup : PopupScreen
         string gameLocation = "rematch";
         string screenLocation = "main";
         // The friend type of the opponent is sent as the third analytics value of the new game.
-        string gameType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(mpGame.GetOpponentRefId());
+        string friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(mpGame.GetOpponentRefId());
 
-        MultiPlayerGame.CreateNewGame(ProfileManager.profileManager.GetProfile(mpGame.GetOpponentRefId(), false), MultiPlayerGame.GameType.REMATCH, true, gameLocation, screenLocation, gameType);
+        MultiPlayerGame.CreateNewGame(ProfileManager.profileManager.GetProfile(mpGame.GetOpponentRefId(), false), MultiPlayerGame.GameType.REMATCH, true, gameLocation, screenLocation, friendType);
     }
 
     public void DeleteButtonClicked()

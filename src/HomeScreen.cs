@@ -628,8 +628,8 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
         Track.TrackCounter("main", "footer", "game", "random");
         string gameLocation = "random";
         string screenLocation = "main";
-        string gameType = string.Empty;
-        MultiplayerGameDataManager.instance.CreateNewInstantGame(gameLocation, screenLocation, gameType);
+        string friendType = string.Empty;
+        MultiplayerGameDataManager.instance.CreateNewInstantGame(gameLocation, screenLocation, friendType);
     }
 
     #endregion BUTTON CALLBACKS
