@@ -284,17 +284,17 @@ public class PSScreenManager : MonoBehaviour
 
     public virtual ObsaRioEngine.BaseScreen ShowInternalScreen(System.Type baseScreenType, params object[] parameters)
     {
-        GameObject tempPrefab = null;
-        ObsaRioEngine.BaseScreen tempScreen = null;
-        bool inmemory = false;
+        GameObject screenPrefab = null;
+        ObsaRioEngine.BaseScreen screen = null;
+        bool inMemory = false;
 
 
         // Screens registered with LoadPrefabToMeomry are reused directly instead of being
         // instantiated.
         if (prefabsInMemory.ContainsKey(baseScreenType))
         {
-            tempPrefab = prefabsInMemory[baseScreenType];
-            inmemory = true;
+            screenPrefab = prefabsInMemory[baseScreenType];
+            inMemory = true;
         }
         else
         {
@@ -303,11 +303,11 @@ public class PSScreenManager : MonoBehaviour
             {
                 if (screenTypesDictionary != null && screenTypesDictionary.Count > 0 && screenTypesDictionary.ContainsKey(baseScreenType.AssemblyQualifiedName))
                 {
-                    tempPrefab = (GameObject) WordOnAssetLoader.LoadAsset(tempPrefab, 
+                    screenPrefab = (GameObject) WordOnAssetLoader.LoadAsset(screenPrefab, 
                         PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, 
                         screenTypesDictionary[baseScreenType.AssemblyQualifiedName], ASSET_BUNDLE_NAME);
 
-                    if (tempPrefab == null)
+                    if (screenPrefab == null)
                     {
                         Debug.LogError("Screen is not in bundle: " + ASSET_BUNDLE_NAME);
                     }
@@ -327,62 +327,62 @@ public class PSScreenManager : MonoBehaviour
         }
 
 
-        if (tempPrefab != null)
+        if (screenPrefab != null)
         {
             GameObject screenGO = null;
-            if (inmemory == true)
+            if (inMemory == true)
             {
-                screenGO = tempPrefab;
+                screenGO = screenPrefab;
                 screenGO.SetActive(true);
             }
             else
             {
-                screenGO = Instantiate(tempPrefab, unstrechedtweenedCanvas);
+                screenGO = Instantiate(screenPrefab, unstrechedtweenedCanvas);
             }
 
             if (!screenGO.activeSelf) screenGO.SetActive(true);
 
-            tempScreen = screenGO.GetComponent<ObsaRioEngine.BaseScreen>();
+            screen = screenGO.GetComponent<ObsaRioEngine.BaseScreen>();
             
-            if (tempScreen != null)
+            if (screen != null)
             {
                 // A tweened screen that stretches under the bottom notch is moved to tweenedCanvas
                 // and its offsets are zeroed, so it fills that canvas.
-                if (tempScreen is TweenedScreen tweenedTempScreen && tweenedTempScreen.bottomNotchStrech)
+                if (screen is TweenedScreen tweenedScreen && tweenedScreen.bottomNotchStrech)
                 {
                     if(tweenedCanvas != null)
                     {
                         screenGO.transform.SetParent(tweenedCanvas);
                         screenGO.transform.localScale = Vector3.one;
                         screenGO.transform.localPosition = Vector3.zero;
-                        RectTransform tempRT = screenGO.transform.GetComponent<RectTransform>();
-                        tempRT.offsetMax = Vector2.zero;
-                        tempRT.offsetMin = Vector2.zero;
+                        RectTransform screenRect = screenGO.transform.GetComponent<RectTransform>();
+                        screenRect.offsetMax = Vector2.zero;
+                        screenRect.offsetMin = Vector2.zero;
                     }
                 }
 
                 // The screen id is written to Crashlytics before Initialize runs, so crash reports
                 // raised during initialization already name the new screen.
-                ScreenManagerCurrentScreen = tempScreen.ScreenData.screenId;
+                ScreenManagerCurrentScreen = screen.ScreenData.screenId;
                 FirebaseCrashlyticsManager.SetCustomKey("CURRENT_SCREEN_INDEX", ScreenManagerCurrentScreen.ToString());
                 FirebaseCrashlyticsManager.Log("Screen Changed to : " + ScreenManagerCurrentScreen);
-                Focus = tempScreen;
+                Focus = screen;
 
                 // Focus is set before Initialize, so code run during Initialize already sees this
                 // screen as focused.
-                tempScreen.Initialize(parameters);
+                screen.Initialize(parameters);
 
-                if (tempScreen != null)
+                if (screen != null)
                 {
-                    if (!tempScreen.ScreenData.excludeFromHistoryStack)
+                    if (!screen.ScreenData.excludeFromHistoryStack)
                     {
                         // Parameters are stored with the history entry so going back can reopen
                         // the screen with the same arguments.
-                        AddToScreenHistoryStack(tempScreen.GetType(), parameters);
+                        AddToScreenHistoryStack(screen.GetType(), parameters);
                     }
                 }
 
-                RaiseScreenManagerScreenOpened(tempScreen);
+                RaiseScreenManagerScreenOpened(screen);
                 
 
 
@@ -395,7 +395,7 @@ public class PSScreenManager : MonoBehaviour
 
         }
         
-        return tempScreen;
+        return screen;
     }
 
     public static T ShowPopup<T>(params object[] parameters) where T : ObsaRioEngine.PopupScreen
@@ -548,13 +548,11 @@ public class PSScreenManager : MonoBehaviour
         GameObject prefab = null;
         ObsaRioEngine.PopupScreen screen = null;
 
-        System.Type baseType = baseScreenType;
-
-        if(baseType.AssemblyQualifiedName != null)
+        if(baseScreenType.AssemblyQualifiedName != null)
         {
-            if (screenTypesDictionary != null && screenTypesDictionary.Count > 0 && screenTypesDictionary.ContainsKey(baseType.AssemblyQualifiedName))
+            if (screenTypesDictionary != null && screenTypesDictionary.Count > 0 && screenTypesDictionary.ContainsKey(baseScreenType.AssemblyQualifiedName))
             {
-                prefab = (GameObject) WordOnAssetLoader.LoadAsset(prefab, PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, screenTypesDictionary[baseType.AssemblyQualifiedName], ASSET_BUNDLE_NAME);
+                prefab = (GameObject) WordOnAssetLoader.LoadAsset(prefab, PSAssetLoader.AssetTypes.ASSET_TYPE_GAMEOBJECT, screenTypesDictionary[baseScreenType.AssemblyQualifiedName], ASSET_BUNDLE_NAME);
 
                 if (prefab == null) Debug.LogError("Prefab not in .." + ASSET_BUNDLE_NAME);
             }
@@ -565,14 +563,14 @@ public class PSScreenManager : MonoBehaviour
         }
         else
         {
-            Debug.LogError("Could not find " + baseType + " in ScreenManager dictionary.");
+            Debug.LogError("Could not find " + baseScreenType + " in ScreenManager dictionary.");
         }
 
         // Popups need a focused screen to attach to. A loaded prefab is discarded if Focus is
         // null.
         if (prefab != null && Focus != null)
         {
-            Transform selectedCanvas = GetParenForPopup(baseType);
+            Transform selectedCanvas = GetParenForPopup(baseScreenType);
 
             GameObject newGo = Instantiate(prefab, selectedCanvas);
 
@@ -582,28 +580,28 @@ public class PSScreenManager : MonoBehaviour
 
             if (screen != null)
             {
-                if (screen.ScreenData != null && screen.ScreenData is ObsaRioEngine.PopupScreenData psd)
+                if (screen.ScreenData != null && screen.ScreenData is ObsaRioEngine.PopupScreenData popupData)
                 {
                     // An openInsideParentTransform popup is reparented under the current topmost
                     // screen or popup, so it moves with it.
-                    if (psd.openInsideParentTransform)
+                    if (popupData.openInsideParentTransform)
                     {
-                        GameObject screen_GO = screen.gameObject;
-                        screen_GO.transform.SetParent(GetTopMostBaseScreen().transform);
-                        screen_GO.transform.localScale = Constants.VECTOR3_ONE;
-                        screen_GO.GetComponent<RectTransform>().anchoredPosition = Constants.VECTOR3_ZERO;
+                        GameObject screenGO = screen.gameObject;
+                        screenGO.transform.SetParent(GetTopMostBaseScreen().transform);
+                        screenGO.transform.localScale = Constants.VECTOR3_ONE;
+                        screenGO.GetComponent<RectTransform>().anchoredPosition = Constants.VECTOR3_ZERO;
                     }
                     else
                     {
                        if(screen.bottomNotchUnstreched && unstrechedPopupCanvas != null)
                         {
-                            GameObject screen_GO = screen.gameObject;
-                            screen_GO.transform.SetParent(unstrechedPopupCanvas);
-                            screen_GO.transform.localScale = Vector3.one;
-                            screen_GO.transform.localPosition = Vector3.zero;
-                            RectTransform tempRT = screen_GO.transform.GetComponent<RectTransform>();
-                            tempRT.offsetMax = Vector2.zero;
-                            tempRT.offsetMin = Vector2.zero;
+                            GameObject screenGO = screen.gameObject;
+                            screenGO.transform.SetParent(unstrechedPopupCanvas);
+                            screenGO.transform.localScale = Vector3.one;
+                            screenGO.transform.localPosition = Vector3.zero;
+                            RectTransform screenRect = screenGO.transform.GetComponent<RectTransform>();
+                            screenRect.offsetMax = Vector2.zero;
+                            screenRect.offsetMin = Vector2.zero;
                         }
                     }
                 }
@@ -616,7 +614,7 @@ public class PSScreenManager : MonoBehaviour
             }
             else
             {
-                Debug.LogError("Exception! Component extending BaseScreen (" + baseType.AssemblyQualifiedName + ") could not be found on prefab.");
+                Debug.LogError("Exception! Component extending BaseScreen (" + baseScreenType.AssemblyQualifiedName + ") could not be found on prefab.");
             }
         }
         else
