@@ -76,12 +76,12 @@ public class InGameNotifController : MonoBehaviour
             case InGameNotifType.Nudge:
             case InGameNotifType.Chat:
             case InGameNotifType.Move:
-                commonNotifPanel.GetComponent<InGameNotifPanel>().Init(inGameNotifType, notifText, inGameNotifContainerRt, onIngameNotifClicked, profileData);
+                commonNotifPanel.Init(inGameNotifType, notifText, inGameNotifContainerRt, onIngameNotifClicked, profileData);
                 break;
             
             case InGameNotifType.Error:
             case InGameNotifType.Internet:
-                errorAndInternetNotifPanel.GetComponent<InGameNotifPanel>()
+                errorAndInternetNotifPanel
                     .Init(inGameNotifType, notifText, inGameNotifContainerRt);
                 break;
         }
