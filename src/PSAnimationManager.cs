@@ -20,7 +20,7 @@ public class PSAnimationManager : MonoBehaviour
 
         BurstAnimation(prefabToSpawn, root, startPos, endPos, count, durationForAnim, 150, 0.4f, 0.5f, 0.25f, 1, spawnPrefab);
 
-        yield return new WaitForSeconds(durationForAnim + (0.25f));
+        yield return new WaitForSeconds(durationForAnim + 0.25f);
         callBack?.Invoke();
     }
 
@@ -44,12 +44,12 @@ public class PSAnimationManager : MonoBehaviour
         endPosition
         };
 
-        Vector2 d = startPosition - endPosition;
+        Vector2 travel = startPosition - endPosition;
 
         // The spread is applied across the direction of travel, horizontally for mostly vertical
         // flights and vertically otherwise, so the pieces fan out instead of bunching along the
         // line.
-        bool isFlyingVertically = Mathf.Abs(d.y) > Mathf.Abs(d.x);
+        bool isFlyingVertically = Mathf.Abs(travel.y) > Mathf.Abs(travel.x);
 
         for (int j = 0; j < count; j++)
         {
@@ -59,7 +59,7 @@ public class PSAnimationManager : MonoBehaviour
             // then moves nothing and destroys nothing, but it still runs for its full time.
             if (spawnPrefab)
             {
-                go = Instantiate(prefabsToSpawn, (startPosition), Quaternion.identity, root);
+                go = Instantiate(prefabsToSpawn, startPosition, Quaternion.identity, root);
                 go.transform.localScale = new Vector3(1, 1, 1);
                 go.SetActive(true);
                 go.transform.DOScale(new Vector3(0.528f, 0.528f, 0.528f), 0.25f);
@@ -86,8 +86,8 @@ public class PSAnimationManager : MonoBehaviour
             // is destroyed at once.
             float variedFlyTime = durationOfFly + UnityEngine.Random.Range(-timeVariation, timeVariation);
 
-            var tempPath = new Vector2[] { path[0], variedMidPoint, path[2] };
-            StartCoroutine(DoBurstAnimationEnumerator(go, tempPath, variedFlyTime));
+            var variedPath = new Vector2[] { path[0], variedMidPoint, path[2] };
+            StartCoroutine(DoBurstAnimationEnumerator(go, variedPath, variedFlyTime));
         }
     }
 
@@ -95,17 +95,17 @@ public class PSAnimationManager : MonoBehaviour
     /// Moves go along a quadratic Bezier each frame and destroys it at the end. The null checks
     /// allow the object to be destroyed mid-flight by something else.
     /// </summary>
-    public IEnumerator DoBurstAnimationEnumerator(GameObject go, Vector2[] path, float myDuration)
+    public IEnumerator DoBurstAnimationEnumerator(GameObject go, Vector2[] path, float flyTime)
     {
         float elapsedTime = 0;
 
-        while (elapsedTime < myDuration)
+        while (elapsedTime < flyTime)
         {
             elapsedTime += Time.deltaTime; // increase the timer by the time passed from the last frame
 
             // The ratio can go just past 1 on the last frame, so the final position may overshoot
             // the end slightly.
-            var position = PSUtil.Bezier(elapsedTime / myDuration, path[0], path[1], path[2]);
+            var position = PSUtil.Bezier(elapsedTime / flyTime, path[0], path[1], path[2]);
 
             if(go != null) go.GetComponent<RectTransform>().position = position;
 
