@@ -282,7 +282,7 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
         // indices; childCount is only lowered when a child exists.
         while (childCount>0)
         {
-            var childGameObject = scrollContentTransform.transform.GetChild((childCount - 1)).gameObject;
+            var childGameObject = scrollContentTransform.GetChild(childCount - 1).gameObject;
             if(childGameObject != null)
             {
                 childGameObject.SetActive(false);

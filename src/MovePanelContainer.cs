@@ -362,7 +362,7 @@ public class MovePanelContainer : MonoBehaviour
         int totalChildCount = panelContainer.childCount;
         for (int i = 0; i < totalChildCount; i++)
         {
-            var child = panelContainer.transform.GetChild(i);
+            var child = panelContainer.GetChild(i);
 
             MovePanel mp = child.GetComponent<MovePanel>();
             mp.ToggleBorderLine(i < totalChildCount - 1);//if not the last child than show 
