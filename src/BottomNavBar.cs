@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public class BottomNavBar : MonoBehaviour
 {
-    private readonly Vector3 ROTATED_VECTOR = new Vector3(0, 0, 45);
+    private readonly Vector3 ROTATED_VECTOR = new Vector3(0, 0, PLUS_ICON_ROTATED_VALUE);
     const float PLUS_ICON_NORMAL_VALUE = 0F;
     const float PLUS_ICON_ROTATED_VALUE = 45F;
     const float TIME_TO_ROTATE_CREATE_ICON = 0.5F;
