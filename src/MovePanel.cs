@@ -143,7 +143,7 @@ public abstract class MovePanel : MonoBehaviour
         StringBuilder sb = new StringBuilder();
         // RoundNo is zero-based. Stored 0..3 show as "Round 1".."Round 4", and 4 or more shows
         // "Final Round".
-        if (_mpGame.RoundNo + 1 < 5)
+        if (_mpGame.RoundNo + 1 < MultiPlayerGame.MAX_NO_OF_ROUNDS)
         {
             sb.Append("Round");
             sb.Append(' ');
