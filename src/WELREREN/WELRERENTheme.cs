@@ -654,15 +654,15 @@ namespace WELREREN
 			this.alphaPercent = alphaPercent;
 		}
 
-		public static string GetHexForColor(WELRERENColorType pallete, WELRERENIndexInPalette color)
+		public static string GetHexForColor(WELRERENColorType colorType, WELRERENIndexInPalette indexInPalette)
 		{
 			// Built with the two-argument constructor, so no alpha override is applied; the alpha
 			// is dropped from the result anyway.
-			WELRERENColorInPalette realColor = new WELRERENColorInPalette(pallete, color);
-			Color32 realColor32 = realColor.color;
+			WELRERENColorInPalette colorInPalette = new WELRERENColorInPalette(colorType, indexInPalette);
+			Color32 color32 = colorInPalette.color;
 			// Only red, green and blue are written, as two uppercase hex digits each, and alpha is
 			// dropped: (2, 130, 147) becomes "#028293".
-			return $"#{realColor32.r:X2}{realColor32.g:X2}{realColor32.b:X2}";
+			return $"#{color32.r:X2}{color32.g:X2}{color32.b:X2}";
 		}
 	}
 
