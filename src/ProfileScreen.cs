@@ -23,7 +23,7 @@ public class ProfileScreen : TweenedScreen
     [SerializeField] WELRERENText aboutPlayer;
     [SerializeField] GameObject scoringWordSubHeading;
 
-    private const float scrollPositionOffset = 0.866f;
+    private const float topPanelScrollPosition = 0.866f;
     private const float headerSpriteScrollPosition = 0.653f;
     private const string HEADER_SPRITE_NAME = "BottomRoundedWithShadow";
 
@@ -137,7 +137,7 @@ public class ProfileScreen : TweenedScreen
     /// </summary>
     private void OnScrolled(Vector2 normalizedPosition)
     {
-        if (normalizedPosition.y < scrollPositionOffset)
+        if (normalizedPosition.y < topPanelScrollPosition)
         {
 
             if (!isTopPanelClamped)
