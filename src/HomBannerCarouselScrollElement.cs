@@ -17,8 +17,8 @@ public class HomBannerCarouselScrollElement : MonoBehaviour
             GameObject panelGameObject = panel[i];
             
             HomeBannerCarouselType panelType =  panelGameObject.GetComponent<HomeBannerCarouselPage>().BannerCarouselType;
-            bool checkforPanelType = (panelType == bannerCarouselType);
-            panelGameObject.SetActive(checkforPanelType);
+            bool isMatchingPanel = (panelType == bannerCarouselType);
+            panelGameObject.SetActive(isMatchingPanel);
         }
     }
 

@@ -38,10 +38,10 @@ public class HomeBannerCarouselScroll : SRIA<HomeBannerCarouselParam, HomeBanner
     
     protected override HomeBannerCarouselPrefabHolder CreateViewsHolder(int itemIndex)
     {
-        var instance = new HomeBannerCarouselPrefabHolder();
-        instance.Init(_Params.itemPrefab, itemIndex);
+        var holder = new HomeBannerCarouselPrefabHolder();
+        holder.Init(_Params.itemPrefab, itemIndex);
 
-        return instance;
+        return holder;
     }
 
     /// <summary> Updates given recycled or new item. Note that at this point, the item is already created and added to the Recycle system of the Holder pattern</summary>
