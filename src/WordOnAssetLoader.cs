@@ -238,9 +238,9 @@ public class WordOnAssetLoader : AssetLoader {
 
     public static Sprite LoadSpriteAssetFromCurrentAtlas(string spriteName) 
     {
-        if (WordOnAssetLoader.currentAtlas == null) {
-            WordOnAssetLoader.currentAtlas = (UnityEngine.U2D.SpriteAtlas) WordOnAssetLoader.LoadAsset (
-                WordOnAssetLoader.currentAtlas,
+        if (currentAtlas == null) {
+            currentAtlas = (UnityEngine.U2D.SpriteAtlas) LoadAsset (
+                currentAtlas,
                 PSAssetLoader.AssetTypes.ASSET_TYPE_ATLAS,
                 "AtlasHD",
                 ATLAS_BUNDLE);
