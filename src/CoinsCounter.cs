@@ -127,7 +127,7 @@ public class CoinsCounter : MonoBehaviour
         StartCoroutine(PlayCoinsCounterAnim(_currCoinsValue, Economy.Instance.TotalCoins));
     }
 
-    private IEnumerator PlayCoinsCounterAnim(int current, int finalValue)
+    private IEnumerator PlayCoinsCounterAnim(int startValue, int finalValue)
     {
         // The count runs for 0.5 seconds. For example, from 100 to 200 it shows 150 at 0.25
         // seconds. The last frame may stop short, so ShowTotalCoins sets the exact total
@@ -135,7 +135,7 @@ public class CoinsCounter : MonoBehaviour
         for (float duration = 0.5f, timer = 0; timer < duration; timer += Time.deltaTime)
         {
             float progress = timer / duration;
-            coinsCounterText.text = ((int)Mathf.Lerp(current, finalValue, progress)).ToString();
+            coinsCounterText.text = ((int)Mathf.Lerp(startValue, finalValue, progress)).ToString();
             yield return null;
         }
 
