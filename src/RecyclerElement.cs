@@ -9,7 +9,7 @@ public abstract class RecyclerElement : MonoBehaviour, IBeginDragHandler, IDragH
 	public ScrollRecyclerController scrollRecyclerController;
 	public RectTransform rect;
 
-	private float pageOffset;
+	private float dragStartX;
 	private Vector3 pivot;
 	private float scrollValue;
 	#endregion
@@ -44,7 +44,7 @@ public abstract class RecyclerElement : MonoBehaviour, IBeginDragHandler, IDragH
 		if (scrollRecyclerController.elements.IndexOf(this) != scrollRecyclerController.currentElementID)
 			return;
 
-		pageOffset = 0;
+		dragStartX = 0;
 		// Moves all five pivots horizontally to the point under the finger, so the cards follow it
 		// without jumping.
 		pivot = GetPivot();
@@ -53,7 +53,7 @@ public abstract class RecyclerElement : MonoBehaviour, IBeginDragHandler, IDragH
 		scrollRecyclerController.elements[scrollRecyclerController.currentElementID].rect.pivot = new Vector2(pivot.x, 0.5f);
 		scrollRecyclerController.elements[scrollRecyclerController.previousElementID].rect.pivot = new Vector2(pivot.x, 0.5f);
 		scrollRecyclerController.elements[scrollRecyclerController.previousplusElementID].rect.pivot = new Vector2(pivot.x, 0.5f);
-		pageOffset = eventData.position.x;
+		dragStartX = eventData.position.x;
 	}	//IBeginDragHandler
 
 	public void OnDrag(PointerEventData eventData)
@@ -93,7 +93,7 @@ public abstract class RecyclerElement : MonoBehaviour, IBeginDragHandler, IDragH
 
 		// Positive when the finger moved left. Example: swipeThreshold 0.3 and scrollWidth 1000
 		// need more than 300 px to change card; anything less snaps back.
-		scrollValue = pageOffset - eventData.position.x ;
+		scrollValue = dragStartX - eventData.position.x ;
 
 		if (Mathf.Abs(scrollValue) > (scrollRecyclerController.swipeThreshold * scrollRecyclerController.scrollWidth))
 		{
