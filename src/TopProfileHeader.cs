@@ -42,7 +42,7 @@ public class TopProfileHeader : MonoBehaviour
 
         if (enableHeader)
         {
-            AdjustScreenSize((ObsaRioEngine.BaseScreen) args[0]);
+            AdjustScreenSize(currentScreen);
             gameObject.SetActive(true);
             InitUI();
             // The parent's Image is turned on and off together with the header.
