@@ -49,8 +49,8 @@ public class HowToPlayScreen : TweenedScreen
     public override BaseScreen Initialize(params object[] parameters)
     {
         screen1 = (Sprite)WordOnAssetLoader.LoadAsset(screen1, PSAssetLoader.AssetTypes.ASSET_TYPE_SPRITE, SCREEN_1_SPRITE, assetBundleName:"artbundle");
-        screen2 = (Sprite)WordOnAssetLoader.LoadAsset(screen1, PSAssetLoader.AssetTypes.ASSET_TYPE_SPRITE, SCREEN_2_SPRITE, assetBundleName:"artbundle");
-        screen3 = (Sprite)WordOnAssetLoader.LoadAsset(screen1, PSAssetLoader.AssetTypes.ASSET_TYPE_SPRITE, SCREEN_3_SPRITE, assetBundleName:"artbundle");
+        screen2 = (Sprite)WordOnAssetLoader.LoadAsset(screen2, PSAssetLoader.AssetTypes.ASSET_TYPE_SPRITE, SCREEN_2_SPRITE, assetBundleName:"artbundle");
+        screen3 = (Sprite)WordOnAssetLoader.LoadAsset(screen3, PSAssetLoader.AssetTypes.ASSET_TYPE_SPRITE, SCREEN_3_SPRITE, assetBundleName:"artbundle");
 
         return base.Initialize(parameters);
     }
