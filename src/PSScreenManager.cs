@@ -668,9 +668,9 @@ public class PSScreenManager : MonoBehaviour
             {
                 if(ts.Popups != null && ts.Popups.Count > 0)
                 {
-                    foreach (var item in ts.Popups)
+                    foreach (var popup in ts.Popups)
                     {
-                        if(item != null && item.GetType() == type)
+                        if(popup != null && popup.GetType() == type)
                         {
                             isAlive = true;
                             break;
