@@ -43,10 +43,10 @@ public class ScrollRecyclerController : MonoBehaviour
 	#region CALLBACKS
 
 	/// <summary>
-	/// The initial ring order is next-plus 0, next 1, current 2, previous 3, previous-plus 4. The
-	/// id argument is the data index shown first.
+	/// The initial ring order is next-plus 0, next 1, current 2, previous 3, previous-plus 4.
+	/// startIndex is the data index shown first.
 	/// </summary>
-	public void Show(int listElementCount, int id = 0)
+	public void Show(int listElementCount, int startIndex = 0)
 	{
 		gameObject.SetActive(true);
 		scrollWidth = GetComponent<RectTransform>().rect.width;
@@ -90,7 +90,7 @@ public class ScrollRecyclerController : MonoBehaviour
 		elements[previousplusElementID].rect.anchoredPosition = new Vector2(2.0f * previousElementPos, 0);
 
 		previousID = listElementCount;
-		currentID = id;
+		currentID = startIndex;
 		nextID = currentID + 1;
 
 		UpdateData();
