@@ -282,7 +282,7 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
         // indices; childCount is only lowered when a child exists.
         while (childCount>0)
         {
-            var childGameObject = scrollContentTransform.transform.GetChild((childCount - 1)).gameObject;
+            var childGameObject = scrollContentTransform.GetChild(childCount - 1).gameObject;
             if(childGameObject != null)
             {
                 childGameObject.SetActive(false);
@@ -628,8 +628,8 @@ public class HomeScreen : ObsaRioEngine.TweenedScreen
         Track.TrackCounter("main", "footer", "game", "random");
         string gameLocation = "random";
         string screenLocation = "main";
-        string gameType = string.Empty;
-        MultiplayerGameDataManager.instance.CreateNewInstantGame(gameLocation, screenLocation, gameType);
+        string friendType = string.Empty;
+        MultiplayerGameDataManager.instance.CreateNewInstantGame(gameLocation, screenLocation, friendType);
     }
 
     #endregion BUTTON CALLBACKS
