@@ -1,6 +1,5 @@
 using WELREREN;
 using UnityEngine;
-using Vector2 = UnityEngine.Vector2;
 
 public class LetterTileLayout : MonoBehaviour
 {
@@ -23,9 +22,9 @@ public class LetterTileLayout : MonoBehaviour
 	{
 		for (var i = 0; i < word.Length; i++)
 		{
-			GameObject obj = Instantiate(tileImage, transform);
-			obj.SetActive(true);
-			obj.GetComponent<LetterTile>().Init(word[i].ToString());
+			GameObject tile = Instantiate(tileImage, transform);
+			tile.SetActive(true);
+			tile.GetComponent<LetterTile>().Init(word[i].ToString());
 			if (i == word.Length - 1)
 			{
 				if (!string.IsNullOrEmpty(wordScore))
@@ -33,7 +32,7 @@ public class LetterTileLayout : MonoBehaviour
 					bubbleScore.SetActive(true);
 					// The single score bubble is moved onto the last tile and pinned to its
 					// bottom-right corner.
-					bubbleScore.transform.SetParent(obj.transform);
+					bubbleScore.transform.SetParent(tile.transform);
 					RectTransform rectTransform = bubbleScore.GetComponent<RectTransform>();
 					rectTransform.anchorMax = new Vector2(1,0);
 					rectTransform.anchorMin = new Vector2(1,0);
