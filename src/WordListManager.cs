@@ -16,7 +16,7 @@ public static class WordListManager
     const int MIN_COMMON_WORD_SCORE = 110;
     const string EXPLICIT_WORDS_ASSET_NAME = "explicitWords";
     private static Dictionary<int, string> indexWordDictMap;
-    private static Dictionary<string, int> scoreIndexDictMap;
+    private static Dictionary<string, int> wordScoreDictMap;
     private static Dictionary<string, int> wordIndexDictMap;
 
     private static HashSet<string> prefixes;
@@ -25,7 +25,7 @@ public static class WordListManager
 
     private static HashSet<string> explicitWords;
 
-    public static Dictionary<string, int> ScoreDictMap { get { return scoreIndexDictMap; } }
+    public static Dictionary<string, int> ScoreDictMap { get { return wordScoreDictMap; } }
     private static bool dictionaryLoaded = false;
 
     /// <summary>
@@ -35,9 +35,9 @@ public static class WordListManager
     {
         word = word.ToLower();
         int score = 0;
-        if (scoreIndexDictMap.ContainsKey(word))
+        if (wordScoreDictMap.ContainsKey(word))
         {
-            score = scoreIndexDictMap[word];
+            score = wordScoreDictMap[word];
         }
         return score > MIN_COMMON_WORD_SCORE;
     }
@@ -55,9 +55,9 @@ public static class WordListManager
     /// <summary>
     /// Indexes are 1-based, so word i is stored under i + 1 and GetWordForIndex(0) returns "".
     /// </summary>
-    public static void LoadWordDictionaryNew(DictionaryScriptableObject obj)
+    public static void LoadWordDictionaryNew(DictionaryScriptableObject dictionary)
     {
-        scoreIndexDictMap = new Dictionary<string, int>(MAX_WORDS);
+        wordScoreDictMap = new Dictionary<string, int>(MAX_WORDS);
         indexWordDictMap = new Dictionary<int, string>(MAX_WORDS);
         wordIndexDictMap = new Dictionary<string, int>(MAX_WORDS);
         {
@@ -65,19 +65,19 @@ public static class WordListManager
             LoadExplicitWordsList();
         }
         goodWords = new List<string>();
-        // obj.scores must be at least as long as obj.words. A duplicate word keeps the last score
-        // and index but keeps its first index entry too.
-        for (int i = 0; i < obj.words.Length; i++)
+        // dictionary.scores must be at least as long as dictionary.words. A duplicate word keeps the
+        // last score and index but keeps its first index entry too.
+        for (int i = 0; i < dictionary.words.Length; i++)
         {
-            indexWordDictMap[i + 1] = obj.words[i];
-            scoreIndexDictMap[obj.words[i]] = obj.scores[i];
-            wordIndexDictMap[obj.words[i]] = i + 1;
+            indexWordDictMap[i + 1] = dictionary.words[i];
+            wordScoreDictMap[dictionary.words[i]] = dictionary.scores[i];
+            wordIndexDictMap[dictionary.words[i]] = i + 1;
 
             // Good words are 4 to 6 letters long, score above 110 and are not explicit.
-            if (obj.words[i].Length > 3 && obj.words[i].Length < 7 && obj.scores[i] > MIN_COMMON_WORD_SCORE
-                && !explicitWords.Contains(obj.words[i]))
+            if (dictionary.words[i].Length > 3 && dictionary.words[i].Length < 7 && dictionary.scores[i] > MIN_COMMON_WORD_SCORE
+                && !explicitWords.Contains(dictionary.words[i]))
             {
-                goodWords.Add(obj.words[i]);
+                goodWords.Add(dictionary.words[i]);
             }
         }
         dictionaryLoaded = true;
