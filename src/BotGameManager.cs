@@ -106,7 +106,7 @@ public class BotGameManager : MonoBehaviour
     {
         // A game already queued, already computed and waiting, or reporting generated moves is not
         // queued again. The queue is still pumped in case the worker is idle.
-        if ((CheckIfGameMoveScheduled(mpGame.GameId) || CheckIfGameMoveComputationInProgress(mpGame.GameId)) || mpGame.AreMovesGenerated())
+        if ((CheckIfGameMoveScheduled(mpGame.GameId) || CheckIfGameMoveComputed(mpGame.GameId)) || mpGame.AreMovesGenerated())
         {
             Debug.LogWarning("Scheduling ignored since already done/inprogress - 1");
             TriggerBotMoveForGames();
@@ -142,7 +142,7 @@ public class BotGameManager : MonoBehaviour
     {
         MultiPlayerGame mp = bwr.mp;
         RunWorkerCompletedEventHandler onCompleted = bwr.onCompleted;
-        if (CheckIfGameMoveScheduled(mp.GameId) || CheckIfGameMoveComputationInProgress(mp.GameId))
+        if (CheckIfGameMoveScheduled(mp.GameId) || CheckIfGameMoveComputed(mp.GameId))
         {
             TriggerBotMoveForGames();
             Debug.LogWarning("Scheduling ignored since already done/inprogress - 2");
@@ -183,7 +183,7 @@ public class BotGameManager : MonoBehaviour
         }
     }
 
-    bool CheckIfGameMoveComputationInProgress(string gameId)
+    bool CheckIfGameMoveComputed(string gameId)
     {
         foreach (var g in gamesToPerform)
         {
