@@ -169,12 +169,12 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         int count = TileRack.instance.TileRackParent.childCount;
         for (int i = 0; i < count; i++)
         {
-            TileRackSlot t = TileRack.instance.TileRackParent.GetChild(i).GetComponent<TileRackSlot>();
+            TileRackSlot slot = TileRack.instance.TileRackParent.GetChild(i).GetComponent<TileRackSlot>();
 
-            if (t.UiTile != null && !t.IsEmpty)
+            if (slot.UiTile != null && !slot.IsEmpty)
             {
 
-                filledSlots.Add(t);
+                filledSlots.Add(slot);
             }
         }
 
@@ -200,9 +200,9 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
 
                 if (g.CompareTag(TAG_RACK_SLOT))
                 {
-                    TileRackSlot t = g.GetComponent<TileRackSlot>();
+                    TileRackSlot rackSlot = g.GetComponent<TileRackSlot>();
 
-                    int currentSiblingIndex = t.transform.GetSiblingIndex();
+                    int currentSiblingIndex = rackSlot.transform.GetSiblingIndex();
 
                     // Over a slot at sibling 3, indexBefore is 2 and indexAfter is 4, so the new
                     // slot takes index 3.
