@@ -335,12 +335,9 @@ public class GameboardFTUEScreen : TweenedScreen
             usedRows.Add(bingoWordsAndScores[ROW_2_WORD][0]);
 
             string rack        = (string)args[0];
-            string wordToBePlayed = (string)args[1];
-            string firstSwap   = (string)args[2];
-            string secondSwap  = (string)args[3];
-            firstSwapLetters  = firstSwap;
-            secondSwapLetters = secondSwap;
-            wordToBePlayedInThisTurn = wordToBePlayed;
+            wordToBePlayedInThisTurn = (string)args[1];
+            firstSwapLetters  = (string)args[2];
+            secondSwapLetters = (string)args[3];
             // Tiles go back to the rack before the grid is cleared and the new letters are
             // assigned.
             Recall();
@@ -699,12 +696,12 @@ public class GameboardFTUEScreen : TweenedScreen
                         uiTile.transform.DOMoveY((userGridRows[rowIndex].BoardSlots[i].transform.position.y
                             + WORD_FORMED_MOVE_Y_OFFSET), WORD_FORMED_MOVE_Y_TIMER));
 
-            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + 0.2f + (i * (WORD_FORMED_MOVE_TIMER / count)),
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + WORD_FORMED_MOVE_DELAY + (i * (WORD_FORMED_MOVE_TIMER / count)),
                    uiTile.transform.DOMoveX(userGridRows[rowIndex].BoardSlots[i].transform.position.x, WORD_FORMED_MOVE_TIMER)
                    .SetEase(Ease.OutQuad)
                    .OnComplete(() => uiTile.TilePartile.SetActive(true)));
 
-            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + 0.2f + (i * (WORD_FORMED_MOVE_TIMER / count)),
+            wordFormedSequence.Insert(WORD_FORMED_TILE_FADE_DELAY + WORD_FORMED_MOVE_DELAY + (i * (WORD_FORMED_MOVE_TIMER / count)),
                     uiTile.transform.DOMoveY(userGridRows[rowIndex].BoardSlots[i].transform.position.y, WORD_FORMED_MOVE_TIMER)
                     .SetEase(Ease.InQuad));
 
@@ -748,17 +745,17 @@ public class GameboardFTUEScreen : TweenedScreen
     /// </summary>
     List<UITile> GetTilesInDragArea()
     { 
-        List < UITile> activeUiTiles = new List<UITile>();
+        List < UITile> tilesInDragArea = new List<UITile>();
 
         foreach (var uiTileRackSlot in _uiTileRackSlots)
         {
             if (uiTileRackSlot.transform.childCount > 0)
             {
                 UITile uiTile = uiTileRackSlot.transform.GetChild(0).GetComponent<UITile>();
-                activeUiTiles.Add(uiTile);
+                tilesInDragArea.Add(uiTile);
             }
         }
-        return activeUiTiles;
+        return tilesInDragArea;
     }
 
     private void PlayWordOnGrid(string wordPlayed, int rowIndex, string score)
