@@ -255,7 +255,7 @@ public class GameboardScreen : TweenedScreen {
             roundInfo.Append(" ");
             roundInfo.Append("OF");
             roundInfo.Append(" ");
-            roundInfo.Append(5.ToString());
+            roundInfo.Append(MultiPlayerGame.MAX_NO_OF_ROUNDS.ToString());
             roundInfoHeaderText.text = roundInfo.ToString();
         }
     }
@@ -1224,10 +1224,10 @@ public class GameboardScreen : TweenedScreen {
             return;
 
         #region Reset Rack Tiles
-        string charString = string.Empty;
+        string swappedOutLetters = string.Empty;
         for (int i = 0; i < listCount; i++)
         {
-            charString += uiTilesWithAChar[i].Ch;
+            swappedOutLetters += uiTilesWithAChar[i].Ch;
         }
 
         string oldLetterBag = associatedGame.CurrentPlayer.LetterBag;
@@ -1235,7 +1235,7 @@ public class GameboardScreen : TweenedScreen {
         // its end. For bag "ABCDE" and tiles "XY", the tiles become "AB" and the bag becomes
         // "CDEXY". The bag must hold at least as many letters as are being swapped.
         string newLetters = oldLetterBag.Substring(0, listCount);
-        oldLetterBag += charString;
+        oldLetterBag += swappedOutLetters;
 
         // The swapped-in tiles show their letter values for this round, as InitUITiles does.
         associatedGame.LBag.MakeLetterScoreMap(associatedGame.RoundNo < MultiPlayerGame.MAX_NO_OF_ROUNDS ? associatedGame.RoundNo + 1 : associatedGame.RoundNo);
@@ -1262,7 +1262,7 @@ public class GameboardScreen : TweenedScreen {
         SwapButton.RaiseOnSwapButtonShown(associatedGame);
         #endregion
 
-        Track.TrackCounter("game", associatedGame.GameId, "swap", charString + "," + newLetters, swapType, (associatedGame.RoundNo + 1).ToString(), associatedGame.GetOpponentRefId());
+        Track.TrackCounter("game", associatedGame.GameId, "swap", swappedOutLetters + "," + newLetters, swapType, (associatedGame.RoundNo + 1).ToString(), associatedGame.GetOpponentRefId());
     }
 
     public void OpenDebugMenu()
