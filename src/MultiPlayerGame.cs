@@ -1278,8 +1278,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         for (int i = 0; i < GridData[rowId].Count; i++) {
-            int val = (int) GridData[rowId][i];
-            encodedRow += val.ToString();
+            int code = (int) GridData[rowId][i];
+            encodedRow += code.ToString();
         }
 
         return encodedRow;
@@ -1297,8 +1297,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
                 for (int j = 0; j < kvp.Value.Length; j++) {
                     string val = kvp.Value[j].ToString();
-                    var score = int.Parse(val);
-                    gridMap[count].Add((ScoreMultiplier) score);
+                    var code = int.Parse(val);
+                    gridMap[count].Add((ScoreMultiplier) code);
                 }
 
                 count++;
@@ -1361,9 +1361,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     /// </summary>
     public IInitializable<StateMachineManager.GameStates> LoadCurrentState() {
         if (CurrentPlayer != null) {
-            var initializableState =
-                Initializable<StateMachineManager.GameStates>.Initialized(CurrentPlayer.GameStatus);
-            return initializableState;
+            return Initializable<StateMachineManager.GameStates>.Initialized(CurrentPlayer.GameStatus);
         }
 
         return null;
@@ -1695,7 +1693,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
                 // Words shorter than 3 or longer than 7 letters can never fit a row, because rows
                 // range from 3 to 7 slots.
-                if (wordLen < 3 || wordLen > 7) {
+                if (wordLen < STARTING_NO_OF_SLOTS || wordLen > 7) {
                     continue;
                 }
 
@@ -1733,7 +1731,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             }
 
             var noOfSlotsForRow = gridRowSlotsMap[i];
-            for (int j = 3; j <= noOfSlotsForRow; j++) {
+            for (int j = STARTING_NO_OF_SLOTS; j <= noOfSlotsForRow; j++) {
                 if (possibleMoves.ContainsKey(j)) {
                     List<string> matchingWords = possibleMoves[j];
                     foreach (var word in matchingWords) {
@@ -1775,9 +1773,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             // The attempt counter is a field that is never reset here, so the 500-attempt budget
             // is shared across calls. Once it runs out, the random pick made before the loop is
             // returned unchecked.
-            while (!moveFound && maxAttemptsToGenerate < MAX_ATTEMPTS) {
+            while (!moveFound && attemptsToGenerate < MAX_ATTEMPTS) {
                 selectedMove = Util.RandomFromList(possibleMovesSet);
-                maxAttemptsToGenerate++;
+                attemptsToGenerate++;
                 if (playBingo) {
                     // When aiming for a bingo, only words that exactly fill their row are
                     // accepted.
@@ -2062,7 +2060,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
 
     bool playBingo = false;
     public const int MAX_ATTEMPTS = 500;
-    private int maxAttemptsToGenerate = 0;
+    private int attemptsToGenerate = 0;
 
     private Dictionary<int, List<string>> possibleMoves;
 
@@ -2070,7 +2068,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         string gameView = string.Empty;
         string gamemode = string.Empty;
         string friendlyType = string.Empty;
-        string friendsReferalType = string.Empty;
+        string opponentRefId = string.Empty;
 
         // Tracking arguments are used only when exactly three are given, in the order view, mode
         // and friend type.
@@ -2081,9 +2079,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
         }
 
         var oppPd = ProfileManager.profileManager.GetProfile(GetOpponentRefId());
-        friendsReferalType = GetOpponentRefId();
+        opponentRefId = GetOpponentRefId();
         if (string.IsNullOrEmpty(friendlyType)) {
-            friendlyType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(friendsReferalType);
+            friendlyType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(opponentRefId);
         }
 
         // The opponent is reported as online as "1", or "0" when the profile is missing.
@@ -2095,7 +2093,7 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             O = gameView,
             F = gamemode,
             G = friendlyType,
-            S = friendsReferalType,
+            S = opponentRefId,
             Co = isOppOnlineStatus
         };
     }
@@ -2113,9 +2111,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             var refId = GetOpponentRefId();
             var pd = ProfileManager.profileManager.GetProfile(refId);
             var friendType = FriendsDataManager.FriendsDataManagerInstance.TypeOfFriend(refId);
-            string friendsReferalType = refId;
             string oppStatus = pd == null || !pd.IsOnline() ? "0" : "1";
-            Track.TrackCounter("game", this.GameId, "start", "", "", friendType, friendsReferalType, oppStatus);
+            Track.TrackCounter("game", this.GameId, "start", "", "", friendType, refId, oppStatus);
         }
     }
 
