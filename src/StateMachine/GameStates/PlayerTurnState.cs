@@ -95,10 +95,10 @@ namespace StateMachine.GameStates {
                     //perform corresponding actions if not
                     if (!this.InitialCheckForCompletion()) {
                         this.CommonEntryFunc();
-                        var statusData = this.game.GetLastPlayedSet(MultiPlayerGame.PlayerType.OPPONENT);
+                        var opponentLastSet = this.game.GetLastPlayedSet(MultiPlayerGame.PlayerType.OPPONENT);
                         //check if the last set played by opponent content is available and not already shown on screen
-                        if (this.game.RoundNo > 1 && this.mainGameBoard != null && !string.IsNullOrEmpty(statusData.LastWordPlayed)) {
-                            this.mainGameBoard.PlayOutLastWord(statusData, MultiPlayerGame.PlayerType.OPPONENT);
+                        if (this.game.RoundNo > 1 && this.mainGameBoard != null && !string.IsNullOrEmpty(opponentLastSet.LastWordPlayed)) {
+                            this.mainGameBoard.PlayOutLastWord(opponentLastSet, MultiPlayerGame.PlayerType.OPPONENT);
                         }
                     }
                 }
