@@ -294,8 +294,8 @@ public class LetterBag
         int count = 0;
         // Empty pieces are kept, so a letter at either end or repeated still counts. With rack
         // "AEA", splitting on "A" gives "", "E" and "", giving 2.
-        string[] words = rack.Split(new string[] { letter }, System.StringSplitOptions.None);
-        count = words.Length - 1;
+        string[] pieces = rack.Split(new string[] { letter }, System.StringSplitOptions.None);
+        count = pieces.Length - 1;
         return count;
     }
 
