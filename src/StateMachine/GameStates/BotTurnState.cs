@@ -139,20 +139,20 @@ namespace StateMachine.GameStates {
             }
 
             if (this.game.Duration <= 0) {
-                long time = 0;
+                long delay = 0;
                 switch (gameType) {
                     case MultiPlayerGame.BotGameType.BOT_INSTANT:
-                        time = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_MINUTES * min, PSConstants.SECONDS_IN_MINUTES * max);
+                        delay = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_MINUTES * min, PSConstants.SECONDS_IN_MINUTES * max);
                         break;
                     case MultiPlayerGame.BotGameType.BOT_SHORT:
-                        time = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_MINUTES * min, PSConstants.SECONDS_IN_MINUTES * max);
+                        delay = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_MINUTES * min, PSConstants.SECONDS_IN_MINUTES * max);
                         break;
                     case MultiPlayerGame.BotGameType.BOT_LONG:
-                        time = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_HOUR * min, PSConstants.SECONDS_IN_HOUR * max);
+                        delay = PSUtil.getRandomIntInRange(PSConstants.SECONDS_IN_HOUR * min, PSConstants.SECONDS_IN_HOUR * max);
                         break;
                 }
 
-                this.game.Duration = time;
+                this.game.Duration = delay;
                 this.game.SaveGame();
             }
 
