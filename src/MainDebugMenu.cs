@@ -7,7 +7,7 @@ using UnityEngine;
 public class MainDebugMenu:MonoBehaviour {
     
     private Vector2 _scrollPosition;
-    private int _screenWidth;
+    private int _menuWidth;
     private int _screenHeight;
     private Vector2 _startPos;
     private Rect _screenSpace;
@@ -28,13 +28,13 @@ public class MainDebugMenu:MonoBehaviour {
         _mainDebug = this;
         // The menu area spans two thirds of the screen width; the toggle zone is the 200 pixels
         // beyond it.
-        _screenWidth= Screen.width- Screen.width/3;
+        _menuWidth= Screen.width- Screen.width/3;
         inputPos = Vector2.zero;
         _screenHeight= Screen.height;
         _scrollPosition = Vector2.zero;
         _startPos = Vector2.zero; 
         
-        _screenSpace= new Rect(_startPos.x,_startPos.y,_screenWidth,_screenHeight);
+        _screenSpace= new Rect(_startPos.x,_startPos.y,_menuWidth,_screenHeight);
         // Debug starts hidden even though RenderMain is true, so the first corner touch closes
         // RenderMain and shows nothing.
         DisableAllDebug = true;
