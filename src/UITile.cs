@@ -111,10 +111,10 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
     {
         // drag started
 
-        List<RaycastResult> list = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(eventData, list);
+        List<RaycastResult> raycastResults = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(eventData, raycastResults);
 
-        startedFromTileRackArea = CheckIfPointerOverTileRackArea(list);
+        startedFromTileRackArea = CheckIfPointerOverTileRackArea(raycastResults);
 
         // The tile is moved under the drag parent before its position and anchors are reset, so
         // the reset applies relative to that parent.
@@ -131,23 +131,23 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         curPos.z = transform.position.z;
         transform.position = curPos;
 
-        List<RaycastResult> list = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(eventData, list);
+        List<RaycastResult> raycastResults = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(eventData, raycastResults);
 
-        if (!CheckIfPointerOverTileRackArea(list)) return;
+        if (!CheckIfPointerOverTileRackArea(raycastResults)) return;
 
         // A tile that is not on the rack opens one empty slot where the pointer enters it, so
         // OnEndDrag has a rack slot to drop the tile into.
         if (!tileRackSlotEnabled && _tileRackSlot == null)
         {
-            CheckAndEnableRackSlot(list, curPos);
+            CheckAndEnableRackSlot(raycastResults, curPos);
             tileRackSlotEnabled = true;
             return;
         }
 
         // Over another rack tile, that tile slides into the slot this tile holds and this tile
         // takes the tile's slot, so the gap follows the pointer along the rack.
-        UITile overlappedTile = GetOverlappedUITile(list);
+        UITile overlappedTile = GetOverlappedUITile(raycastResults);
         if (_tileRackSlot == null || overlappedTile == null || overlappedTile._tileRackSlot == null || uiTileShifitingInProgress) return;
 
         draggingTileTargetSlot = overlappedTile._tileRackSlot;
@@ -162,7 +162,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
     /// Picks the sibling index where a spare empty rack slot is inserted, then binds this tile to
     /// that slot. Only slots that currently hold a tile count towards the index.
     /// </summary>
-    private void CheckAndEnableRackSlot(List<RaycastResult> list,Vector2 curPos)
+    private void CheckAndEnableRackSlot(List<RaycastResult> raycastResults,Vector2 curPos)
     {
         List<TileRackSlot> filledSlots = new List<TileRackSlot>();
 
@@ -182,7 +182,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
 
         int indexBefore = -1;
         int indexAfter = -1;
-        int listCount = list.Count;
+        int listCount = raycastResults.Count;
 
 
         // With no occupied slots, the new slot always goes to the front.
@@ -194,7 +194,7 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         {
             for (int l = 0; l < listCount; l++)
             {
-                GameObject g = list[l].gameObject;
+                GameObject g = raycastResults[l].gameObject;
 
                 if (g == this.gameObject) continue;
 
@@ -270,20 +270,20 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
     
     public void OnEndDrag(PointerEventData eventData)
     {
-        List<RaycastResult> list = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(eventData, list);
+        List<RaycastResult> raycastResults = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(eventData, raycastResults);
 
 
         // Results are checked in raycast order. Another tile over the rack area sends the tile to
         // its rack slot; other tiles are skipped with continue, so a rack area or drag area found
         // further down still decides where the tile goes.
-        foreach (var result in list)
+        foreach (var result in raycastResults)
         {
             if (result.gameObject == this.gameObject) continue;
 
             if (result.gameObject.CompareTag(TAG_UI_TILE))
             {
-                bool overTileRackArea = CheckIfPointerOverTileRackArea(list);
+                bool overTileRackArea = CheckIfPointerOverTileRackArea(raycastResults);
 
                 if (overTileRackArea == true)
                 {
@@ -329,13 +329,13 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
             GoToRackSlot(true);
     }
 
-    private bool CheckIfPointerOnFirstOrLastRackSlot(List<RaycastResult> list)
+    private bool CheckIfPointerOnFirstOrLastRackSlot(List<RaycastResult> raycastResults)
     {
-        int count = list.Count;
+        int count = raycastResults.Count;
 
         for (int i = 0; i < count; i++)
         {
-            GameObject g = list[i].gameObject;
+            GameObject g = raycastResults[i].gameObject;
 
             if (g == this.gameObject) continue;
 
@@ -357,13 +357,13 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         return false;
     }
 
-    private bool CheckIfPointerOverUITile(List<RaycastResult> list)
+    private bool CheckIfPointerOverUITile(List<RaycastResult> raycastResults)
     {
-        int count = list.Count;
+        int count = raycastResults.Count;
 
         for (int i = 0; i < count; i++)
         {
-            GameObject g = list[i].gameObject;
+            GameObject g = raycastResults[i].gameObject;
 
             if (g == this.gameObject) continue;
 
@@ -376,14 +376,14 @@ public partial class UITile : MonoBehaviour, IDragHandler, IEndDragHandler, IBeg
         return false;
     }
 
-    private UITile GetOverlappedUITile(List<RaycastResult> list)
+    private UITile GetOverlappedUITile(List<RaycastResult> raycastResults)
     {
         UITile overlappedTile = null;
-        int count = list.Count;
+        int count = raycastResults.Count;
 
         for (int i = 0; i < count; i++)
         {
-            GameObject g = list[i].gameObject;
+            GameObject g = raycastResults[i].gameObject;
 
             if (g == this.gameObject) continue;
 
