@@ -542,10 +542,10 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             }
 
             GameCreated = obj.GetField(GAME_CREATED).i;
-            Enum.TryParse<GameType>(obj.GetField(GAME_TYPE).str, out GameType tempGameType);
-            GetGameType = tempGameType;
-            Enum.TryParse<BotGameType>(obj.GetField(BOT_GAME_TYPE).str, out BotGameType tempBotType);
-            GetBotGameType = tempBotType;
+            Enum.TryParse<GameType>(obj.GetField(GAME_TYPE).str, out GameType gameType);
+            GetGameType = gameType;
+            Enum.TryParse<BotGameType>(obj.GetField(BOT_GAME_TYPE).str, out BotGameType botGameType);
+            GetBotGameType = botGameType;
 
             GridData = DecodeGridData(obj.GetField(GRID_DATA).str);
         }
@@ -1125,14 +1125,14 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             playerMetaData.rowToRoundMapping = PSUtil.ConvertStringToIntIntDictionary(rowRoundString,
                 "[:]", "[*]");
 
-            StateMachineManager.GameStates tempGameStatus;
+            StateMachineManager.GameStates gameStatus;
             string gameStatusString = playerMetaJson.GetField(GAME_STATUS).str;
-            Enum.TryParse(gameStatusString, out tempGameStatus);
+            Enum.TryParse(gameStatusString, out gameStatus);
             // The server's game status is taken only for local copies, for the opponent, or when
             // there is no previous meta. Otherwise the current player's status stays as held on
             // this device, because the state machine owns it.
             if (localCopy || type == PlayerType.OPPONENT || previousMeta == null) {
-                playerMetaData.GameStatus = tempGameStatus;
+                playerMetaData.GameStatus = gameStatus;
                 GameCompletionType completionType;
                 string completionString = playerMetaJson.GetField(GAME_COMPLETION_STATUS).str;
                 Enum.TryParse(completionString, out completionType);
@@ -1889,9 +1889,9 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
             }
 
             if (MultiplayerGameDataManager.instance.MpGameDictionary[MultiplayerGameDataManager.MpListType.THIER_MOVE] != null) {
-                var theirMove = MultiplayerGameDataManager.instance.MpGameDictionary[
+                var theirMoveList = MultiplayerGameDataManager.instance.MpGameDictionary[
                     MultiplayerGameDataManager.MpListType.THIER_MOVE];
-                foreach (var mp in theirMove) {
+                foreach (var mp in theirMoveList) {
                     if (mp.GameId == gameId) {
                         game = mp;
                         return game;
@@ -1911,8 +1911,8 @@ public class MultiPlayerGame : IStateMachineLoader<StateMachineManager.GameState
     }
 
     public void SetCurrentGameAsCompleted() {
-        var stateObj = stateManager.AllStates[CurrentPlayer.GameStatus];
-        stateObj.MarkGameAsCompleted(this);
+        var state = stateManager.AllStates[CurrentPlayer.GameStatus];
+        state.MarkGameAsCompleted(this);
     }
 
     public bool IsGameExpiring() {
