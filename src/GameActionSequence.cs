@@ -16,14 +16,14 @@ public class GameActionSequence : MonoBehaviour
 
    public List<GameAction> seq;
 
-   public void Setup(GameActionSequenceScriptableObject ssObj, string sequenceName)
+   public void Setup(GameActionSequenceScriptableObject sequenceObject, string sequenceName)
    {
       seq = new List<GameAction>();
       sequence = sequenceName;
 
-      foreach(GameAction ga in ssObj.actionsList)
+      foreach(GameAction action in sequenceObject.actionsList)
       {
-         seq.Add(Instantiate(ga));
+         seq.Add(Instantiate(action));
       }
    }
    public void CompletedAGameActionInSeq()
