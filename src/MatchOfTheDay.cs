@@ -52,25 +52,25 @@ public class MatchOfTheDay
     /// <summary>
     /// Adds the match-of-the-day fields to the local game data.
     /// </summary>
-    public JSONObject GetMatchOfTheDayFields(JSONObject jobj)
+    public JSONObject GetMatchOfTheDayFields(JSONObject gameData)
     {
-        jobj.AddField(MOTD_REFID, refId);
-        jobj.AddField(MOTD_DAY, motdDay.ToString());
-        jobj.AddField(MOTD_PLAYED, played.ToString());
-        return jobj;
+        gameData.AddField(MOTD_REFID, refId);
+        gameData.AddField(MOTD_DAY, motdDay.ToString());
+        gameData.AddField(MOTD_PLAYED, played.ToString());
+        return gameData;
     }
 
     /// <summary>
     /// Reads back the fields GetMatchOfTheDayFields added; data saved before they existed keeps
     /// the defaults, so a match is picked on the next call.
     /// </summary>
-    public void SetMatchOfTheDayFields(JSONObject obj)
+    public void SetMatchOfTheDayFields(JSONObject gameData)
     {
-        if (obj.HasField(MOTD_REFID))
+        if (gameData.HasField(MOTD_REFID))
         {
-            refId = obj.GetField(MOTD_REFID).str;
-            long.TryParse(obj.GetField(MOTD_DAY).str, out motdDay);
-            bool.TryParse(obj.GetField(MOTD_PLAYED).str, out played);
+            refId = gameData.GetField(MOTD_REFID).str;
+            long.TryParse(gameData.GetField(MOTD_DAY).str, out motdDay);
+            bool.TryParse(gameData.GetField(MOTD_PLAYED).str, out played);
         }
     }
 
