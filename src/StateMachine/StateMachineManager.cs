@@ -151,12 +151,12 @@ namespace StateMachine {
         /// shown here fires on the shared machine, so the event applies to the machine's current
         /// state, which may differ from the stored status.
         /// </summary>
-        public void ApplyTurn(MultiPlayerGame game, Events events) {
+        public void ApplyTurn(MultiPlayerGame game, Events gameEvent) {
             if (!(this.machine != null && game != null) || game.CurrentPlayer.GameStatus == GameStates.NotSet) {
                 PSGameUtil.LoggerError("SaveStateContent", "machine not started/passing empty game/game status not yet set");
                 return;
             }
-            this.allStates[game.CurrentPlayer.GameStatus].TriggerState(events);
+            this.allStates[game.CurrentPlayer.GameStatus].TriggerState(gameEvent);
         }
 
         public enum GameConfigType {
