@@ -130,12 +130,12 @@ public class Util : PSUtil
 		{
 			SetPersistentDataPath();
 		}
-		bool isPersistentPathSet = false;
+		bool isInternalPathSet = false;
 		string toWritePath = persistentDataPath;
 		if (PlayerPrefs.HasKey("INTERNAL_PATH"))
 		{
 			toWritePath = PlayerPrefs.GetString("INTERNAL_PATH");
-			isPersistentPathSet = true;
+			isInternalPathSet = true;
 		}
 		try
 		{
@@ -145,7 +145,7 @@ public class Util : PSUtil
 		{
 			// With no INTERNAL_PATH set there is nowhere else to write, so the failure goes to the
 			// caller. The retry below is not guarded, so a second failure also throws to the caller.
-			if (isPersistentPathSet)
+			if (isInternalPathSet)
 			{
 				Debug.LogError("Cannot write to internal storage: " + filename + ". Exception : " + e);
 				toWritePath = persistentDataPath;
@@ -321,13 +321,13 @@ public class Util : PSUtil
 		}
 		// Checks each space-separated word, in lower case, against the swear list. Punctuation
 		// stuck to a word makes it miss the list.
-		string[] arr = Regex.Split(name, " ");
+		string[] words = Regex.Split(name, " ");
 
-		if (arr.Length > 0)
+		if (words.Length > 0)
 		{
-			for (int i = 0; i < arr.Length; i++)
+			for (int i = 0; i < words.Length; i++)
 			{
-				if (Constants.SWEAR_WORDS.Contains(arr[i].ToLower()))
+				if (Constants.SWEAR_WORDS.Contains(words[i].ToLower()))
 				{
 					return false;
 				}
@@ -436,7 +436,6 @@ public class Util : PSUtil
     /// <returns></returns>
     public static int RandomIntExcept(int maxRange, List<int> excludedNumbersList)
     {
-        System.Random randomObj = PSUtil.randomObj;
         int randomNumber;
         if (maxRange - excludedNumbersList.Count > 0)
         {
@@ -525,14 +524,14 @@ public class Util : PSUtil
 
 		if (PSUtil.Platform == PSConstants.CLIENT_ANDROID)
 		{
-			string str = message + " " + url;
+			string shareText = message + " " + url;
 
 			AndroidJavaClass clazz = new AndroidJavaClass("unityutilities.Util");
-			clazz.CallStatic("ShareTo", application, str, file);
+			clazz.CallStatic("ShareTo", application, shareText, file);
 		}
 	}
 
-	public static void FireFirstLaunchTracking(string p)
+	public static void FireFirstLaunchTracking(string eventName)
 	{
 	}
 
