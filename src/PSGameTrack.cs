@@ -604,8 +604,8 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
         {
             // Each scheduled entry is parsed back, and its Cc must be numeric or Convert throws.
             Tracking t = new Tracking(new JSONObject(scheduledTracking[i]));
-            long tTime = System.Convert.ToInt64(t.Cc);
-            if (tTime < expiryTime)
+            long trackedTime = System.Convert.ToInt64(t.Cc);
+            if (trackedTime < expiryTime)
             {
                 toBeDeleted.Add(scheduledTracking[i]);
             }
@@ -728,9 +728,9 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
                     deserializedTrackingDataList = deserializedTrackingDataList.GetRange(deserializedTrackingDataList.Count - MAX_TRACKING_COUNT_LOAD, MAX_TRACKING_COUNT_LOAD);
                 }
 
-                foreach (string dtd in deserializedTrackingDataList)
+                foreach (string compressedTracking in deserializedTrackingDataList)
                 {
-                    trackingData.Add(new Tracking(dtd));
+                    trackingData.Add(new Tracking(compressedTracking));
                 }
                 lastSync = System.Convert.ToInt64(obj.GetField("lastSync").str);
                 localLastSync = System.Convert.ToInt64(obj.GetField("localLastSync").str);
@@ -787,26 +787,26 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
     public void HandleServerResponse(string data)
     {
         JSONObject respJson = new JSONObject(data);
-        string a = respJson.GetField("a").str;
-        string c = respJson.GetField("c").str;
-        bool s = respJson.GetField("s").b;
-        if (c == PSConstants.NetworkController.track.ToString()
-            && a == PSConstants.ActionController.sync.ToString())
+        string action = respJson.GetField("a").str;
+        string controller = respJson.GetField("c").str;
+        bool success = respJson.GetField("s").b;
+        if (controller == PSConstants.NetworkController.track.ToString()
+            && action == PSConstants.ActionController.sync.ToString())
         {
             JSONObject respData = respJson.GetField("d");
             // lastSync updates on every track sync response, even when nothing is removed.
             lastSync = respData.GetField("lastSync").i;
 
             int savedTrackId = System.Convert.ToInt32(respData.GetField("trackId").str);   //savedTrackId is id of tracking which is saved to server sucessfully.
-            int savedTrackOffset = 0;
-            if(s == false)
+            int savedTrackCount = 0;
+            if(success == false)
             {
                 //manual check as if server does not sneds s=true then server hasnt process the tracks.
-                savedTrackOffset = 1;
+                savedTrackCount = 1;
             }
             else
             {
-                savedTrackOffset = System.Convert.ToInt32(respData.GetField("savedCount").str);
+                savedTrackCount = System.Convert.ToInt32(respData.GetField("savedCount").str);
             }
 
             // Events are removed only when the acknowledged id matches the head of the queue, so
@@ -814,7 +814,7 @@ public class Track : MonoBehaviour, PSGameManager.IGameData, PSGameManager.IRegi
             // the queue length.
             if ((trackingData.Count > 0) && (savedTrackId == trackingData[0].TrackId))
             {
-                trackingData.RemoveRange(0, savedTrackOffset);
+                trackingData.RemoveRange(0, savedTrackCount);
             }
         }
     }
