@@ -43,13 +43,13 @@ public class Variant {
     }
 
     public static Variant Decode(string data) {
-        string[] variant_data = data.Split('|');
+        string[] variantFields = data.Split('|');
         Variant variant = new Variant();
         // A missing '|' throws IndexOutOfRange, and unparsable parts become 0.
-        int.TryParse(variant_data[0], out variant.name);
+        int.TryParse(variantFields[0], out variant.name);
         // float text is culture-dependent, so a decimal comma in Encode may not parse back the
         // same way.
-        float.TryParse(variant_data[1], out variant.prob);
+        float.TryParse(variantFields[1], out variant.prob);
         return variant;
     }
 
@@ -143,7 +143,7 @@ public class Experiment {
             this.variants.Add(variant);
         }
         // A missing chosenVariant means control (0).
-        this.chosenVariant = 0;
+        this.chosenVariant = PSConstants.EXP_VAR_CONTROL;
         if (experimentJson.HasField("chosenVariant")) {
             chosenVariant = (int)experimentJson.GetField("chosenVariant").i;
         }
@@ -168,10 +168,10 @@ public class Experiment {
     /// </summary>
     public int getChosenVariant() {
         if (!this.checkAllowed()) {
-            return 0;
+            return PSConstants.EXP_VAR_CONTROL;
         }
-        if (this.chosenVariant == 0) {
-            return 0;
+        if (this.chosenVariant == PSConstants.EXP_VAR_CONTROL) {
+            return PSConstants.EXP_VAR_CONTROL;
         }
         return this.chosenVariant;
     }
@@ -218,16 +218,16 @@ public class Experiment {
     }
 
     public static Experiment Decode(string data) {
-        string[] parseData = data.Split(';');
+        string[] fields = data.Split(';');
         Experiment experiment = new Experiment();
-        experiment.expName = parseData[0];
+        experiment.expName = fields[0];
         // Fields that fail to parse stay 0, and fewer than 7 parts throws.
-        int.TryParse(parseData[1], out experiment.version);
-        experiment.variants = Variant.Deserialise(PSUtil.ConvertStringToStringList(parseData[2], Variant.DELIMITER_FOR_VARIANTS));
-        int.TryParse(parseData[3], out experiment.chosenVariant);
-        int.TryParse(parseData[4], out experiment.gaDim);
-        int.TryParse(parseData[5], out experiment.androidSwitch);
-        int.TryParse(parseData[6], out experiment.iosSwitch);
+        int.TryParse(fields[1], out experiment.version);
+        experiment.variants = Variant.Deserialise(PSUtil.ConvertStringToStringList(fields[2], Variant.DELIMITER_FOR_VARIANTS));
+        int.TryParse(fields[3], out experiment.chosenVariant);
+        int.TryParse(fields[4], out experiment.gaDim);
+        int.TryParse(fields[5], out experiment.androidSwitch);
+        int.TryParse(fields[6], out experiment.iosSwitch);
 
         return experiment;
     }
@@ -239,7 +239,7 @@ public class Experiment {
     public int allocateVariant() {
         bool isAllowed = this.checkAllowed();
         if (!isAllowed) {
-            return 0;
+            return PSConstants.EXP_VAR_CONTROL;
         }
         float cumulativeProb = 0;
         int i;
@@ -252,7 +252,7 @@ public class Experiment {
         }
         // When the probabilities sum to less than 1, the rest of the range maps to control.
         if (i == variants.Count) {
-            this.chosenVariant = 0;
+            this.chosenVariant = PSConstants.EXP_VAR_CONTROL;
         }
         else {
             this.chosenVariant = variants[i].Name;
