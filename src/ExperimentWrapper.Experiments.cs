@@ -55,12 +55,12 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
         {
             hardCodedExpsOnDevice = hardCodedExpsIos;
         }
-        var list = DecodeGameExpData(hardCodedExpsOnDevice);
+        var hardCodedExpList = DecodeGameExpData(hardCodedExpsOnDevice);
         var namesArr = new List<string>();
-        for (var i = 0; i < list.Count; i++) {
-            var obj = list[i];
+        for (var i = 0; i < hardCodedExpList.Count; i++) {
+            var expJson = hardCodedExpList[i];
             Experiment exp = new Experiment();
-            exp.initWithExp(obj);
+            exp.initWithExp(expJson);
             var name = exp.ExpName;
             var version = exp.Version;
             var gaDim = exp.GaDim;
@@ -224,7 +224,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
     {
         Experiment exp = GetExperiment(expName);
         // Missing, unavailable or not-yet-loaded experiments read as variant 0, the control.
-        int chosenVariant = 0;
+        int chosenVariant = PSConstants.EXP_VAR_CONTROL;
         if (exp != null) {
             chosenVariant = exp.getChosenVariant();
         }
@@ -235,13 +235,13 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
     {
         List<JSONObject> list = new List<JSONObject>();
         if (encodedStr == "" || encodedStr == null) return list;
-        var arr = encodedStr.Split(',');
-        foreach (var elm in arr) {
-            if (elm.Equals(""))
+        var encodedExps = encodedStr.Split(',');
+        foreach (var encodedExp in encodedExps) {
+            if (encodedExp.Equals(""))
                 continue;
             // Each entry is name:version:variant, e.g. "layout_experiment:2:1"; fewer than three
             // fields throws IndexOutOfRangeException.
-            var expElem = elm.Split(':');
+            var expElem = encodedExp.Split(':');
             JSONObject obj = new JSONObject();
             obj.AddField("expName", expElem[0]);
             obj.AddField("version", expElem[1]);
@@ -251,11 +251,11 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
         return list;
     }
 
-    private static string EncodeUserExpData(Dictionary<string, Experiment> obj)
+    private static string EncodeUserExpData(Dictionary<string, Experiment> experimentsMap)
     {
         string expEncNames = null;
-        foreach (var elm in obj) {
-            var expObj = elm.Value;
+        foreach (var entry in experimentsMap) {
+            var expObj = entry.Value;
             var expElem = expObj.ExpName + ":" + System.Convert.ToString(expObj.Version) + ":" +
                           System.Convert.ToString(expObj.getChosenVariant());
             // Comma-joined without a trailing separator, e.g. "a:1:0,b:2:1"; the result is null
@@ -272,10 +272,10 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
     private static List<JSONObject> DecodeGameExpData(string encoding)
     {
         var list = new List<JSONObject>();
-        var arr = encoding.Split(';');
-        foreach (var elm in arr) {
-            if (elm == "") continue;
-            var expElem = elm.Split(':');
+        var encodedExps = encoding.Split(';');
+        foreach (var encodedExp in encodedExps) {
+            if (encodedExp == "") continue;
+            var expElem = encodedExp.Split(':');
             JSONObject obj = new JSONObject();
 
             obj.AddField("expName", expElem[0]);
@@ -286,12 +286,12 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
 
             // Strips the surrounding brackets before splitting, so the last field must be
             // bracketed; "[0.5,0.5]" yields two variants with prob 0.5.
-            var variant = expElem[5].Substring(1, expElem[5].Length - 2).Split(',');
-            var varArr = new JSONObject[variant.Length];
-            for (var j = 0; j < variant.Length; j++) {
+            var variantProbs = expElem[5].Substring(1, expElem[5].Length - 2).Split(',');
+            var varArr = new JSONObject[variantProbs.Length];
+            for (var j = 0; j < variantProbs.Length; j++) {
                 JSONObject variantObj = new JSONObject();
                 variantObj.AddField("name", j);
-                variantObj.AddField("prob", (float)System.Convert.ToDouble(variant[j], System.Globalization.CultureInfo.InvariantCulture));
+                variantObj.AddField("prob", (float)System.Convert.ToDouble(variantProbs[j], System.Globalization.CultureInfo.InvariantCulture));
                 varArr[j] = variantObj;
             }
             obj.AddField("variant", new JSONObject(varArr));
@@ -425,7 +425,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
                 var version = exp.Version;
                 var gaDim = exp.GaDim;
                 namesArr.Add(name);
-                var allocateFresh = false;
+                var trackAllocation = false;
                 var expKey = name + "_" + System.Convert.ToString(version);
                 var existingExpObj = ExperimentWrapper.GetExperiment(name);
                 int variant;
@@ -436,19 +436,18 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
                     variant = exp.assignVariant((int)allocatedExps.GetField(expKey).i);
                 } else if (existingExpObj != null && existingExpObj.Version == version) {
                     variant = exp.assignVariant(existingExpObj.getChosenVariant());
-                    allocateFresh = true;
+                    trackAllocation = true;
                 } else if (existingExpObj != null && existingExpObj.Version < 0) {
                     variant = existingExpObj.getChosenVariant();
                     exp = existingExpObj;
                 } else {
                     variant = exp.allocateVariant();
-                    allocateFresh = true;
+                    trackAllocation = true;
                 }
-                if (allocateFresh) {
+                if (trackAllocation) {
                     SaveExpAllocationForTracking(name, version, variant, gaDim);
                 }
 
-                var stateChanged = true;
                 var userKeyAltered = true;
                 // For a different user or an experiment not held locally, the change flag stays
                 // true and the server is updated.
