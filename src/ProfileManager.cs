@@ -205,21 +205,21 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 		}
 	}
 
-    public void SendMultipleProfilesSyncRequests (HashSet<string> ridArr) {
+    public void SendMultipleProfilesSyncRequests (HashSet<string> rids) {
 		JSONObject reqJson = new JSONObject ();
 		string ridsAppended = null;
-		int k = 0;
-		for (int i = 0; i < ridArr.Count; i++) {
-			string rid = ridArr.ElementAt (i);
-			k++;
+		int ridCount = 0;
+		for (int i = 0; i < rids.Count; i++) {
+			string rid = rids.ElementAt (i);
+			ridCount++;
 			if (ridsAppended == null) {
 				ridsAppended = rid;
 			} else {
 				ridsAppended += "," + rid;
 			}
-			// Flushes when k+1 is a multiple of 20 or at the last refid. The first batch holds 19
+			// Flushes when ridCount+1 is a multiple of 20 or at the last refid. The first batch holds 19
 			// refids and later ones hold 20, e.g. 45 refids go out as 19, 20 and 6.
-			if ((k + 1) % 20 == 0 || i == ridArr.Count - 1) {
+			if ((ridCount + 1) % 20 == 0 || i == rids.Count - 1) {
 				if (ridsAppended != null) {
 					reqJson.SetField (RIDS, ridsAppended);
 
@@ -367,20 +367,20 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 	}
 
 	public string GetBotStatsString() {
-		string retString = "";
+		string botStatsString = "";
 		foreach (string refId in profileMap.Keys) {
 			if (refId.Contains ("%BOT%") == true) {
 				ProfileData profile = profileMap [refId];
-				if (retString != "") {
-					retString += ",";
+				if (botStatsString != "") {
+					botStatsString += ",";
 				}
 				// Each entry has the form "refid:wins:losses", joined by commas, e.g.
 				// "a%BOT%:12:8,b%BOT%:3:4". DecodeDownloadedBotStats parses the same form.
-				retString += profile.RefId + ":" + profile.TotalWins + ":" + profile.TotalLosses;
+				botStatsString += profile.RefId + ":" + profile.TotalWins + ":" + profile.TotalLosses;
 
 			}
 		}
-		return retString;
+		return botStatsString;
 	}
 
 	public void DecodeDownloadedBotStats(string botStatsString) {
@@ -431,9 +431,9 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
              {
                 profile = GetProfile(refId);
                 // Find max days won 
-                Stat multibot = Stat.GetMultiBotInfo(refId);
-                if (multibot == null) { continue; }
-                originalWinPercentage = multibot.winPercentage;
+                Stat botInfo = Stat.GetMultiBotInfo(refId);
+                if (botInfo == null) { continue; }
+                originalWinPercentage = botInfo.winPercentage;
                 // Integer division rounds down. For 3 days at 60%, daysWon = 180/100 = 1 and
                 // losses = 2.
                 daysWon = daysPassed * originalWinPercentage / 100;
