@@ -101,7 +101,7 @@ public class PSJobManager : MonoBehaviour
     /// <param name="curManager">The manager that finished its initialization.</param>
     public static void OnManagersSynced(IManager curManager)
     {
-        string latestManager = string.Empty;
+        string unsyncedManager = string.Empty;
         // Once everything has synced, later completions do nothing until ResetSync clears the
         // flag.
         if (AllEntitiesSynced == true)
@@ -111,28 +111,28 @@ public class PSJobManager : MonoBehaviour
         else
         {
             // Check if all initializable entities are complete
-            bool canproceed = true;
+            bool allSynced = true;
             // Stops at the first unsynced manager in sort order, so only that manager's name is
             // logged.
             foreach (IManager m in sortedList)
             {
                 if (!m.IsSyncComplete())
                 {
-                    canproceed = false;
-                    latestManager = m.GetType().Name;
+                    allSynced = false;
+                    unsyncedManager = m.GetType().Name;
                     break;
                 }
             }
 
-            AllEntitiesSynced = canproceed;
-            if (canproceed)
+            AllEntitiesSynced = allSynced;
+            if (allSynced)
             {
                 Debug.LogError("All Entities are synced");
                 PSEngineEvents.RaiseOnAllEntitiesSynced();
             }
             else
             {
-                PSGameUtil.LoggerUtil("OnManagerSynced", "Failed To Sync" + latestManager);
+                PSGameUtil.LoggerUtil("OnManagerSynced", "Failed To Sync" + unsyncedManager);
             }
         }
     }
