@@ -79,15 +79,15 @@ public class PSGameManager : MonoBehaviour
             {
                 for (var fileNum = 0; fileNum < managerEntity.Value.FileNames.Count; fileNum++)
                 {
-                    var reservedAllScripts = new JSONObject();
-                    var reservedScriptObj = new JSONObject();
+                    var resetAllScripts = new JSONObject();
+                    var resetScriptObj = new JSONObject();
                     var fileName = managerEntity.Value.FileNames[fileNum];
-                    reservedScriptObj.AddField(managerEntity.Key, managerEntity.Value.GameData.ResetContent());
-                    reservedAllScripts.AddField("scriptsData", reservedScriptObj);
-                    Util.WriteTextToFile(fileName, reservedAllScripts.Print());
+                    resetScriptObj.AddField(managerEntity.Key, managerEntity.Value.GameData.ResetContent());
+                    resetAllScripts.AddField("scriptsData", resetScriptObj);
+                    Util.WriteTextToFile(fileName, resetAllScripts.Print());
 #if UNITY_EDITOR
                     Debug.LogError(fileName);
-                    Debug.LogError(reservedAllScripts.Print());
+                    Debug.LogError(resetAllScripts.Print());
 #endif
                 }
             }
@@ -241,8 +241,8 @@ public class PSGameManager : MonoBehaviour
         {
             if (!forceSave)
                 return;
-            var engineType = PSGameUtil.GetRegisteredManager(manager);
-            DoLocalSyncManager(engineType);            
+            var registeredManager = PSGameUtil.GetRegisteredManager(manager);
+            DoLocalSyncManager(registeredManager);            
         }
         else
             DoLocalSync();
@@ -264,9 +264,9 @@ public class PSGameManager : MonoBehaviour
             SaveInProgress = true;
             while (requestSavesQueue.Count > 0)
             {
-                var engineTypeStr = PSGameUtil.CompleteSaveContent();
-                var engineType = PSGameUtil.RegisteredManagers[engineTypeStr];
-                DoLocalSyncManager(engineType);
+                var managerName = PSGameUtil.CompleteSaveContent();
+                var registeredManager = PSGameUtil.RegisteredManagers[managerName];
+                DoLocalSyncManager(registeredManager);
             }
             SaveInProgress = false;
         }
@@ -302,8 +302,8 @@ public class PSGameManager : MonoBehaviour
         {
             if (!forceSave)
                 return;
-            var engineType = PSGameUtil.GetRegisteredManager(managerToSync);
-            DoCloudSyncManager(engineType,forceSave);
+            var registeredManager = PSGameUtil.GetRegisteredManager(managerToSync);
+            DoCloudSyncManager(registeredManager,forceSave);
         }
         else
             DoCloudSync();
@@ -324,9 +324,9 @@ public class PSGameManager : MonoBehaviour
             CloudSyncInProgress = true;
             while (requestSyncsQueue.Count > 0)
             {
-                var engineTypeStr = PSGameUtil.CompleteSyncContent();
-                var engineType = PSGameUtil.RegisteredManagers[engineTypeStr];
-                DoCloudSyncManager(engineType);
+                var managerName = PSGameUtil.CompleteSyncContent();
+                var registeredManager = PSGameUtil.RegisteredManagers[managerName];
+                DoCloudSyncManager(registeredManager);
             }
 
             CloudSyncInProgress = false;

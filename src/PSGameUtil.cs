@@ -135,7 +135,7 @@ public class PSGameUtil
     {
         // Managers are keyed by class name, so two instances of one type cannot both register; the
         // second is ignored.
-        var registeredManager = manager.GetType().Name;
+        var managerName = manager.GetType().Name;
 
         if (ConnectionWrapper.Conn != null)
         {
@@ -149,10 +149,10 @@ public class PSGameUtil
                 registeredFilesToRead.Add(fileName);
         }       
 
-        var value = new ComponentTypeRegistry(manager, fileNames, actionType);
-        if (!RegisteredManagers.ContainsKey(registeredManager))
+        var registry = new ComponentTypeRegistry(manager, fileNames, actionType);
+        if (!RegisteredManagers.ContainsKey(managerName))
         {
-            RegisteredManagers.Add(registeredManager, value);
+            RegisteredManagers.Add(managerName, registry);
         }else
         {
             LoggerUtil("MapComponentToContent","Trying to add managers again?");
