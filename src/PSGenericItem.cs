@@ -11,7 +11,7 @@ public class PSGenericItem : MonoBehaviour
 				RenderItem = false;
 		 }
 
-		 OnBackPressed();
+		 DrawBackButton();
 	}
 
 	public void Awake()
@@ -19,7 +19,7 @@ public class PSGenericItem : MonoBehaviour
 		RenderItem = true;
 	}
 
-	public void OnBackPressed()
+	public void DrawBackButton()
 	{
 		if (!RenderItem)
 		{
