@@ -54,18 +54,18 @@ public class Experiments
             }
             else
             {
-                bool val = false;
-                int prob = PSUtil.getRandomIntInRange(0, 100);
-                if (prob < 50)
+                bool loginFlow = false;
+                int roll = PSUtil.getRandomIntInRange(0, 100);
+                if (roll < 50)
                 {
-                    val = true;
+                    loginFlow = true;
                     PlayerPrefs.SetInt("WO_loginflow", 1);
                 }
                 else
                 {
                     PlayerPrefs.SetInt("WO_loginflow", 0);
                 }
-                return val;
+                return loginFlow;
 
 
             }

@@ -70,10 +70,10 @@ public class FTUEManager {
     if(FtueSeen == null || FtueSeen.Count <= 0)
       return ftueString;
 
-    foreach(KeyValuePair<string, bool> p in FtueSeen)
+    foreach(KeyValuePair<string, bool> ftue in FtueSeen)
     {
-      if(p.Value) {
-        ftueString += p.Key + ":";
+      if(ftue.Value) {
+        ftueString += ftue.Key + ":";
       }
     }
 

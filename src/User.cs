@@ -130,10 +130,10 @@ public class User : UserWrapper
         }
     }
 
-    static bool triggerDone = true;
+    static bool loginCompleted = true;
     public static bool LoginCompleted
     {
-        get { return triggerDone; }
+        get { return loginCompleted; }
     }
 
     public static void TriggerNextSync()
