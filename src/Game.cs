@@ -91,13 +91,13 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 	public int TotalTurnCount {
 		get {return _totalTurnCount;}
 		set{
-			bool statsUpdate = false;
+			bool rebuildBestMatches = false;
 			// The best-match list is rebuilt only when the count moves up from exactly 10, 30 or
 			// 60, so passing one of those marks triggers it once. Jumping past a mark without
 			// landing on it first does not trigger it.
 			if(_totalTurnCount==10 || _totalTurnCount==30 ||_totalTurnCount == 60){
 				if(value > _totalTurnCount){
-					statsUpdate = true;
+					rebuildBestMatches = true;
 				}
 			}
 			// The old value must be checked before this assignment, because the threshold test
@@ -106,7 +106,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 			// Every assignment raises the move-played event, including the bulk restore in
 			// SetGameData, not only real turns.
 			GameEvents.RaiseOnMovePlayed();
-			if(statsUpdate && _totalTurnCount>0){
+			if(rebuildBestMatches && _totalTurnCount>0){
 				RandomPlayersDataManager.instance.MakeBestMatchList();
 			}
 		}
@@ -775,7 +775,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 			gameInfo.AddField(CURRENT_WIN_STREAK_LEVEL, CurWinStreakAtLevel.ToString());
 
       string ftueSeenData = FTUEManager.Instance.EncodeFTUESeenData();
-			gameInfo.AddField("ftue", ftueSeenData);
+			gameInfo.AddField(FTUEManager.FTUE_SEEN, ftueSeenData);
 
 			string encodedWowMoments = EncodeWowMoments();
 			gameInfo.AddField(WOW_MOMENTS, encodedWowMoments);
@@ -904,7 +904,7 @@ public class Game : PSGameManager.IGameData, PSJobManager.IManager {
 				bool.TryParse(gameData.GetField(IS_PAYER).str, out isPayer);
 			}
 
-			FTUEManager.Instance.DecodeFTUESeen(gameData.GetField("ftue").str);
+			FTUEManager.Instance.DecodeFTUESeen(gameData.GetField(FTUEManager.FTUE_SEEN).str);
 			DecodeWowMoments(gameData.GetField(WOW_MOMENTS).str);
 			DecodeUniqueWords(gameData.GetField(UNIQUE_WORDS_FORMED).str);
 		}catch(Exception e){
