@@ -235,9 +235,9 @@ public class Runtime : RuntimeWrapper
             if (botProbabilityStr != "")
             {
                 var category_prob = botProbabilityStr.Split(':');
-                foreach (var val in category_prob)
+                foreach (var category in category_prob)
                 {
-                    var split = val.Split('#');
+                    var split = category.Split('#');
                     // The result of TryParse is ignored; an unknown name leaves botGameType at the
                     // enum default, and the weight is then stored under that type.
                     Enum.TryParse(split[0], out MultiPlayerGame.BotGameType botGameType);
@@ -278,18 +278,18 @@ public class Runtime : RuntimeWrapper
             // Version is from 0 to 2
             // If there is some problem fetching the version
             // send the default value
-            JSONObject ret = new JSONObject();
+            JSONObject versions = new JSONObject();
             // Each of the keys sytezo_qc_ab_0 to _2 falls back to 0 on its own when it is empty.
             for (int i = 0; i <= 2; i++)
             {
                 String versionFromRt = RuntimeWrapper.GetRuntimeString("sytezo_qc_ab_" + i);
                 if (!versionFromRt.Equals(""))
-                    ret.AddField("sytezo_qc_ab_" + i, int.Parse(versionFromRt));
+                    versions.AddField("sytezo_qc_ab_" + i, int.Parse(versionFromRt));
                 else
-                    ret.AddField("sytezo_qc_ab_" + i, 0);
+                    versions.AddField("sytezo_qc_ab_" + i, 0);
             }
 
-            return ret;
+            return versions;
         }
     }
 

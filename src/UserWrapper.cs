@@ -810,62 +810,62 @@ public abstract class UserWrapper : PSGameManager.IGameData , PSGameManager.IReg
     {
         // Fields by index: 0 refId, 1 created, 2 lastUpdate, 4 syncId, 5 platform id, 6 login
         // type, 7 email, 9 name, 11 gender. Indexes 3, 8 and 10 are not read.
-        string[] strArr = data.Split(USER_SEPARATOR);
+        string[] fields = data.Split(USER_SEPARATOR);
 
         // A record with fewer than 12 fields is ignored entirely. Empty fields never overwrite
         // existing values.
-        if (strArr.Length < 12)
+        if (fields.Length < 12)
             return;
 
-        if (!string.IsNullOrEmpty(strArr[0]))
-            refId = strArr[0];
+        if (!string.IsNullOrEmpty(fields[0]))
+            refId = fields[0];
 
-        if (!string.IsNullOrEmpty(strArr[1]))
-            created = strArr[1];
+        if (!string.IsNullOrEmpty(fields[1]))
+            created = fields[1];
 
-        if (!string.IsNullOrEmpty(strArr[2]))
-            lastUpdate = strArr[2];
+        if (!string.IsNullOrEmpty(fields[2]))
+            lastUpdate = fields[2];
 
-        if (!string.IsNullOrEmpty(strArr[4]))
-            syncId = strArr[4];
+        if (!string.IsNullOrEmpty(fields[4]))
+            syncId = fields[4];
 
         // The platform id in field 5 goes to the slot matching the login type in field 6. With no
         // login type, it is taken as a Facebook id.
-        if (!string.IsNullOrEmpty(strArr[6]))
+        if (!string.IsNullOrEmpty(fields[6]))
         {
-            lt = strArr[6];
+            lt = fields[6];
             // Because lt was just assigned, LoginType below reflects the server's value.
-            if (!string.IsNullOrEmpty(strArr[5]))
+            if (!string.IsNullOrEmpty(fields[5]))
             {
                 if (LoginType == LoginTypeEnum.LOGIN_TYPE_FB)
                 {
-                        fbbid = strArr[5];
+                        fbbid = fields[5];
                 }
                 else if (LoginType == LoginTypeEnum.LOGIN_TYPE_APPLE)
                 {
-                    appleid = strArr[5];
+                    appleid = fields[5];
                 }
                 else if (LoginType == LoginTypeEnum.LOGIN_TYPE_GOOGLE)
                 {
-                    googleid = strArr[5];
+                    googleid = fields[5];
                 }
             }
         }
         else
         {
-            if (!string.IsNullOrEmpty(strArr[5]))
-                FbId = strArr[5];
+            if (!string.IsNullOrEmpty(fields[5]))
+                FbId = fields[5];
         }
 
 
-        if (!string.IsNullOrEmpty(strArr[7]))
-            Email = strArr[7];
+        if (!string.IsNullOrEmpty(fields[7]))
+            Email = fields[7];
 
-        if (!string.IsNullOrEmpty(strArr[9]))
-            Name = strArr[9];
+        if (!string.IsNullOrEmpty(fields[9]))
+            Name = fields[9];
 
-        if (!string.IsNullOrEmpty(strArr[11]))
-            gender = strArr[11];
+        if (!string.IsNullOrEmpty(fields[11]))
+            gender = fields[11];
     }
 
     public JSONObject GetUserInfo(JSONObject jObj)
@@ -1067,8 +1067,8 @@ public abstract class UserWrapper : PSGameManager.IGameData , PSGameManager.IReg
         String data = Util.LoadTextFromFile("playerInfo2.dat", true);
         if (!string.IsNullOrEmpty(data))
         {
-            JSONObject ob = new JSONObject(data);
-            LoadLocal(ob);
+            JSONObject userJson = new JSONObject(data);
+            LoadLocal(userJson);
             RegisterAndCheckForDayChange(); 
             // Returns true only when the stored data holds a non-empty refId.
             if (refId != "")
