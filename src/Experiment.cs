@@ -237,8 +237,7 @@ public class Experiment {
     /// and rand 0.9 falls through to control.
     /// </summary>
     public int allocateVariant() {
-        bool isAllowed = this.checkAllowed();
-        if (!isAllowed) {
+        if (!this.checkAllowed()) {
             return PSConstants.EXP_VAR_CONTROL;
         }
         float cumulativeProb = 0;

@@ -236,12 +236,11 @@ public class PSGameUtil
         var count = 0;
         // The counter increases in enumeration order, so with 5 entries and maxGrouping 2 the
         // groups hold 2, 2 and 1 entries. maxGrouping 0 throws DivideByZeroException.
-        List<Dictionary<string, string>> groupedDictionary = imageDictionary.GroupBy(x => {
+        return imageDictionary.GroupBy(x => {
 
                 return count++ / maxGrouping;
 
             }).Select(g => g.ToDictionary(h => h.Key, h => h.Value )).ToList();
-        return groupedDictionary;
     }
 
     public static bool forceSaveAll = false;
