@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class VersusStats {
 
-    #region ClassConstants
+    #region Totals
 
     private int playerWins;
     private int opponentWins;

@@ -86,9 +86,9 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
         JSONObject obj = new JSONObject();
         obj.AddField(LAST_SYNC_STRING, lastSync);
         JSONObject statsObject = new JSONObject();
-        foreach (KeyValuePair<string, VersusStats> val in versusStatsObject)
+        foreach (KeyValuePair<string, VersusStats> entry in versusStatsObject)
         {
-            statsObject.AddField(val.Key, val.Value.GetVersusStatJsonObject());
+            statsObject.AddField(entry.Key, entry.Value.GetVersusStatJsonObject());
         }
         obj.AddField(STATS_STRING, statsObject);
         return obj;
