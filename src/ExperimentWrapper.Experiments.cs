@@ -26,7 +26,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
 
     private static bool expLoaded = false;
 
-    private static JSONObject GetExperimentObject()
+    private static JSONObject GetUserInfoObject()
     {
         var userObj = new JSONObject();
         User.UserInstance.GetUserInfo(userObj);        //fetch email adds devicename/version etc.
@@ -88,7 +88,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
             ExperimentSyncInterval);
 
         if (forceUpdate || passedThreshold) {
-            var data = GetExperimentObject();
+            var data = GetUserInfoObject();
             // EncodeUserExpData returns null when the map is empty.
             data.AddField("userExp", EncodeUserExpData(_experimentsMap));
             var obj = new JSONObject();
@@ -351,7 +351,7 @@ public partial class ExperimentWrapper : PSGameManager.IRegistry, PSGameManager.
             {
                 return;
             }
-            var data = GetExperimentObject();
+            var data = GetUserInfoObject();
             data.AddField("lastUpdate", "" + _lastUpdate);
             data.AddField("userExpUpdate", "" + _userExpUpdate);
             var obj = new JSONObject();
