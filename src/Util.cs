@@ -25,7 +25,7 @@ public class Util : PSUtil
 		// missing file from an empty one.
 		Debug.LogWarning("Reading from file = " + filename);
 		string result = string.Empty;
-		string temppath = string.Empty;
+		string filePath = string.Empty;
 		// The cached path is filled on first use. This avoids reading
 		// Application.persistentDataPath on every call.
 		if (string.IsNullOrEmpty(persistentDataPath))
@@ -42,31 +42,31 @@ public class Util : PSUtil
 			{
 				if (!string.IsNullOrEmpty(IntentReceiver.internalPath))
 				{
-					temppath = IntentReceiver.internalPath + "/" + filename;
+					filePath = IntentReceiver.internalPath + "/" + filename;
 				}
 				else
 				{
-					temppath = PlayerPrefs.GetString("INTERNAL_PATH") + "/" + filename;
+					filePath = PlayerPrefs.GetString("INTERNAL_PATH") + "/" + filename;
 				}
 
-				if (!File.Exists(temppath))
+				if (!File.Exists(filePath))
 				{
-					temppath = persistentDataPath + "/"  + filename;
+					filePath = persistentDataPath + "/"  + filename;
 				}
 			}
 			else
 			{
-				temppath = persistentDataPath + "/" + filename;
+				filePath = persistentDataPath + "/" + filename;
 			}
 		}
 		else
 		{
 			// With appendPath false, filename is taken as a full path exactly as given.
-			temppath = filename;
+			filePath = filename;
 		}
 
-		if (File.Exists (temppath)) {
-			result = File.ReadAllText (temppath);
+		if (File.Exists (filePath)) {
+			result = File.ReadAllText (filePath);
 		}
 		return result;
 	}
@@ -79,28 +79,28 @@ public class Util : PSUtil
 	{
 		Texture2D texture2D = null;
 
-		string temppath = string.Empty;
+		string filePath = string.Empty;
 		if (PlayerPrefs.HasKey("INTERNAL_PATH"))
 		{
-			temppath = PlayerPrefs.GetString("INTERNAL_PATH") + "/" + filename;
+			filePath = PlayerPrefs.GetString("INTERNAL_PATH") + "/" + filename;
 
-			if (!File.Exists(temppath))
+			if (!File.Exists(filePath))
 			{
-				temppath = Application.persistentDataPath + "/" + filename;
+				filePath = Application.persistentDataPath + "/" + filename;
 			}
 		}
 		else
 		{
-			temppath = Application.persistentDataPath + "/" + filename;
-			Debug.Log("-=-= local file path : " + temppath);
+			filePath = Application.persistentDataPath + "/" + filename;
+			Debug.Log("-=-= local file path : " + filePath);
 		}
 
-		if (File.Exists(temppath))
+		if (File.Exists(filePath))
 		{
-			FileInfo fInfo = new FileInfo(temppath);
+			FileInfo fInfo = new FileInfo(filePath);
 			if (fInfo.Length > 0)
 			{
-				byte[] bytes = File.ReadAllBytes(temppath);
+				byte[] bytes = File.ReadAllBytes(filePath);
 				if(!isScreenShot)
 					texture2D = new Texture2D(250, 250);
 				else
