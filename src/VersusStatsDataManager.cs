@@ -13,7 +13,7 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
     #endregion
 
     #region ClassVariable
-    private Dictionary<string, VersusStats> versusStatsObject = new Dictionary<string, VersusStats>();
+    private Dictionary<string, VersusStats> versusStatsMap = new Dictionary<string, VersusStats>();
     private const int SYNC_INTERVAL = 60; //seconds
     private const string LAST_SYNC_STRING = "lastSync";
     private const string STATS_STRING = "stats";
@@ -53,15 +53,15 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
     public void UpdateVersusStats(MultiPlayerGame mp)
     {
         string opponentRefId = mp.GetOpponentRefId();
-        if (versusStatsObject.ContainsKey(opponentRefId))
+        if (versusStatsMap.ContainsKey(opponentRefId))
         {
-            versusStatsObject[opponentRefId].UpdateStat(mp);
+            versusStatsMap[opponentRefId].UpdateStat(mp);
         }
         else
         {
             var stat = new VersusStats();
             stat.UpdateStat(mp);
-            versusStatsObject.Add(opponentRefId, stat);
+            versusStatsMap.Add(opponentRefId, stat);
         }
 
         //request save
@@ -70,9 +70,9 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
 
     public VersusStats GetVersusStatForOpponentRefId(string opponentRefId)
     {
-        if (versusStatsObject.ContainsKey(opponentRefId))
+        if (versusStatsMap.ContainsKey(opponentRefId))
         {
-            return versusStatsObject[opponentRefId];
+            return versusStatsMap[opponentRefId];
         }
         return null;
     }
@@ -86,7 +86,7 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
         JSONObject obj = new JSONObject();
         obj.AddField(LAST_SYNC_STRING, lastSync);
         JSONObject statsObject = new JSONObject();
-        foreach (KeyValuePair<string, VersusStats> entry in versusStatsObject)
+        foreach (KeyValuePair<string, VersusStats> entry in versusStatsMap)
         {
             statsObject.AddField(entry.Key, entry.Value.GetVersusStatJsonObject());
         }
@@ -105,15 +105,15 @@ public class VersusStatsDataManager : PSGameManager.IGameData, PSGameManager.IRe
 
         foreach (string key in versusStatsJsonObject.keys)
         {
-            if (versusStatsObject.ContainsKey(key))
+            if (versusStatsMap.ContainsKey(key))
             {
                 var versusStat = new VersusStats(versusStatsJsonObject.GetField(key));
-                versusStatsObject[key] = versusStat;
+                versusStatsMap[key] = versusStat;
             }
             else
             {
                 var versusStat = new VersusStats(versusStatsJsonObject.GetField(key));
-                versusStatsObject.Add(key, versusStat);
+                versusStatsMap.Add(key, versusStat);
             }
         }
 
