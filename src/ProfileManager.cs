@@ -111,8 +111,8 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 
 		try {
 			JSONObject profileManagerJson = new JSONObject ();
-			foreach (KeyValuePair<string, ProfileData> unit in profileMap) {
-				profileManagerJson.AddField (unit.Key, unit.Value.SaveContent (true));
+			foreach (KeyValuePair<string, ProfileData> entry in profileMap) {
+				profileManagerJson.AddField (entry.Key, entry.Value.SaveContent (true));
 			}
 			profileJson.AddField (PROFILE_KEY, profileManagerJson);
 			profileJson.AddField (LAST_SYNC_TIME, PSUtil.ConvertAnyDictToString<string,long> (lastSyncTimeForProfile, "[:]", "[*]"));
@@ -131,9 +131,9 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 			if (jObj.HasField (PROFILE_KEY)) {
 				JSONObject profileManagerJson = jObj.GetField (PROFILE_KEY);
 				Dictionary<string, JSONObject> restoreProfileMap = profileManagerJson.ToDictionaryJson ();
-				foreach (KeyValuePair<string, JSONObject> unit in restoreProfileMap) {
+				foreach (KeyValuePair<string, JSONObject> entry in restoreProfileMap) {
 					ProfileData profileData = new ProfileData ("", "", "", -1);
-					profileData.RestoreContent (unit.Value, true);
+					profileData.RestoreContent (entry.Value, true);
 					AddProfileToMap(profileData);
 				}
 				// These three fields are read only when the profiles key exists. A missing field
@@ -323,9 +323,9 @@ public class ProfileManager : PSGameManager.IGameData, PSGameManager.IRegistry {
 	}
 	public void CleanupProfiles() {
 		List<string> profilesTobeRemoved = new List<string> ();
-		foreach(KeyValuePair<string, ProfileData> unit in profileMap) {
-			if (profilesToSync.Contains (unit.Key) == false) {
-				profilesTobeRemoved.Add (unit.Key);
+		foreach(KeyValuePair<string, ProfileData> entry in profileMap) {
+			if (profilesToSync.Contains (entry.Key) == false) {
+				profilesTobeRemoved.Add (entry.Key);
 			}
 		}
 		foreach (string refId in profilesTobeRemoved) {
