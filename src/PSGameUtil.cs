@@ -135,7 +135,7 @@ public class PSGameUtil
     {
         // Managers are keyed by class name, so two instances of one type cannot both register; the
         // second is ignored.
-        var registeredManager = manager.GetType().Name;
+        var managerName = manager.GetType().Name;
 
         if (ConnectionWrapper.Conn != null)
         {
@@ -149,10 +149,10 @@ public class PSGameUtil
                 registeredFilesToRead.Add(fileName);
         }       
 
-        var value = new ComponentTypeRegistry(manager, fileNames, actionType);
-        if (!RegisteredManagers.ContainsKey(registeredManager))
+        var registry = new ComponentTypeRegistry(manager, fileNames, actionType);
+        if (!RegisteredManagers.ContainsKey(managerName))
         {
-            RegisteredManagers.Add(registeredManager, value);
+            RegisteredManagers.Add(managerName, registry);
         }else
         {
             LoggerUtil("MapComponentToContent","Trying to add managers again?");
@@ -236,12 +236,11 @@ public class PSGameUtil
         var count = 0;
         // The counter increases in enumeration order, so with 5 entries and maxGrouping 2 the
         // groups hold 2, 2 and 1 entries. maxGrouping 0 throws DivideByZeroException.
-        List<Dictionary<string, string>> groupedDictionary = imageDictionary.GroupBy(x => {
+        return imageDictionary.GroupBy(x => {
 
                 return count++ / maxGrouping;
 
             }).Select(g => g.ToDictionary(h => h.Key, h => h.Value )).ToList();
-        return groupedDictionary;
     }
 
     public static bool forceSaveAll = false;
