@@ -160,10 +160,10 @@ public class SytezoQuestsManager : PSJobManager.IManager, PSGameManager.IGameDat
 		finalData.AddField("initAdwall", adwallState.GetJson());
 
 		// * Send call to Flutter
-		using (AndroidJavaClass flutterBrige = new AndroidJavaClass("in.obsario.common.flutter.FlutterBridge"))
+		using (AndroidJavaClass flutterBridge = new AndroidJavaClass("in.obsario.common.flutter.FlutterBridge"))
 		{
 			// The flags here differ from the help-center call, which passes true first.
-			flutterBrige.CallStatic("sendDataToFlutterModule", finalData.Print(false), false, true);
+			flutterBridge.CallStatic("sendDataToFlutterModule", finalData.Print(false), false, true);
 		}
 	}
 }
@@ -273,9 +273,7 @@ public class SytezoQuestsGameState
 		_userCreated = string.IsNullOrEmpty(User.UserInstance.Created) ? 0 : int.Parse(User.UserInstance.Created);
 		_fbConnected = Util.IsFbLoggedIn();
 		_notifPerms = false;
-#pragma warning disable CS0612 // 'UIController.CheckForInternet(bool)' is obsolete
 		_isOnline = UIController.instance.CheckForInternet(false);
-#pragma warning restore CS0612 // 'UIController.CheckForInternet(bool)' is obsolete
 		_isPayer = false;
 		_coins = Economy.Instance.TotalCoins;
 		_trackingClass = "";
