@@ -145,7 +145,7 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
             }
             else
             {
-                this.notifData.Add(jsonNotifData.ToDictionary());
+                queuedNotifData.Add(jsonNotifData.ToDictionary());
             }
         }
         postNotifHandlerExecution?.Invoke();
@@ -175,30 +175,30 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
         }
         else
         {
-            notifData.Add(data);
+            queuedNotifData.Add(data);
         }
     }
 
 
-    private List<Dictionary<string, string>> notifData = new List<Dictionary<string, string>>();
+    private List<Dictionary<string, string>> queuedNotifData = new List<Dictionary<string, string>>();
 
     public void HandleAllReceivedNotifs()
     {
-        foreach (var data in notifData)
+        foreach (var data in queuedNotifData)
         {
             HandleNotifData(data);
         }
 
-        notifData.Clear();
+        queuedNotifData.Clear();
     }
 
-    public void HandleNotifData(Dictionary<string, string> d)
+    public void HandleNotifData(Dictionary<string, string> data)
     {
         try
         {
-            if (d != null)
+            if (data != null)
             {
-                var stringData = new JSONObject(d).Print();
+                var stringData = new JSONObject(data).Print();
 
                 Debug.LogError("Data before handling : " + stringData);
 
@@ -212,25 +212,25 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
             }
             
 
-            if (d.ContainsKey(NUDGE_DATA))
+            if (data.ContainsKey(NUDGE_DATA))
             {
-                ProcessNudgeData(d);
+                ProcessNudgeData(data);
             }
-            else if (d.ContainsKey(START_GAME_DATA))
+            else if (data.ContainsKey(START_GAME_DATA))
             {
-                ProcessGameStart(d);
+                ProcessGameStart(data);
             }
-            else if (d.ContainsKey(SHOW_GAMEBOARD))
+            else if (data.ContainsKey(SHOW_GAMEBOARD))
             {
-                ProcessShowGameboard(d);
+                ProcessShowGameboard(data);
             }
-            else if (d.ContainsKey(MOVE_DATA))
+            else if (data.ContainsKey(MOVE_DATA))
             {
-                ProcessMoveData(d);
+                ProcessMoveData(data);
             }
-            else if (d.ContainsKey(GAME_OVER_DATA))
+            else if (data.ContainsKey(GAME_OVER_DATA))
             {
-                ProcessGameOverData(d);
+                ProcessGameOverData(data);
             }
         }
         catch (Exception e)
@@ -298,10 +298,10 @@ public class FirebaseNotificationInitializer : MonoBehaviour, PSJobManager.IMana
         GameEvents.RaiseOnInGameNotifTrigger(InGameNotifType.Nudge, notifText.ToString(), () => GameEvents.RaiseOnMultiplayerGameClicked(mpGame), profileData);
     }
 
-    private void ProcessShowGameboard(Dictionary<string, string> d)
+    private void ProcessShowGameboard(Dictionary<string, string> data)
     {
         Debug.LogError("Show Game called");
-        string gameId = d[SHOW_GAMEBOARD];
+        string gameId = data[SHOW_GAMEBOARD];
         if (string.IsNullOrEmpty(gameId))
         {
             return;
