@@ -765,17 +765,17 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			return;
 		}
 
-		foreach(var l in MpGameIdDictionary)
+		foreach(var idListEntry in MpGameIdDictionary)
 		{
-			var list = l.Value;
-			if(list.Contains(game.GameId))
+			var gameIdList = idListEntry.Value;
+			if(gameIdList.Contains(game.GameId))
 			{
-				if(MpGameDictionary.ContainsKey(l.Key))
+				if(MpGameDictionary.ContainsKey(idListEntry.Key))
 				{
-					var value = MpGameDictionary[l.Key];
-					int index = list.IndexOf(game.GameId);
-					value.RemoveAt(index);
-					list.Remove(game.GameId);
+					var gameList = MpGameDictionary[idListEntry.Key];
+					int index = gameIdList.IndexOf(game.GameId);
+					gameList.RemoveAt(index);
+					gameIdList.Remove(game.GameId);
 				}
 			}
 		}
@@ -810,22 +810,22 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// index i of its id list. Every change removes from or adds to both, at the same index, or
 	/// lookups by id would return the wrong game.
 	/// </summary>
-	public void UpdateGamesList(MultiPlayerGame game, MpListType _toUpdate, bool OnlyRemove = false)
+	public void UpdateGamesList(MultiPlayerGame game, MpListType listType, bool onlyRemove = false)
 	{
-		if(!OnlyRemove && (_toUpdate == MpListType.COMPLETED_GAMES || _toUpdate == MpListType.WON_GAMES || _toUpdate == MpListType.LOST_GAMES))
+		if(!onlyRemove && (listType == MpListType.COMPLETED_GAMES || listType == MpListType.WON_GAMES || listType == MpListType.LOST_GAMES))
 		{
 			LimitCompletedAndResultsGames();
 		}
 		// Both dictionaries gain a list for a type together, so checking one is enough to keep
 		// them paired.
-		if(!MpGameDictionary.ContainsKey(_toUpdate) && !MpGameIdDictionary.ContainsKey(_toUpdate)) 
+		if(!MpGameDictionary.ContainsKey(listType) && !MpGameIdDictionary.ContainsKey(listType)) 
 		{
-			MpGameDictionary.Add(_toUpdate, new List<MultiPlayerGame>());
-			MpGameIdDictionary.Add(_toUpdate, new List<string>());
+			MpGameDictionary.Add(listType, new List<MultiPlayerGame>());
+			MpGameIdDictionary.Add(listType, new List<string>());
 		}
 
-		var list = MpGameDictionary[_toUpdate];
-		var gameIdList = MpGameIdDictionary[_toUpdate];
+		var list = MpGameDictionary[listType];
+		var gameIdList = MpGameIdDictionary[listType];
 		if(gameIdList.Contains(game.GameId))
 		{
 			int index = gameIdList.IndexOf(game.GameId);
@@ -834,21 +834,21 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		}
 
 		// Adds only while both lists have equal length, so a pair that has drifted apart is not
-		// made worse. With OnlyRemove the game is just taken out.
-		if(!OnlyRemove && list.Count == gameIdList.Count && !gameIdList.Contains(game.GameId))
+		// made worse. With onlyRemove the game is just taken out.
+		if(!onlyRemove && list.Count == gameIdList.Count && !gameIdList.Contains(game.GameId))
 		{
 			list.Add(game);
 			gameIdList.Add(game.GameId);
 		}
 
-		MpGameDictionary[_toUpdate] = list;
-		MpGameIdDictionary[_toUpdate] = gameIdList;
+		MpGameDictionary[listType] = list;
+		MpGameIdDictionary[listType] = gameIdList;
 
 		// Games whose id contains "nogid" change the lists silently. Removing a game from
 		// COMPLETED_GAMES raises no event either.
-		if(!game.GameId.Contains("nogid") && (!OnlyRemove || _toUpdate != MpListType.COMPLETED_GAMES))
+		if(!game.GameId.Contains("nogid") && (!onlyRemove || listType != MpListType.COMPLETED_GAMES))
         {
-            GameEvents.RaiseOnSuccessfullMpGameUpdate(_toUpdate, game);
+            GameEvents.RaiseOnSuccessfullMpGameUpdate(listType, game);
         }
 	}
 
@@ -857,14 +857,14 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// games are also kept in OPEN_GAMES, so they are removed there too, keeping the two lists
 	/// consistent.
 	/// </summary>
-	void RemoveGameFromList(MpListType _toUpdate)
+	void RemoveGameFromList(MpListType listType)
 	{
-		List<MultiPlayerGame> list = MpGameDictionary[_toUpdate];
-		List<string> gameIdList = MpGameIdDictionary[_toUpdate];
+		List<MultiPlayerGame> list = MpGameDictionary[listType];
+		List<string> gameIdList = MpGameIdDictionary[listType];
 		list.Sort(MultiPlayerGame.CompareToIncreasing);
 		gameIdList = list.ConvertAll(game => game.GameId);
 		MultiPlayerGame oldestGame = list[0];
-		if(_toUpdate == MpListType.WON_GAMES || _toUpdate == MpListType.LOST_GAMES)
+		if(listType == MpListType.WON_GAMES || listType == MpListType.LOST_GAMES)
 		{
 			List<MultiPlayerGame> listOpenGame = MpGameDictionary[MpListType.OPEN_GAMES];
 			List<string> listOpenId = MpGameIdDictionary[MpListType.OPEN_GAMES];
@@ -890,8 +890,8 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		list.RemoveAt(0);
 		gameIdList.Remove(oldestGame.GameId);
 
-		MpGameDictionary[_toUpdate] = list;
-		MpGameIdDictionary[_toUpdate] = gameIdList;
+		MpGameDictionary[listType] = list;
+		MpGameIdDictionary[listType] = gameIdList;
 		// The UI panel for the evicted game is torn down by id, so it must go after the lists no
 		// longer hold it.
 		GameEvents.RaiseOnGamePanelDestroyed(oldestGame.GameId);
