@@ -219,8 +219,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 				{
 					if(bot.Value == 0)
 					{
-						gameType = bot.Key;
-						return gameType;
+						return bot.Key;
 					}
 				}
 
@@ -256,13 +255,13 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	
 	public void CreateNewInstantGame(params object[] trackArgs)
 	{
-		BotStats botStat = WordOnAssetLoader.instance.BotStatsScriptableObject;
-		int index = PSUtil.getRandomIntInRange(0 ,botStat.stats.Count);
-		Stat val = botStat.stats[index];
-		ProfileData op = ProfileManager.profileManager.GetProfile(val.refId, false);
-		if(op != null)
+		BotStats botStats = WordOnAssetLoader.instance.BotStatsScriptableObject;
+		int index = PSUtil.getRandomIntInRange(0 ,botStats.stats.Count);
+		Stat stat = botStats.stats[index];
+		ProfileData botProfile = ProfileManager.profileManager.GetProfile(stat.refId, false);
+		if(botProfile != null)
 		{
-			CreateBotGame(op, trackArgs);
+			CreateBotGame(botProfile, trackArgs);
 		}
 	}
 
@@ -427,10 +426,10 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	{
 		
 		IsSyncinProgress = false;
-		List<MultiPlayerGame> openGame = new List<MultiPlayerGame>();
+		List<MultiPlayerGame> openGames = new List<MultiPlayerGame>();
 		if(MpGameDictionary.ContainsKey(MpListType.OPEN_GAMES)) 
 		{
-			openGame = MpGameDictionary[MpListType.OPEN_GAMES];
+			openGames = MpGameDictionary[MpListType.OPEN_GAMES];
 		}
 		List<MultiPlayerGame> yourMoveGames = new List<MultiPlayerGame>();
 		if(MpGameDictionary.ContainsKey(MpListType.YOUR_MOVE))
@@ -471,7 +470,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 						bool found = false;
 						// Iterates a copy, because UpdateAssociatedLists can change the OPEN_GAMES
 						// list while it runs.
-						foreach(var game in openGame.ToList())
+						foreach(var game in openGames.ToList())
 						{
 							if(game.GameId == fetchedId || game.GameId == tempId)
 							{
@@ -539,7 +538,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 				}
 				else
 				{
-					foreach(var game in openGame.ToList())
+					foreach(var game in openGames.ToList())
 					{
 						if(game.GameId == fetchedId || game.GameId == tempId)
 						{
@@ -601,12 +600,12 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// user switch does not leave two listeners running. The subscription always uses
 	/// User.UserInstance.SyncId.
 	/// </summary>
-	public void subscribeForNewData(string tmp_refid = null)
+	public void subscribeForNewData(string userRefId = null)
 	{
 		Debug.LogWarning("**Subscribe new open games data");
-		if(tmp_refid == null)
+		if(userRefId == null)
 		{
-			tmp_refid = User.UserInstance.SyncId;
+			userRefId = User.UserInstance.SyncId;
 		}
 		if(!String.IsNullOrEmpty(refId))
 		{
@@ -631,8 +630,8 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		{
 			return;
 		}
-		List<MultiPlayerGame> openGame = MpGameDictionary[MpListType.OPEN_GAMES];
-		foreach(var gameObj in openGame)
+		List<MultiPlayerGame> openGames = MpGameDictionary[MpListType.OPEN_GAMES];
+		foreach(var gameObj in openGames)
 		{
 			if(gameObj == null || gameObj.OpponentPlayer == null || String.IsNullOrEmpty(gameObj.OpponentPlayer.PlayerId) || gameObj.LastPlayedBy != User.UserInstance.SyncId)
 			{
