@@ -63,7 +63,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		PSEngineEvents.OnSyncToServer += RequestServerSync;
 		MpGameDictionary = new Dictionary<MpListType, List<MultiPlayerGame>>();
 		MpGameIdDictionary = new Dictionary<MpListType, List<string>>();
-		InvokeRepeating ("OnPeriodicUpdate", 60 , 60);
+		InvokeRepeating ("OnPeriodicUpdate", PSConstants.SECONDS_IN_MINUTES , PSConstants.SECONDS_IN_MINUTES);
 		isOldUser = PlayerPrefs.HasKey("FIRST_LAUNCH");
 	}
 	
