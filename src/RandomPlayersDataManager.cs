@@ -264,23 +264,23 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 			}
 		}
 
-		int m = 0;
+		int friendIndex = 0;
 		int opListLen = opForceSelectList.Count;
-		int l = 0;
+		int friendsAdded = 0;
 
         //OP Recently synced 
-		for (l = 0; l < 3;) {
-			if(m >= opListLen) {
+		for (friendsAdded = 0; friendsAdded < 3;) {
+			if(friendIndex >= opListLen) {
 				break;
-			} else if(m < opListLen) {
-				string boardRefId = opForceSelectList [m].RefId;
-				if (opponentRefids.Contains (boardRefId) == false) {
-					opponents.Add (opForceSelectList [m]);
-					opponentRefids.Add (boardRefId);
-					m++;
-					l++;
+			} else if(friendIndex < opListLen) {
+				string friendRefId = opForceSelectList [friendIndex].RefId;
+				if (opponentRefids.Contains (friendRefId) == false) {
+					opponents.Add (opForceSelectList [friendIndex]);
+					opponentRefids.Add (friendRefId);
+					friendIndex++;
+					friendsAdded++;
 				} else {
-					m++;
+					friendIndex++;
 				}
 			}
 		}
