@@ -109,8 +109,8 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 		PSEngineEvents.OnSyncToServer += RequestServerSync;
     }
 
-	void RequestServerSync(PSGameManager.IGameData manager, bool forceSave = false) {
-		if (manager == this && forceSave == false) {
+	void RequestServerSync(PSGameManager.IGameData manager, bool forceSync = false) {
+		if (manager == this && forceSync == false) {
 			PSGameUtil.RequestedSyncToServer (this);
 		}
 	}
@@ -136,8 +136,8 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 	public void RestoreContent(JSONObject jObj, int index) {
 		try {
 			if (jObj.HasField ("profiles")) {
-				JSONObject profileManagerJson = jObj.GetField ("profiles");
-				Dictionary<string, JSONObject> restoreProfileMap = profileManagerJson.ToDictionaryJson ();
+				JSONObject profilesJson = jObj.GetField ("profiles");
+				Dictionary<string, JSONObject> restoreProfileMap = profilesJson.ToDictionaryJson ();
 				foreach (KeyValuePair<string, JSONObject> unit in restoreProfileMap) {
 					ProfileData profileData = new ProfileData ("", "", "", -1);
 					profileData.RestoreContent (unit.Value, true);
@@ -149,8 +149,7 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 		}
 	}
 	public JSONObject ResetContent() {
-        JSONObject resetJson = new JSONObject ();
-		return resetJson;
+		return new JSONObject ();
 	}
 
 	public void SyncToServer(bool forceSync = false) {
@@ -196,11 +195,11 @@ public class RandomPlayersDataManager : PSGameManager.IGameData, PSGameManager.I
 					IsSynced = true;
 					return;
 				}
-				string friendsArr = returnDataJson.GetField ("plArr").str;
-				List<string> refIdRepo = friendsArr.Split (';').ToList ();
-				foreach(string refIdJson in refIdRepo){
+				string players = returnDataJson.GetField ("plArr").str;
+				List<string> playerEntries = players.Split (';').ToList ();
+				foreach(string playerEntry in playerEntries){
 					ProfileData profileData = new ProfileData("", "", "",-1);
-					JSONObject itemJson = new JSONObject(refIdJson.Replace("\\", ""));
+					JSONObject itemJson = new JSONObject(playerEntry.Replace("\\", ""));
 					profileData.SetProfileData(itemJson);
 					profileManager.AddProfileToMap (profileData);
 					AddProfileToBestMatch (profileData);
