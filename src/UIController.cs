@@ -32,7 +32,7 @@ public class UIController : MonoBehaviour
     /// Each prefab getter loads from the "prefabbundle" bundle on first use and keeps the result
     /// for later calls.
     /// </summary>
-    GameObject ProfileImageHeaderPefabGetter
+    GameObject TopProfileHeaderPrefabGetter
     {
         get
         {
@@ -150,14 +150,14 @@ public class UIController : MonoBehaviour
 
     void ShowSplashScreen()
     {
-        var topMostBaseScreen = PSScreenManager.GetTopMostTweenedScreen();
-        if(topMostBaseScreen == null)
+        var topMostTweenedScreen = PSScreenManager.GetTopMostTweenedScreen();
+        if(topMostTweenedScreen == null)
         {
             PSScreenManager.ShowScreen<SplashScreen>();
         }
         else
         {
-            topMostBaseScreen.Initialize();
+            topMostTweenedScreen.Initialize();
         }
     }
 
@@ -412,7 +412,7 @@ public class UIController : MonoBehaviour
         // again with that screen.
         if (topProfileHeader == null)
         {
-            topProfileHeader = Instantiate(ProfileImageHeaderPefabGetter);
+            topProfileHeader = Instantiate(TopProfileHeaderPrefabGetter);
             topProfileHeader.transform.SetParent(topProfileHeaderParent, false);
         }
         topProfileHeader.GetComponent<TopProfileHeader>().Init(new object[] { baseScreen, args });
