@@ -457,7 +457,7 @@ public class UIController : MonoBehaviour
         {
             if (Application.platform == RuntimePlatform.Android)
             {
-                StartCoroutine(CheckInternetIos(isConnected =>
+                StartCoroutine(ProbeInternet(isConnected =>
                 {
                     if (isConnected)
                     {
@@ -471,7 +471,7 @@ public class UIController : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                StartCoroutine(CheckInternetIos(isConnected =>
+                StartCoroutine(ProbeInternet(isConnected =>
                 {
                     if (isConnected)
                     {
@@ -503,7 +503,7 @@ public class UIController : MonoBehaviour
         }
     }
 
-    IEnumerator CheckInternetIos(System.Action<bool> done)
+    IEnumerator ProbeInternet(System.Action<bool> done)
     {
         WWW www = new WWW("http://www.google.com");
         yield return www;
@@ -518,10 +518,10 @@ public class UIController : MonoBehaviour
         }
     }
     
-    void InternetConnectivityChangeDetected(string param)
+    void InternetConnectivityChangeDetected(string networkStatus)
     {
         bool prevStatus = networkAvailable;
-        if (param == "true")
+        if (networkStatus == "true")
         {
             networkAvailable = true;
         }
