@@ -235,7 +235,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
             }
             if (!psFriends.Contains(refId))
             {
-              psFriends.Add(friendFields[1]);
+              psFriends.Add(refId);
             }
           }
         }
@@ -322,11 +322,7 @@ public class FriendsDataManager : PSGameManager.IGameData, PSGameManager.IRegist
 
   public int FriendsCountToShow()
   {
-    int friendsCount = 0;
-
-    friendsCount += fbPlayingFriends.Count;
-
-    return friendsCount;
+    return fbPlayingFriends.Count;
   }
 
   /// <summary>
