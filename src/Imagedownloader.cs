@@ -26,8 +26,7 @@ public class ImageDownloader : MonoBehaviour
             return;
         }
 
-        IEnumerator loadImageIEnumerator = LoadImageOnObject(profileImage, pd);
-        ImageRunner(loadImageIEnumerator);
+        ImageRunner(LoadImageOnObject(profileImage, pd));
     }
 
     private IEnumerator LoadImageOnObject(ProfileImage profileImage, ProfileData pd)
@@ -67,13 +66,11 @@ public class ImageDownloader : MonoBehaviour
 
     private Sprite GetSpriteFromBase64String(string base64String)
     {
-        Sprite sprite = null;
         byte[] imageByteData = Convert.FromBase64String(base64String);
 
         Texture2D texture = new Texture2D(128, 128, TextureFormat.RGBA32, false);
         texture.LoadImage(imageByteData);
-        sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-        return sprite;
+        return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
     }
     public string GetURLForImage(ProfileData pd)
     {
