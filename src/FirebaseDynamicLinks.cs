@@ -283,8 +283,7 @@ public class FirebaseDynamicLinks : MonoBehaviour,IGameData
 
     public JSONObject ResetContent()
     {
-        JSONObject jsonObject = new JSONObject();
-        return jsonObject;
+        return new JSONObject();
     }
 
     public void SyncToServer(bool forceSync = false)
