@@ -63,7 +63,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		PSEngineEvents.OnSyncToServer += RequestServerSync;
 		MpGameDictionary = new Dictionary<MpListType, List<MultiPlayerGame>>();
 		MpGameIdDictionary = new Dictionary<MpListType, List<string>>();
-		InvokeRepeating ("OnPeriodicUpdate", 60 , 60);
+		InvokeRepeating ("OnPeriodicUpdate", PSConstants.SECONDS_IN_MINUTES , PSConstants.SECONDS_IN_MINUTES);
 		isOldUser = PlayerPrefs.HasKey("FIRST_LAUNCH");
 	}
 	
@@ -219,8 +219,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 				{
 					if(bot.Value == 0)
 					{
-						gameType = bot.Key;
-						return gameType;
+						return bot.Key;
 					}
 				}
 
@@ -256,13 +255,13 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	
 	public void CreateNewInstantGame(params object[] trackArgs)
 	{
-		BotStats botStat = WordOnAssetLoader.instance.BotStatsScriptableObject;
-		int index = PSUtil.getRandomIntInRange(0 ,botStat.stats.Count);
-		Stat val = botStat.stats[index];
-		ProfileData op = ProfileManager.profileManager.GetProfile(val.refId, false);
-		if(op != null)
+		BotStats botStats = WordOnAssetLoader.instance.BotStatsScriptableObject;
+		int index = PSUtil.getRandomIntInRange(0 ,botStats.stats.Count);
+		Stat stat = botStats.stats[index];
+		ProfileData botProfile = ProfileManager.profileManager.GetProfile(stat.refId, false);
+		if(botProfile != null)
 		{
-			CreateBotGame(op, trackArgs);
+			CreateBotGame(botProfile, trackArgs);
 		}
 	}
 
@@ -427,10 +426,10 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	{
 		
 		IsSyncinProgress = false;
-		List<MultiPlayerGame> openGame = new List<MultiPlayerGame>();
+		List<MultiPlayerGame> openGames = new List<MultiPlayerGame>();
 		if(MpGameDictionary.ContainsKey(MpListType.OPEN_GAMES)) 
 		{
-			openGame = MpGameDictionary[MpListType.OPEN_GAMES];
+			openGames = MpGameDictionary[MpListType.OPEN_GAMES];
 		}
 		List<MultiPlayerGame> yourMoveGames = new List<MultiPlayerGame>();
 		if(MpGameDictionary.ContainsKey(MpListType.YOUR_MOVE))
@@ -471,7 +470,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 						bool found = false;
 						// Iterates a copy, because UpdateAssociatedLists can change the OPEN_GAMES
 						// list while it runs.
-						foreach(var game in openGame.ToList())
+						foreach(var game in openGames.ToList())
 						{
 							if(game.GameId == fetchedId || game.GameId == tempId)
 							{
@@ -539,7 +538,7 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 				}
 				else
 				{
-					foreach(var game in openGame.ToList())
+					foreach(var game in openGames.ToList())
 					{
 						if(game.GameId == fetchedId || game.GameId == tempId)
 						{
@@ -601,12 +600,12 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// user switch does not leave two listeners running. The subscription always uses
 	/// User.UserInstance.SyncId.
 	/// </summary>
-	public void subscribeForNewData(string tmp_refid = null)
+	public void subscribeForNewData(string userRefId = null)
 	{
 		Debug.LogWarning("**Subscribe new open games data");
-		if(tmp_refid == null)
+		if(userRefId == null)
 		{
-			tmp_refid = User.UserInstance.SyncId;
+			userRefId = User.UserInstance.SyncId;
 		}
 		if(!String.IsNullOrEmpty(refId))
 		{
@@ -631,8 +630,8 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		{
 			return;
 		}
-		List<MultiPlayerGame> openGame = MpGameDictionary[MpListType.OPEN_GAMES];
-		foreach(var gameObj in openGame)
+		List<MultiPlayerGame> openGames = MpGameDictionary[MpListType.OPEN_GAMES];
+		foreach(var gameObj in openGames)
 		{
 			if(gameObj == null || gameObj.OpponentPlayer == null || String.IsNullOrEmpty(gameObj.OpponentPlayer.PlayerId) || gameObj.LastPlayedBy != User.UserInstance.SyncId)
 			{
@@ -765,17 +764,17 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 			return;
 		}
 
-		foreach(var l in MpGameIdDictionary)
+		foreach(var idListEntry in MpGameIdDictionary)
 		{
-			var list = l.Value;
-			if(list.Contains(game.GameId))
+			var gameIdList = idListEntry.Value;
+			if(gameIdList.Contains(game.GameId))
 			{
-				if(MpGameDictionary.ContainsKey(l.Key))
+				if(MpGameDictionary.ContainsKey(idListEntry.Key))
 				{
-					var value = MpGameDictionary[l.Key];
-					int index = list.IndexOf(game.GameId);
-					value.RemoveAt(index);
-					list.Remove(game.GameId);
+					var gameList = MpGameDictionary[idListEntry.Key];
+					int index = gameIdList.IndexOf(game.GameId);
+					gameList.RemoveAt(index);
+					gameIdList.Remove(game.GameId);
 				}
 			}
 		}
@@ -810,22 +809,22 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// index i of its id list. Every change removes from or adds to both, at the same index, or
 	/// lookups by id would return the wrong game.
 	/// </summary>
-	public void UpdateGamesList(MultiPlayerGame game, MpListType _toUpdate, bool OnlyRemove = false)
+	public void UpdateGamesList(MultiPlayerGame game, MpListType listType, bool onlyRemove = false)
 	{
-		if(!OnlyRemove && (_toUpdate == MpListType.COMPLETED_GAMES || _toUpdate == MpListType.WON_GAMES || _toUpdate == MpListType.LOST_GAMES))
+		if(!onlyRemove && (listType == MpListType.COMPLETED_GAMES || listType == MpListType.WON_GAMES || listType == MpListType.LOST_GAMES))
 		{
 			LimitCompletedAndResultsGames();
 		}
 		// Both dictionaries gain a list for a type together, so checking one is enough to keep
 		// them paired.
-		if(!MpGameDictionary.ContainsKey(_toUpdate) && !MpGameIdDictionary.ContainsKey(_toUpdate)) 
+		if(!MpGameDictionary.ContainsKey(listType) && !MpGameIdDictionary.ContainsKey(listType)) 
 		{
-			MpGameDictionary.Add(_toUpdate, new List<MultiPlayerGame>());
-			MpGameIdDictionary.Add(_toUpdate, new List<string>());
+			MpGameDictionary.Add(listType, new List<MultiPlayerGame>());
+			MpGameIdDictionary.Add(listType, new List<string>());
 		}
 
-		var list = MpGameDictionary[_toUpdate];
-		var gameIdList = MpGameIdDictionary[_toUpdate];
+		var list = MpGameDictionary[listType];
+		var gameIdList = MpGameIdDictionary[listType];
 		if(gameIdList.Contains(game.GameId))
 		{
 			int index = gameIdList.IndexOf(game.GameId);
@@ -834,21 +833,21 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		}
 
 		// Adds only while both lists have equal length, so a pair that has drifted apart is not
-		// made worse. With OnlyRemove the game is just taken out.
-		if(!OnlyRemove && list.Count == gameIdList.Count && !gameIdList.Contains(game.GameId))
+		// made worse. With onlyRemove the game is just taken out.
+		if(!onlyRemove && list.Count == gameIdList.Count && !gameIdList.Contains(game.GameId))
 		{
 			list.Add(game);
 			gameIdList.Add(game.GameId);
 		}
 
-		MpGameDictionary[_toUpdate] = list;
-		MpGameIdDictionary[_toUpdate] = gameIdList;
+		MpGameDictionary[listType] = list;
+		MpGameIdDictionary[listType] = gameIdList;
 
 		// Games whose id contains "nogid" change the lists silently. Removing a game from
 		// COMPLETED_GAMES raises no event either.
-		if(!game.GameId.Contains("nogid") && (!OnlyRemove || _toUpdate != MpListType.COMPLETED_GAMES))
+		if(!game.GameId.Contains("nogid") && (!onlyRemove || listType != MpListType.COMPLETED_GAMES))
         {
-            GameEvents.RaiseOnSuccessfullMpGameUpdate(_toUpdate, game);
+            GameEvents.RaiseOnSuccessfullMpGameUpdate(listType, game);
         }
 	}
 
@@ -857,14 +856,14 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 	/// games are also kept in OPEN_GAMES, so they are removed there too, keeping the two lists
 	/// consistent.
 	/// </summary>
-	void RemoveGameFromList(MpListType _toUpdate)
+	void RemoveGameFromList(MpListType listType)
 	{
-		List<MultiPlayerGame> list = MpGameDictionary[_toUpdate];
-		List<string> gameIdList = MpGameIdDictionary[_toUpdate];
+		List<MultiPlayerGame> list = MpGameDictionary[listType];
+		List<string> gameIdList = MpGameIdDictionary[listType];
 		list.Sort(MultiPlayerGame.CompareToIncreasing);
 		gameIdList = list.ConvertAll(game => game.GameId);
 		MultiPlayerGame oldestGame = list[0];
-		if(_toUpdate == MpListType.WON_GAMES || _toUpdate == MpListType.LOST_GAMES)
+		if(listType == MpListType.WON_GAMES || listType == MpListType.LOST_GAMES)
 		{
 			List<MultiPlayerGame> listOpenGame = MpGameDictionary[MpListType.OPEN_GAMES];
 			List<string> listOpenId = MpGameIdDictionary[MpListType.OPEN_GAMES];
@@ -890,8 +889,8 @@ public class MultiplayerGameDataManager : MonoBehaviour, PSGameManager.IGameData
 		list.RemoveAt(0);
 		gameIdList.Remove(oldestGame.GameId);
 
-		MpGameDictionary[_toUpdate] = list;
-		MpGameIdDictionary[_toUpdate] = gameIdList;
+		MpGameDictionary[listType] = list;
+		MpGameIdDictionary[listType] = gameIdList;
 		// The UI panel for the evicted game is torn down by id, so it must go after the lists no
 		// longer hold it.
 		GameEvents.RaiseOnGamePanelDestroyed(oldestGame.GameId);

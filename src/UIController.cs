@@ -32,7 +32,7 @@ public class UIController : MonoBehaviour
     /// Each prefab getter loads from the "prefabbundle" bundle on first use and keeps the result
     /// for later calls.
     /// </summary>
-    GameObject ProfileImageHeaderPefabGetter
+    GameObject TopProfileHeaderPrefabGetter
     {
         get
         {
@@ -150,14 +150,14 @@ public class UIController : MonoBehaviour
 
     void ShowSplashScreen()
     {
-        var topMostBaseScreen = PSScreenManager.GetTopMostTweenedScreen();
-        if(topMostBaseScreen == null)
+        var topMostTweenedScreen = PSScreenManager.GetTopMostTweenedScreen();
+        if(topMostTweenedScreen == null)
         {
             PSScreenManager.ShowScreen<SplashScreen>();
         }
         else
         {
-            topMostBaseScreen.Initialize();
+            topMostTweenedScreen.Initialize();
         }
     }
 
@@ -412,7 +412,7 @@ public class UIController : MonoBehaviour
         // again with that screen.
         if (topProfileHeader == null)
         {
-            topProfileHeader = Instantiate(ProfileImageHeaderPefabGetter);
+            topProfileHeader = Instantiate(TopProfileHeaderPrefabGetter);
             topProfileHeader.transform.SetParent(topProfileHeaderParent, false);
         }
         topProfileHeader.GetComponent<TopProfileHeader>().Init(new object[] { baseScreen, args });
@@ -457,7 +457,7 @@ public class UIController : MonoBehaviour
         {
             if (Application.platform == RuntimePlatform.Android)
             {
-                StartCoroutine(CheckInternetIos(isConnected =>
+                StartCoroutine(ProbeInternet(isConnected =>
                 {
                     if (isConnected)
                     {
@@ -471,7 +471,7 @@ public class UIController : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                StartCoroutine(CheckInternetIos(isConnected =>
+                StartCoroutine(ProbeInternet(isConnected =>
                 {
                     if (isConnected)
                     {
@@ -503,7 +503,7 @@ public class UIController : MonoBehaviour
         }
     }
 
-    IEnumerator CheckInternetIos(System.Action<bool> done)
+    IEnumerator ProbeInternet(System.Action<bool> done)
     {
         WWW www = new WWW("http://www.google.com");
         yield return www;
@@ -518,10 +518,10 @@ public class UIController : MonoBehaviour
         }
     }
     
-    void InternetConnectivityChangeDetected(string param)
+    void InternetConnectivityChangeDetected(string networkStatus)
     {
         bool prevStatus = networkAvailable;
-        if (param == "true")
+        if (networkStatus == "true")
         {
             networkAvailable = true;
         }
